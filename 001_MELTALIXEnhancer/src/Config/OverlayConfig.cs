@@ -1,0 +1,10 @@
+namespace MELTALIX.Enhancer.Config
+{
+    public class OverlayConfig
+    {
+        public static bool SmartSearchFilterSelected { get; set; }
+        public static bool DeepSearchFilterSelected { get; set; }
+
+        public static bool ShowBuildInMetadataOverlay { get; set; }
+    }
+}

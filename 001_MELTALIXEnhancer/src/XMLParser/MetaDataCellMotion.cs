@@ -1,0 +1,10 @@
+using System.Drawing;
+
+namespace MELTALIX.Enhancer.XMLParser
+{
+    public class MetaDataCellMotion
+    {
+        public string ActiveCells;
+        public Size Layout;
+    }
+}

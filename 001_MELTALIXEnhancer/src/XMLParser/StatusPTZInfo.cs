@@ -1,0 +1,7 @@
+namespace MELTALIX.Enhancer.XMLParser
+{
+    public class StatusPTZInfo
+    {
+        public StatusPTZInfoStatus Status;
+    }
+}

@@ -1,0 +1,21 @@
+using MELTALIX.Search.CameraDriver;
+using MELTALIX.Search.Unit;
+using Point = MELTALIX.Search.Unit.Geometry.Point;
+using RectangleF = MELTALIX.Search.Unit.Geometry.RectangleF;
+
+namespace MELTALIX.Search.Query
+{
+    public enum LineDirection
+    {
+        Ingored = 0,
+        LeftToRight = 1,
+        RightToLeft = 2,
+    }
+    public enum PointLinePosition
+    {
+        OnLine = 0,
+        OnExtendedLine = 1,
+        LeftOfLine = 2,
+        RightOfLine = 3,
+    }
+}

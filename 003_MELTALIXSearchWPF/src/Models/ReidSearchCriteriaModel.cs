@@ -1,0 +1,32 @@
+namespace MELTALIX.Search.WPF.Models
+{
+    /// <summary>
+    /// Integrity reid data structure.
+    /// </summary>
+    public class ReidSearchCriteriaModel
+    {
+        public string CameraID { get; set; } = string.Empty;
+        public string ObjectID { get; set; } = string.Empty;
+        public string ObjectThumbnail { get; set; } = string.Empty;
+        public string FaceThumbnail { get; set; } = string.Empty;
+
+        public override bool Equals(object obj)
+        {
+            var domain = obj as ReidSearchCriteriaModel;
+
+            return domain != null &&
+                   this.CameraID == domain.CameraID &&
+                   this.ObjectID == domain.ObjectID &&
+                   this.ObjectThumbnail == domain.ObjectThumbnail &&
+                   this.FaceThumbnail == domain.FaceThumbnail;
+        }
+
+        public override int GetHashCode()
+        {
+            return this.CameraID.GetHashCode() ^
+                   this.ObjectID.GetHashCode() ^
+                   this.ObjectThumbnail.GetHashCode() ^
+                   this.FaceThumbnail.GetHashCode();
+        }
+    }
+}

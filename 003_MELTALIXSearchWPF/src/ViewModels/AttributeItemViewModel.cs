@@ -1,0 +1,7 @@
+namespace MELTALIX.Search.WPF.ViewModels
+{
+    public class AttributeItemViewModel : SelectableItemViewModel
+    {
+        public string ToolTip { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace MELTALIX.Search.WPF.ViewModels
+{
+public class LicensePlateBetaButtonViewModel : ViewModelBase
+{
+}
+}

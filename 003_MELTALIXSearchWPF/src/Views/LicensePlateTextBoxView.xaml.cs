@@ -1,0 +1,17 @@
+using System.Windows.Controls;
+using System.Windows;
+using MELTALIX.Search.WPF.Controls;
+
+namespace MELTALIX.Search.WPF.Views
+{
+    /// <summary>
+    /// Interaction logic for LicensePlateTextBoxView.xaml
+    /// </summary>
+    public partial class LicensePlateTextBoxView : UserControl
+    {
+        public LicensePlateTextBoxView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using VideoOS.Platform.Search.FilterConfigurations;
+
+namespace DeepSearchClient.SearchUserControl
+{
+    public class DeepSearchClientFilterConfiguration : FilterConfigurationBase
+    {
+    }
+}
