@@ -743,7 +743,7 @@ namespace MELTALIX.Enhancer.Shapes
                     var builder = new ExclusiveAreaBuilder { Field = field };
                     if (builder.Build() && builder.Points.Count > 0)
                     {
-                        var shape = new Polygon();
+                        var shape = new Shapes.Polygon();
                         shape.Points = builder.Points;
 
                         m_exclusiveAreaShapes.Add(shape);

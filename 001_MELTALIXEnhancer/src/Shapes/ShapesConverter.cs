@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using Shapes;
+using static MELTALIX.Enhancer.Shapes.Shapes;
 using MELTALIX.Enhancer.DllLoader;
 
 namespace MELTALIX.Enhancer.Shapes

@@ -29,10 +29,10 @@ namespace MELTALIX.Enhancer.XMLParser
         {
             if (content == null)
                 return;
-            if (string.IsNullOrEmpty(content.XmlUTCTime) || content.XMLType == XMLType.None)
+            if (string.IsNullOrEmpty(content.XmlUTCTime) || content.XMLType == XMLType.Unknown)
                 return;
 
-            if (content.XMLType == XMLType.MetaData && content.JsonRawDataTag != JsonRawDataTag.NoData)
+            if (content.XMLType == XMLType.MetaData && content.JsonRawDataTag != MetaDataJsonTag.Unknown)
             {
                 JsonRawData = content.JsonRawData;
                 DeserializeJson(content.JsonRawData, content.XmlUTCTime);
