@@ -60,7 +60,7 @@ namespace MELTALIX.Enhancer.XMLParser
 
         private bool DeserializeJson(string json, string dateTime)
         {
-            dynamic dictJson = (new JavaScriptSerializer { MaxJsonLength = Int32.MaxValue }.Deserialize<object>(json));
+            dynamic dictJson = ToObjectArrays(new JavaScriptSerializer { MaxJsonLength = Int32.MaxValue }.Deserialize<object>(json));
 
             dynamic tag = null;
             if (!dictJson.TryGetValue("Tag", out tag))
@@ -83,6 +83,25 @@ namespace MELTALIX.Enhancer.XMLParser
                 default:
                     return false;
             }
+        }
+
+        // Mono's JavaScriptSerializer gives ArrayList for a JSON array where .NET Framework gives object[],
+        // which the code below reads (.Length): turn every ArrayList into object[].
+        private static object ToObjectArrays(object value)
+        {
+            if (value is Dictionary<string, object> dict)
+            {
+                foreach (var key in new List<string>(dict.Keys))
+                    dict[key] = ToObjectArrays(dict[key]);
+            }
+            else if (value is System.Collections.ArrayList list)
+            {
+                var array = list.ToArray();
+                for (int i = 0; i < array.Length; i++)
+                    array[i] = ToObjectArrays(array[i]);
+                return array;
+            }
+            return value;
         }
 
         private bool DeserializeProject(string dateTime, Dictionary<string, object> dict, ref List<Dictionary<string, object>> events)
