@@ -1,6 +1,6 @@
 namespace MELTALIX.Search.WPF.ViewModels
 {
-public class LicensePlateBetaButtonViewModel : ViewModelBase
+public partial class LicensePlateBetaButtonViewModel : ViewModelBase
 {
 }
 }

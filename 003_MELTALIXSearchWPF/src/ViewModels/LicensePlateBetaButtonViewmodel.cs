@@ -1,11 +1,10 @@
 using System.Diagnostics.Eventing.Reader;
-using MELTALIX.Search.Core.Model;
 using MELTALIX.Search.WPF.Commands;
 
 
 namespace MELTALIX.Search.WPF.ViewModels
 {
-    public class LicensePlateBetaButtonViewModel : ViewModelBase
+    public partial class LicensePlateBetaButtonViewModel : ViewModelBase
     {
         private bool _isPopupOpen;
 

@@ -4,6 +4,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Windows;
+using Point = System.Windows.Point;
 
 namespace MELTALIX.Search.WPF.ViewModels
 {

@@ -5,6 +5,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Windows;
+using Point = System.Windows.Point;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using MELTALIX.Search.WPF.Models;
-using MELTALIX.Search.WPF.Services;
 
 namespace MELTALIX.Search.WPF.ViewModels
 {

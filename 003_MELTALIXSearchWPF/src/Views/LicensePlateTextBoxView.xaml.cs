@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using System.Windows;
-using MELTALIX.Search.WPF.Controls;
 
 namespace MELTALIX.Search.WPF.Views
 {

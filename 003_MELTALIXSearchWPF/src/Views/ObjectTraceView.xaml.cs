@@ -2,7 +2,6 @@ using System.Windows.Controls;
 using MELTALIX.Search.WPF.Commands;
 using MELTALIX.Search.WPF.Models;
 using MELTALIX.Search.WPF.ViewModels;
-using MELTALIX.Search.Core.Model.MELTALIX.Search.Core.Model;
 
 namespace MELTALIX.Search.WPF.Views
 {

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using MELTALIX.Search.Core.Model;
 using MELTALIX.Search.WPF.Models;
 using MELTALIX.Search.WPF.ViewModels;
 
