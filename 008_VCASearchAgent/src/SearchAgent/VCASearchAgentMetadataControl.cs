@@ -83,13 +83,13 @@ namespace VCASearchAgent.SearchAgent
         {
             switch (criteria.GetRuleType())
             {
-                case SmartSearchRuleType.Intrusion:
+                case SmartSearchRuleType.IntrusionDetection:
                     return "Intrusion";
-                case SmartSearchRuleType.LineCrossing:
+                case SmartSearchRuleType.LineCrossingDetection:
                     return "LineCrossing";
-                case SmartSearchRuleType.Loitering:
+                case SmartSearchRuleType.LoiteringDetection:
                     return "Loitering";
-                case SmartSearchRuleType.SmartMotion:
+                case SmartSearchRuleType.MotionDetection:
                     return "SmartMotion";
                 default:
                     break;
@@ -131,7 +131,7 @@ namespace VCASearchAgent.SearchAgent
             var result = default(MELTALIX.Enhancer.SmartSearch.SearchResultData);
             switch (ruleType)
             {
-                case SmartSearchRuleType.Intrusion:
+                case SmartSearchRuleType.IntrusionDetection:
                     {
                         // Finished tells the checker that this is the last call, so it can close
                         // any interval that is still open.
@@ -143,7 +143,7 @@ namespace VCASearchAgent.SearchAgent
                             
                     }
                     break;
-                case SmartSearchRuleType.LineCrossing:
+                case SmartSearchRuleType.LineCrossingDetection:
                     {
                         if (libvca.LineCrossingCheckerCheckRule(metadata.Metadata, metadata.Finished, ref result))
                         {
@@ -152,7 +152,7 @@ namespace VCASearchAgent.SearchAgent
                         }
                     }
                     break;
-                case SmartSearchRuleType.Loitering:
+                case SmartSearchRuleType.LoiteringDetection:
                     {
                         if (libvca.LoiteringCheckerCheckRule(metadata.Metadata, metadata.Finished, ref result))
                         {
@@ -161,7 +161,7 @@ namespace VCASearchAgent.SearchAgent
                         }
                     }
                     break;
-                case SmartSearchRuleType.SmartMotion:
+                case SmartSearchRuleType.MotionDetection:
                     {
                         if (libvca.SmartMotionCheckerCheckRule(metadata.Metadata, metadata.Finished, ref result))
                         {

@@ -7,6 +7,7 @@ using VideoOS.Platform;
 using VideoOS.Platform.Search;
 using VideoOS.Platform.Search.FilterValues;
 using MELTALIX.Enhancer.SmartSearch;
+using SearchResultData = VideoOS.Platform.Search.SearchResultData;
 
 namespace VCASearchAgent.SearchAgent
 {
