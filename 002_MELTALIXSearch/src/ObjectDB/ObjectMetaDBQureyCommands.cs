@@ -39,8 +39,8 @@ namespace MELTALIX.Search.ObjectDB
             if (keyValuePairs.TryGetValue("thumbnail", out object thumbnailData) && thumbnailData != DBNull.Value)
             {
                 var dataColumns = ThumbnailTableSQLCommands.CorrelateThumbnailColumnData((string)thumbnailData);
-                bodyFeature = dataColumns.ObjectFeature != null && dataColumns.ObjectFeature.Count != 0 ? dataColumns.ObjectFeature : null;
-                faceFeature = dataColumns.FaceFeature != null && dataColumns.FaceFeature.Count != 0 ? dataColumns.FaceFeature : null;
+                bodyFeature = dataColumns.ObjectFeature != null && dataColumns.ObjectFeature.Count != 0 ? dataColumns.ObjectFeature.Select(f => (float)f).ToList() : null;
+                faceFeature = dataColumns.FaceFeature != null && dataColumns.FaceFeature.Count != 0 ? dataColumns.FaceFeature.Select(f => (float)f).ToList() : null;
 
                 return true;
             }

@@ -60,7 +60,7 @@ namespace MELTALIX.Search.ObjectDB
                 }
 
                 // Load Spatialite every time we open the connection
-                if (!SpatialiteLoader.Load(Connection))
+                if (!SqliteExtensionLoader.Load(Connection))
                 {
                     Trace.WriteLine("Load Spatialite failed");
                     Connection.Close();

@@ -18,10 +18,12 @@ namespace MELTALIX.Search.ObjectDB
 
         private static bool _haveSetPath;
 
+        // The extensions are loaded by full path: outside Windows the Path variable does not reach the native loader.
+        private static readonly string LibPath = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), Environment.Is64BitProcess ? "x64" : "x86");
+
         public static bool SetSqliteExtensionEnvironment()
         {
-            var currentPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-            var libPath = Path.Combine(currentPath, Environment.Is64BitProcess ? "x64" : "x86");
+            var libPath = LibPath;
 
             var newPath = libPath + ";" + Environment.GetEnvironmentVariable("Path", EnvironmentVariableTarget.Machine);
             Environment.SetEnvironmentVariable("Path", newPath, EnvironmentVariableTarget.Process);
@@ -48,7 +50,7 @@ namespace MELTALIX.Search.ObjectDB
             {
                 try
                 {
-                    conn.LoadExtension(entry.Value);
+                    conn.LoadExtension(Path.Combine(LibPath, entry.Value));
                 }
                 catch (Exception e)
                 {

@@ -4,13 +4,9 @@ using System.Linq;
 using System.Threading;
 using MELTALIX.Enhancer.DllLoader;
 using MELTALIX.Search;
-using MELTALIX.Search.AttributeDatabase;
 using MELTALIX.Search.CameraDriver;
 using MELTALIX.Search.Query;
 using MELTALIX.Search.QueryMessage;
-using MELTALIX.Search.QueryMessage.Results;
-using MELTALIX.Search.Unit;
-using MELTALIX.VadpBase;
 using static MELTALIX.Search.CameraDriver.VCAPackage;
 
 namespace MELTALIX.Search.Query

@@ -86,8 +86,9 @@ namespace MELTALIX.Search.Query
                 return false;
             }
 
-            // Execute search task asynchronously
-            Task.Run(() => RunSearchTask(data, tokenKey, cancelTokenSource.Token));
+            // Execute search task asynchronously (the token is taken now: a stop may dispose the source before the task runs)
+            var cancellationToken = cancelTokenSource.Token;
+            Task.Run(() => RunSearchTask(data, tokenKey, cancellationToken));
             return true;
         }
 
@@ -438,7 +439,7 @@ namespace MELTALIX.Search.Query
 
                 // Start a DatabaseQueryRequest task
                 List<Dictionary<string, object>> results = new List<Dictionary<string, object>>();
-                QueryResponseMessage responseMessage = DBQueryRequestHandler.QueryDatabase(requstData, out results, cancellationToken);
+                QueryResponseMessage responseMessage = DBQueryRequestHandler.QueryDatabase(requstData, out results, linkedTokenSource.Token);
                 if (responseMessage == QueryResponseMessage.None || QueryResponseMessage.EmptyQueryResult == responseMessage)
                 {
                     status = DBQueryStatus.Success;

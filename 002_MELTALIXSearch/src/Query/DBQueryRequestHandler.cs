@@ -125,10 +125,10 @@ namespace MELTALIX.Search.Query
             }
 
             // Open the database
-            string databaseFullName = string.Format("{0}\\{1}", DatabaseFolder, databaseName);
+            string databaseFullName = Path.Combine(DatabaseFolder, databaseName);
             if (!string.IsNullOrEmpty(cameraId))
             {
-                databaseFullName = string.Format("{0}\\{1}\\{2}", DatabaseFolder, cameraId, databaseName);
+                databaseFullName = Path.Combine(DatabaseFolder, cameraId, databaseName);
             }
             if (!File.Exists(databaseFullName))
             {
@@ -144,7 +144,8 @@ namespace MELTALIX.Search.Query
                     var connection = new SQLiteConnection("Data Source=" + databaseFullName + ";Version=3;New=False;Compress=True;");
                     connection.Open();
                     connection.EnableExtensions(true);
-                    connection.LoadExtension("mod_spatialite");
+                    if (!ObjectDB.SqliteExtensionLoader.Load(connection))
+                        throw new InvalidOperationException("Cannot load the SQLite extensions");
                     _databaseConnections.TryAdd(databaseFullName, connection);
                 }
                 catch (Exception ex)

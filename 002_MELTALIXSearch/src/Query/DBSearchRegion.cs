@@ -1,7 +1,4 @@
 using MELTALIX.Search.CameraDriver;
-using MELTALIX.Search.Unit;
-using Point = MELTALIX.Search.Unit.Geometry.Point;
-using RectangleF = MELTALIX.Search.Unit.Geometry.RectangleF;
 
 namespace MELTALIX.Search.Query
 {

@@ -1,5 +1,3 @@
-using VCA.Structs;
-
 namespace MELTALIX.Search.QueryMessage
 {
     public enum QueryResponseMessage

@@ -17,6 +17,16 @@ namespace DeepSearchClient.SearchUserControl
 
         public MilestoneSearchResultViewModel SearchResult { get; private set; }
 
+        public static readonly System.Windows.DependencyProperty IsLoadingProperty =
+            System.Windows.DependencyProperty.Register(nameof(IsLoading), typeof(bool), typeof(DeepSearchClientResultUserControl));
+
+        /// <summary>True while the camera's snapshot of the result is being looked up.</summary>
+        public bool IsLoading
+        {
+            get { return (bool)GetValue(IsLoadingProperty); }
+            set { SetValue(IsLoadingProperty, value); }
+        }
+
         public DeepSearchClientResultUserControl()
         {
             InitializeComponent();

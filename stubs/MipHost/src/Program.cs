@@ -17,13 +17,15 @@ namespace MipHost
     public static class Program
     {
         private const string Usage =
-            "MipHost --config <host.json> --env client|recordingserver [--seconds <run time>]\n" +
+            "MipHost --config <host.json> --env client|recordingserver [--env ...] [--seconds <run time>]\n" +
             "        [--from <UTC time> --to <UTC time> [--filter <filter value>] [--edit <control>=<value>]...] <plug-in.dll>...";
 
         public static int Main(string[] args)
         {
             string config = null, filter = "";
             var environment = EnvironmentType.Client;
+            // Several environments share this process (e.g. a recording server and a client): message communication is in-process.
+            var environments = new List<EnvironmentType>();
             double seconds = 0;
             DateTime? from = null, to = null;
             var plugins = new List<string>();
@@ -35,7 +37,7 @@ namespace MipHost
                     switch (args[i])
                     {
                         case "--config": config = args[++i]; break;
-                        case "--env": environment = (EnvironmentType)Enum.Parse(typeof(EnvironmentType), args[++i], true); break;
+                        case "--env": environments.Add(environment = (EnvironmentType)Enum.Parse(typeof(EnvironmentType), args[++i], true)); break;
                         case "--seconds": seconds = double.Parse(args[++i], CultureInfo.InvariantCulture); break;
                         case "--from": from = ParseTime(args[++i]); break;
                         case "--to": to = ParseTime(args[++i]); break;
@@ -53,6 +55,8 @@ namespace MipHost
                 return 2;
             }
 
+            if (environments.Count == 0)
+                environments.Add(environment);
             HostStandIn.Start(config, environment);
             // A plug-in's own dependencies load from its folder, whatever version its references name.
             AppDomain.CurrentDomain.AssemblyResolve += (sender, e) => plugins
@@ -93,7 +97,7 @@ namespace MipHost
                 }
             }
 
-            var started = backgrounds.Where(b => b.TargetEnvironments.Contains(environment)).ToList();
+            var started = backgrounds.Where(b => b.TargetEnvironments.Any(environments.Contains)).ToList();
             foreach (var background in started)
             {
                 background.Init();
@@ -101,7 +105,7 @@ namespace MipHost
             }
 
             var watch = System.Diagnostics.Stopwatch.StartNew();
-            if (from.HasValue && environment == EnvironmentType.Client)
+            if (from.HasValue && environments.Contains(EnvironmentType.Client))
             {
                 foreach (var agent in agents)
                 {
@@ -199,7 +203,19 @@ namespace MipHost
             definition.ErrorOccurred += (session, error) => Console.WriteLine($"SEARCH ERROR {error?.Message}");
             definition.Init();
             Console.WriteLine($"Search {agent.Name} from {from:o} to {to:o} on {cameras.Count} camera(s)");
-            definition.RunSearch(new SearchInput { SessionId = Guid.NewGuid(), From = from, To = to, Items = cameras, SortOrder = SearchSortOrder.Ascending }, CancellationToken.None);
+            // The search runs on a worker thread while this one keeps the editors' window going, as in a client.
+            var search = System.Threading.Tasks.Task.Run(() => definition.RunSearch(new SearchInput { SessionId = Guid.NewGuid(), From = from, To = to, Items = cameras, SortOrder = SearchSortOrder.Ascending }, CancellationToken.None));
+            try
+            {
+                while (!search.Wait(10))
+                    if (editors.Count > 0)
+                        Application.DoEvents();
+            }
+            catch (AggregateException e) when (e.InnerException is TypeLoadException)
+            {
+                // Results built on what this runtime lacks (e.g. WPF types) cannot be made here.
+                Console.WriteLine($"Search {agent.Name}: its results cannot be made on this runtime ({e.InnerException.Message})");
+            }
             Console.WriteLine($"Search {agent.Name} done: {count} result(s)");
             definition.Close();
             agent.Close();
@@ -212,16 +228,7 @@ namespace MipHost
         /// </summary>
         private static Form ShowFilterEditor(Assembly assembly, FilterValueBase value, List<string> edits)
         {
-            Type[] types;
-            try
-            {
-                types = assembly.GetTypes();
-            }
-            catch (ReflectionTypeLoadException e)
-            {
-                types = e.Types.Where(t => t != null).ToArray();
-            }
-            var type = types.FirstOrDefault(t => typeof(Control).IsAssignableFrom(t) && t.GetProperty("FilterValue")?.PropertyType.IsInstanceOfType(value) == true);
+            var type = LoadableTypes(assembly).FirstOrDefault(t => typeof(Control).IsAssignableFrom(t) && t.GetProperty("FilterValue")?.PropertyType.IsInstanceOfType(value) == true);
             if (type == null)
                 return null;
             var editor = (Control)Activator.CreateInstance(type);

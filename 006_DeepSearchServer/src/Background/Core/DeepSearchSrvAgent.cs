@@ -1,4 +1,3 @@
-using DeepSearchServer.Background.Protocol;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -7,7 +6,7 @@ using System.Linq;
 using System.Reflection;
 using MELTALIX.Search.ObjectDB;
 using MELTALIX.MIP.Utils;
-using MELTALIX.MIP.Utils.DriverCommnad;
+using MELTALIX.MIP.Utils.DriverCommand;
 using VideoOS.Platform;
 using VideoOS.Platform.ConfigurationItems;
 using VideoOS.Platform.Messaging;

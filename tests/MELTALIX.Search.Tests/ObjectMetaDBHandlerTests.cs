@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using MELTALIX.Search.ObjectDB;
+using Xunit;
+
+namespace MELTALIX.Search.Tests
+{
+    public class ObjectMetaDBHandlerTests : IDisposable
+    {
+        private readonly string _root = Path.Combine(Path.GetTempPath(), "meltalix-handler-" + Guid.NewGuid().ToString("N"));
+        private readonly ObjectMetaDBHandler _handler;
+
+        public ObjectMetaDBHandlerTests()
+        {
+            _handler = new ObjectMetaDBHandler { DatabaseRootFolderPath = _root, CameraInfo = new CameraInfo { Name = "Camera 2", Id = "cam-2" } };
+        }
+
+        [Fact]
+        public void TodayDatabase_IsOpenedOnceAndReportedConnected()
+        {
+            string today = Path.Combine(_root, "cam-2", DatabaseUtils.GetDatabaseName(DateTime.UtcNow));
+            Assert.Equal(Path.Combine(_root, "cam-2"), _handler.GetDatabaseFolder());
+
+            Assert.True(_handler.CreateTodayDatabase());
+            Assert.True(_handler.CreateTodayDatabase());
+            Assert.Equal(today, _handler.DatabaseFullName);
+            Assert.True(_handler.IsDatabaseConnected(today));
+            Assert.True(File.Exists(today));
+
+            _handler.CloseDatabaseConntection();
+            Assert.False(_handler.IsDatabaseConnected(today));
+            Assert.True(_handler.CreateTodayDatabase());
+        }
+
+        [Fact]
+        public void InsertObjectMetadata_FailsWithoutDatabaseOrObjects()
+        {
+            string oneObject = "{\"Tag\":\"ObjMeta\",\"ObjectMetaInfo\":[{\"ID\":\"7\",\"Type\":\"Human\"}]}";
+            Assert.False(_handler.InsertObjectMetadata("cam-2", oneObject));
+
+            Assert.True(_handler.CreateTodayDatabase());
+            Assert.False(_handler.InsertObjectMetadata("cam-2", "{\"Tag\":\"ObjMeta\",\"ObjectMetaInfo\":[]}"));
+            Assert.False(_handler.InsertObjectMetadata("cam-2", "{\"Tag\":\"Status\"}"));
+            Assert.False(_handler.InsertObjectMetadata("cam-2", "not json"));
+            Assert.True(_handler.InsertObjectMetadata("cam-2", oneObject));
+        }
+
+        public void Dispose()
+        {
+            _handler.CloseDatabaseConntection();
+            try { Directory.Delete(_root, true); } catch (Exception) { }
+        }
+    }
+}
