@@ -112,7 +112,7 @@ namespace MELTALIX.Search.ObjectDB
             try
             {
                 var serializer = new JavaScriptSerializer();
-                object jsonObject = ToObjectArrays(serializer.Deserialize<object>(jsonString));
+                object jsonObject = MELTALIX.Enhancer.XMLParser.Acromantula.ToObjectArrays(serializer.Deserialize<object>(jsonString));
 
                 if (jsonObject is Dictionary<string, object> jsonDictionary)
                 {
@@ -156,25 +156,6 @@ namespace MELTALIX.Search.ObjectDB
         private static string EscapeSqlText(string value)
         {
             return value == null ? null : value.Replace("'", "''");
-        }
-
-        // Mono's JavaScriptSerializer gives ArrayList for a JSON array where .NET Framework gives
-        // object[], which the code below reads: turn every ArrayList into object[].
-        private static object ToObjectArrays(object value)
-        {
-            if (value is Dictionary<string, object> dict)
-            {
-                foreach (var key in new List<string>(dict.Keys))
-                    dict[key] = ToObjectArrays(dict[key]);
-            }
-            else if (value is ArrayList list)
-            {
-                var array = list.ToArray();
-                for (int i = 0; i < array.Length; i++)
-                    array[i] = ToObjectArrays(array[i]);
-                return array;
-            }
-            return value;
         }
 
         /// <summary>
