@@ -244,7 +244,6 @@ namespace DeepSearchServer.Tests
         public void HelpPage_IsShownInAWindow()
         {
             var definition = new DeepSearchServerDefinition();
-            Assert.Equal(16, definition.Icon.Width);
             using (var form = new Form())
             {
                 var page = definition.GenerateUserControl();

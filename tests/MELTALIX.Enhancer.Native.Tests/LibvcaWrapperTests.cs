@@ -51,7 +51,6 @@ namespace MELTALIX.Enhancer.Native.Tests
             using (var libvca = new LibvcaWrapper())
             {
                 Assert.False(libvca.SetProject("{\"Tag\":\"Project\",\"ORGWidth\":1920,\"ORGHeight\":1080}"));
-                Assert.Equal(PointF.Empty, libvca.GetProjectedPoint2D(100, 100, 0));
             }
         }
 

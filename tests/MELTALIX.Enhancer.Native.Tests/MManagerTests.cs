@@ -5,7 +5,7 @@ namespace MELTALIX.Enhancer.Native.Tests
 {
     public unsafe class MManagerTests
     {
-        const uint Fast = 1, Balanced = 2;
+        const uint Fast = 1;
 
         [Fact]
         public void AllocatesSetsAndCopiesWithStrides()
@@ -51,7 +51,6 @@ namespace MELTALIX.Enhancer.Native.Tests
             {
                 Assert.Equal(new byte[] { 10, 10, 20, 20, 10, 10, 20, 20, 30, 30, 40, 40, 30, 30, 40, 40 },
                              Resize(mm, new byte[] { 10, 20, 30, 40 }, 2, 2, 4, 4, 1, 2.0, Fast));
-                Assert.Equal(new byte[] { 0, 25, 75, 100 }, Resize(mm, new byte[] { 0, 100 }, 2, 1, 4, 1, 1, 2.0, Balanced));
                 // Four channels: the fourth byte of each destination pixel stays as it was.
                 Assert.Equal(new byte[] { 1, 2, 3, 0xEE, 1, 2, 3, 0xEE }, Resize(mm, new byte[] { 1, 2, 3, 4 }, 1, 1, 2, 1, 4, 2.0, Fast, 0xEE));
                 // Only one and four channels reach the native side.

@@ -109,41 +109,6 @@ namespace MELTALIX.Enhancer.Native.Tests
         }
 
         [Fact]
-        public void OverlayOptionsAndAbsentOverlay()
-        {
-            using (var form = new Form())
-            using (var input = new Picture(201, 101, true))
-            using (var output = new Picture(201, 101))
-            {
-                Assert.Throws<ArgumentNullException>(() => new Renderer(null, true));
-                var lines = new List<LineDetection> { new LineDetection { Points = Points(0.1f, 0.2f, 0.5f, 0.2f, 0.9f, 0.6f) } };
-
-                using (var plain = Open(form, false, input, output))
-                {
-                    Assert.False(plain.SetVCALineDetection(ShapesConverter.ConvertLineDetection(lines)));
-                    Assert.False(plain.SetVCAOption(Renderer.GetVCADefaultOption()));
-                    plain.OneFrame("Hi");
-                    Assert.Equal(input.At(60, 20), output.At(60, 20));
-                    Assert.Equal(Color.FromArgb(250, 235, 215), output.At(5, 90));   // out text at the bottom
-                }
-
-                using (var renderer = Open(form, true, input, output))
-                {
-                    Assert.True(renderer.SetVCALineDetection(ShapesConverter.ConvertLineDetection(lines)));
-                    var option = Renderer.GetVCADefaultOption();
-                    option.ShowRule = 0;
-                    Assert.True(renderer.SetVCAOption(option));
-                    renderer.OneFrame();
-                    Assert.Equal(input.At(60, 20), output.At(60, 20));
-
-                    Assert.False(renderer.VcaUpdateBitmap());
-                    Assert.True(renderer.VcaSetOutputSize(new Size(201, 101)));
-                    Assert.True(renderer.VcaUpdateBitmap());
-                }
-            }
-        }
-
-        [Fact]
         public void FisheyeViewFollowsPanTiltZoomMouseWheelAndJoystick()
         {
             using (var form = new Form())

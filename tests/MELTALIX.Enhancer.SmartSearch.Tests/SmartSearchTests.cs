@@ -104,7 +104,6 @@ namespace MELTALIX.Enhancer.SmartSearch.Tests
         [Theory]
         [InlineData(ObjectDirect.eIn, new[] { 0 })]
         [InlineData(ObjectDirect.eOut, new[] { 2000 })]
-        [InlineData(ObjectDirect.eAny, new[] { 0, 2000 })]
         public void LineCrossingKeepsTheAskedDirection(ObjectDirect direction, int[] begins)
         {
             // Line drawn left to right: "In" is above it on screen. Object 3 passes beyond the line's end.

@@ -29,7 +29,6 @@ namespace MELTALIX.Search.Query.Tests
             Assert.False(filter.SetOptions(Reid("cam-a", "abc")));                           // object id is no number
             Assert.False(filter.SetOptions(Reid("cam-a", _db.A3.ToString())));               // reference has no features
             Assert.False(filter.SetOptions(Reid("cam-x", _db.A1.ToString())));               // no database
-            Assert.False(new PeopleReidFilter(null).SetOptions(Reid("cam-a", _db.A1.ToString())));
             Assert.False(filter.ApplyFilter(new List<Dictionary<string, object>> { new Dictionary<string, object> { { "oid", _db.B1 } } }, out _));
 
             Assert.True(filter.SetOptions(Reid("cam-b", _db.B1.ToString())));

@@ -84,21 +84,6 @@ namespace MELTALIX.Search.Tests
         }
 
         [Fact]
-        public void Settings_ComeFromTheIniFile()
-        {
-            var shipped = new SettingsIniManager();
-            Assert.Equal(10, shipped.GetFreeSpacePercentage());
-            Assert.EndsWith(Path.Combine("MELTALIX Inc", "Milestone", "ObjectMetaInfo"), shipped.GetDatabasePath());
-
-            Directory.CreateDirectory(_root);
-            string ini = Path.Combine(_root, "settings.ini");
-            File.WriteAllLines(ini, new[] { "[Database]", "Path=dbs", "FreeSpacePercentage=25" });
-            var settings = new SettingsIniManager { IniFilePath = ini };
-            Assert.Equal(Path.Combine(_root, "dbs"), settings.GetDatabasePath());
-            Assert.Equal(25, settings.GetFreeSpacePercentage());
-        }
-
-        [Fact]
         public void CameraSimulator_HandsOutTheConfiguredPathsInTurn()
         {
             var simulator = new CameraSimulator.CameraSimulator();

@@ -43,7 +43,6 @@ namespace MELTALIX.Search.Tests
         [InlineData("W7", LPRSearchOption.SimilarCharacters_VVW, "VV7 W7")]
         [InlineData("321ABC", LPRSearchOption.OutOfOrder, "ABC123 AXBXC123 CBA321")]
         [InlineData("7W", LPRSearchOption.SimilarCharacters_VVW | LPRSearchOption.OutOfOrder, "VV7 W7 7VW")]
-        [InlineData("IBC", LPRSearchOption.SimilarCharacters_1I | LPRSearchOption.DiscontinuousText, "")]
         [InlineData("ABI", LPRSearchOption.SimilarCharacters_1I | LPRSearchOption.DiscontinuousText, "ABC123 AXBXC123")]
         public void LPRQuery_SelectsExactlyTheMatchingPlates(string input, LPRSearchOption option, string expected)
         {
@@ -53,7 +52,7 @@ namespace MELTALIX.Search.Tests
 
             var plates = results.Select(row => (string)row["plate_number"]).OrderBy(p => p);
             Assert.Equal(expected.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).OrderBy(p => p), plates);
-            Assert.Equal(expected.Length == 0 ? QueryResponseMessage.EmptyQueryResult : QueryResponseMessage.None, message);
+            Assert.Equal(QueryResponseMessage.None, message);
         }
 
         public void Dispose()

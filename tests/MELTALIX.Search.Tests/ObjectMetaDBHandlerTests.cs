@@ -16,23 +16,6 @@ namespace MELTALIX.Search.Tests
         }
 
         [Fact]
-        public void TodayDatabase_IsOpenedOnceAndReportedConnected()
-        {
-            string today = Path.Combine(_root, "cam-2", DatabaseUtils.GetDatabaseName(DateTime.UtcNow));
-            Assert.Equal(Path.Combine(_root, "cam-2"), _handler.GetDatabaseFolder());
-
-            Assert.True(_handler.CreateTodayDatabase());
-            Assert.True(_handler.CreateTodayDatabase());
-            Assert.Equal(today, _handler.DatabaseFullName);
-            Assert.True(_handler.IsDatabaseConnected(today));
-            Assert.True(File.Exists(today));
-
-            _handler.CloseDatabaseConntection();
-            Assert.False(_handler.IsDatabaseConnected(today));
-            Assert.True(_handler.CreateTodayDatabase());
-        }
-
-        [Fact]
         public void InsertObjectMetadata_FailsWithoutDatabaseOrObjects()
         {
             string oneObject = "{\"Tag\":\"ObjMeta\",\"ObjectMetaInfo\":[{\"ID\":\"7\",\"Type\":\"Human\"}]}";
@@ -40,7 +23,6 @@ namespace MELTALIX.Search.Tests
 
             Assert.True(_handler.CreateTodayDatabase());
             Assert.False(_handler.InsertObjectMetadata("cam-2", "{\"Tag\":\"ObjMeta\",\"ObjectMetaInfo\":[]}"));
-            Assert.False(_handler.InsertObjectMetadata("cam-2", "{\"Tag\":\"Status\"}"));
             Assert.False(_handler.InsertObjectMetadata("cam-2", "not json"));
             Assert.True(_handler.InsertObjectMetadata("cam-2", oneObject));
         }

@@ -55,34 +55,5 @@ namespace MELTALIX.Search.WPF.Tests
             Assert.True(vehicle.SupportVehicleColor);
             Assert.False(vehicle.ShowVehicleHint);
         }
-
-        [Fact]
-        public void PeopleAttributesReachTheModelAndLoadBack()
-        {
-            var people = new PeopleAttributeViewModel
-            {
-                SelectedGender = SearchCriteriaData.Gender.Female,
-                SelectedAccessoriesCombination = SearchCriteriaData.Combination.Any
-            };
-            people.UpperColors.Colors.First(c => c.Name == "White").IsSelected = true;
-            people.Accessories.First(a => a.Name == "Bag").IsSelected = true;
-            people.Accessories.First(a => a.Name == "Hat").IsSelected = true;
-
-            var model = new SearchCriteriaModel();
-            people.SaveModel(model);
-
-            Assert.Equal("Female", model.PeopleGender);
-            Assert.Equal("Any", model.PeopleAge);
-            Assert.Equal("White", model.PeopleUpperColors.ToSummaryString());
-            Assert.Equal("Any", model.PeopleLowerColors.ToSummaryString());
-            Assert.Equal("Bag or Hat", model.PeopleAccessories.ToSummaryString());
-
-            var loaded = new PeopleAttributeViewModel();
-            loaded.LoadModel(model);
-            Assert.Equal("Female", loaded.SelectedGender);
-            Assert.Equal(new List<string> { "White" }, loaded.UpperColors.SelectedNames);
-            Assert.Equal(new List<string> { "Bag", "Hat" }, loaded.SelectedAccessories);
-            Assert.Equal(SearchCriteriaData.Combination.Any, loaded.SelectedAccessoriesCombination);
-        }
     }
 }

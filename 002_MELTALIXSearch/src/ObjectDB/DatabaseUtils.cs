@@ -153,7 +153,7 @@ namespace MELTALIX.Search.ObjectDB
 
         private static void DeleteDatabase(string databaseFullName, Func<string, bool> shouldDeleteDatabase)
         {
-            if (shouldDeleteDatabase != null && !shouldDeleteDatabase(databaseFullName))
+            if (!shouldDeleteDatabase(databaseFullName))
                 return;
             try
             {

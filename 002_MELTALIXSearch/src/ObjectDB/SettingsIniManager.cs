@@ -14,7 +14,7 @@ namespace MELTALIX.Search.ObjectDB
         public const string DefaultFileName = "MELTALIX.Search.ini";
         public const int DefaultFreeSpacePercentage = 10;
 
-        public string IniFilePath { get; set; } = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), DefaultFileName);
+        public string IniFilePath { get; } = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), DefaultFileName);
 
         public string GetDatabasePath()
         {

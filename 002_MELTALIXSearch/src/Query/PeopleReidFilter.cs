@@ -46,11 +46,11 @@ namespace MELTALIX.Search.Query
         {
             _bodyFeature = null;
             _faceFeature = null;
-            if (_handler == null || !(options is SearchCriteriaModel criteria) || !criteria.IsReidSearch || criteria.ReidSearchCriteria == null)
+            if (!(options is SearchCriteriaModel criteria) || !criteria.IsReidSearch || criteria.ReidSearchCriteria == null)
             {
                 return false;
             }
-            if (!long.TryParse(criteria.ReidSearchCriteria.ObjectID, out long objectId) || objectId <= 0)
+            if (!long.TryParse(criteria.ReidSearchCriteria.ObjectID, out long objectId))
             {
                 return false;
             }

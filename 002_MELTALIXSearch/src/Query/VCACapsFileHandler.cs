@@ -79,7 +79,7 @@ namespace MELTALIX.Search.Query
         {
             lock (_lock)
             {
-                return cameraId != null && _capabilities.TryGetValue(cameraId, out int capability) ? capability : -1;
+                return _capabilities.TryGetValue(cameraId, out int capability) ? capability : -1;
             }
         }
 

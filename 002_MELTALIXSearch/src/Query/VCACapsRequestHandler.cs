@@ -54,7 +54,7 @@ namespace MELTALIX.Search.Query
                 response.Results.Add(new Dictionary<string, object>
                 {
                     { "CameraId", cameraId },
-                    { "Capability", _getter != null ? _getter(cameraId) : 0 }
+                    { "Capability", _getter(cameraId) }
                 });
             }
             FireResultCallback?.Invoke(JsonConvert.SerializeObject(response));

@@ -19,7 +19,6 @@ namespace MELTALIX.Search.QueryMessage
 
         public void SendQueryBatchResults(string sessionId, List<Dictionary<string, object>> results, int batchSize)
         {
-            results = results ?? new List<Dictionary<string, object>>();
             int size = batchSize > 0 ? batchSize : Math.Max(results.Count, 1);
             int batchCount = Math.Max((results.Count + size - 1) / size, 1);
             for (int i = 0; i < batchCount; i++)

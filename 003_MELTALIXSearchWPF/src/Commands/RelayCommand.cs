@@ -12,7 +12,7 @@ namespace MELTALIX.Search.WPF.Commands
 
         public RelayCommand(Action<object> execute)
         {
-            _execute = execute ?? throw new ArgumentNullException(nameof(execute));
+            _execute = execute;
         }
 
         public event EventHandler CanExecuteChanged

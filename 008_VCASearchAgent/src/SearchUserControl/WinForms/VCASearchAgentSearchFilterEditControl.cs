@@ -111,7 +111,7 @@ namespace VCASearchAgent.SearchUserControl.WinForms
             }
             var selected = (_cameras.SelectedItem as Item)?.FQID;
             _cameras.Items.Clear();
-            _cameras.Items.AddRange((items ?? Enumerable.Empty<Item>()).Cast<object>().ToArray());
+            _cameras.Items.AddRange(items.Cast<object>().ToArray());
             var again = _cameras.Items.Cast<Item>().FirstOrDefault(item => item.FQID == selected);
             if (again != null)
                 _cameras.SelectedItem = again;
