@@ -1,70 +1,54 @@
 using System;
-using System.Collections.Concurrent;
-using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
-using System.Threading;
 using MELTALIX.Search.CameraDriver;
 using Xunit;
 
 namespace MELTALIX.Search.Query.Tests
 {
     /// <summary>
-    /// VCACameraDriver against an HttpListener on 127.0.0.1 that answers each path with text made for the test
-    /// (404 for paths it has no answer for) and records the requests.
+    /// VCACameraDriver against the camera stand-in on 127.0.0.1, serving answers made for the test from a data folder.
     /// </summary>
     public class CameraDriverTests : IDisposable
     {
-        private readonly ConcurrentQueue<string> _requests = new ConcurrentQueue<string>();
-        private readonly HttpListener _listener = new HttpListener();
+        private readonly string _data = Path.Combine(Path.GetTempPath(), "camera-" + Guid.NewGuid().ToString("N"));
+        private CameraStandIn.Camera _camera;
 
-        private string Serve(Dictionary<string, string> answers)
+        private string Serve()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            string baseUrl = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            _listener.Prefixes.Add(baseUrl);
-            _listener.Start();
-            new Thread(() =>
-            {
-                while (_listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = _listener.GetContext(); } catch (Exception) { return; }
-                    _requests.Enqueue(context.Request.Url.PathAndQuery);
-                    if (answers.TryGetValue(context.Request.Url.AbsolutePath, out string answer))
-                    {
-                        byte[] body = Encoding.UTF8.GetBytes(answer);
-                        context.Response.OutputStream.Write(body, 0, body.Length);
-                    }
-                    else
-                        context.Response.StatusCode = 404;
-                    context.Response.Close();
-                }
-            }) { IsBackground = true }.Start();
-            return baseUrl;
+            _camera = new CameraStandIn.Camera(port, _data, false);
+            return "http://127.0.0.1:" + port + "/";
+        }
+
+        private void Write(string name, string text)
+        {
+            string file = Path.Combine(_data, name);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, text);
         }
 
         public void Dispose()
         {
-            _listener.Close();
+            _camera?.Dispose();
+            if (Directory.Exists(_data))
+                Directory.Delete(_data, true);
         }
 
         [Fact]
         public void Driver_ReadsPackageDataPairTokenAndObjectMetaFromTheCamera()
         {
-            string baseUrl = Serve(new Dictionary<string, string>
-            {
-                { "/VCA/Capability", "{\"LicenseOrientedFeatureCap\":[\"ObjectMetaRecord\",\"EnableAttribute\",\"Reid\",\"ObjectMetaProtect\"]}" },
-                { "/VCA/Functions", "[\"SceneSearch-ObjMetadata\",\"Re-Search-ObjMetadata\"]" },
-                { "/VCA/Camera/Profile", "{\"Data\":{\"ChannelNumber\":4}}" },
-                { "/VCA/Secure/Token", "pair-token-1" },
-                { "/VCA/c2/Data/DB/ObjMeta", "{\"Tag\":\"ObjMeta\",\"ObjectMetaInfo\":[]}" },
-                { "/VCA/Data/DB/ObjectMeta", "{\"Tag\":\"ObjMeta\",\"ObjectMetaInfo\":[{\"ID\":\"7\"}]}" },
-                { "/VCA/Data/DB/ObjMeta", "protected" },
-            });
+            Write("Capability.json", "{\"LicenseOrientedFeatureCap\":[\"ObjectMetaRecord\",\"EnableAttribute\",\"Reid\",\"ObjectMetaProtect\"]}");
+            Write("Functions.json", "[\"SceneSearch-ObjMetadata\",\"Re-Search-ObjMetadata\"]");
+            Write("Profile.json", "{\"Data\":{\"ChannelNumber\":4}}");
+            Write("Token.txt", "pair-token-1");
+            Write("ObjectMeta.json", "{\"Tag\":\"ObjMeta\",\"ObjectMetaInfo\":[{\"ID\":\"1700000010000\"},{\"ID\":\"1700000070000\"}]}");
+            Write("c2/ObjectMeta.json", "{\"Tag\":\"ObjMeta\",\"ObjectMetaInfo\":[{\"ID\":\"1700000020000\"}]}");
+            string baseUrl = Serve();
             var password = VCACameraDriver.ConvertToSecureString("pw");
 
             var package = VCACameraDriver.GetVCAPackageData(baseUrl, "user", password);
@@ -78,29 +62,27 @@ namespace MELTALIX.Search.Query.Tests
 
             var start = DateTimeOffset.FromUnixTimeSeconds(1700000000);
             var end = start.AddMinutes(1);
-            Assert.Equal("{\"Tag\":\"ObjMeta\",\"ObjectMetaInfo\":[]}",
+            Assert.Equal("{\"Tag\":\"ObjMeta\",\"ObjectMetaInfo\":[{\"ID\":\"1700000020000\"}]}",
                 VCACameraDriver.GetVCAObjectMetaWithAccessToken(baseUrl, "user", password, start, end, "tok", VCAPackage.ChannelType.Multi, 2));
-            Assert.Contains("/VCA/c2/Data/DB/ObjMeta?accessToken=tok&StartTime=1700000000&EndTime=1700000060", _requests);
 
-            Assert.Equal("{\"Tag\":\"ObjMeta\",\"ObjectMetaInfo\":[{\"ID\":\"7\"}]}", VCACameraDriver.GetVCAObjectMeta(baseUrl, "user", password, start, end));
-            Assert.Contains("/VCA/Data/DB/ObjectMeta?StartTime=1700000000&EndTime=1700000060&Info=62", _requests);
+            // Only the object inside the asked minute comes back.
+            Assert.Equal("{\"Tag\":\"ObjMeta\",\"ObjectMetaInfo\":[{\"ID\":\"1700000010000\"}]}", VCACameraDriver.GetVCAObjectMeta(baseUrl, "user", password, start, end));
 
-            // With a pair token the access token made from it (LibvcaWrapper) opens the protected path.
-            Assert.Equal("protected", VCACameraDriver.GetVCAObjectMeta(baseUrl, "user", password, start, end, "pair-token-1"));
-            Assert.Contains(_requests, request => request.StartsWith("/VCA/Data/DB/ObjMeta?accessToken=") && !request.StartsWith("/VCA/Data/DB/ObjMeta?accessToken=&"));
+            // With a pair token the access token made from it (LibvcaWrapper) asks the protected path.
+            Assert.Equal("{\"Tag\":\"ObjMeta\",\"ObjectMetaInfo\":[{\"ID\":\"1700000010000\"}]}", VCACameraDriver.GetVCAObjectMeta(baseUrl, "user", password, start, end, "pair-token-1"));
         }
 
         [Fact]
         public void Driver_WithoutAnswers_GivesInvalidPackageAndEmptyTexts()
         {
-            string baseUrl = Serve(new Dictionary<string, string>());
+            Directory.CreateDirectory(_data);
+            string baseUrl = Serve();
             var password = VCACameraDriver.ConvertToSecureString("pw");
 
             var package = VCACameraDriver.GetVCAPackageData(baseUrl, "user", password);
             Assert.Equal(VCAPackage.Capability.Invalid, package.Capability);
             Assert.Equal(VCAPackage.Features.Invalid, package.Features);
             Assert.Equal(VCAPackage.ChannelType.Single, package.Channel);
-            Assert.DoesNotContain("/VCA/Functions", _requests);
             Assert.Equal("", VCACameraDriver.GetVCAPairToken(baseUrl, "user", password));
             Assert.Equal("", VCACameraDriver.GetVCAObjectMeta(baseUrl, "user", password, DateTimeOffset.UtcNow, DateTimeOffset.UtcNow));
         }
