@@ -185,8 +185,6 @@ namespace MipHost
                 var value = filter.CreateValue();
                 if (value is StringFilterValue text)
                     text.Text = filterText;
-                else if (value is BoolFilterValue flag)
-                    flag.Value = bool.TryParse(filterText, out var b) && b;
                 if (edits.Count > 0)
                     editors.Add(ShowFilterEditor(agent.GetType().Assembly, value, edits));
                 definition.SearchCriteria.Add(filter, value);

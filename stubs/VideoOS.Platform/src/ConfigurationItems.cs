@@ -6,21 +6,20 @@ namespace VideoOS.Platform.ConfigurationItems
 {
     public class Camera
     {
-        internal Camera(Item item, int channel, string parentItemPath)
+        internal Camera(Item item, string parentItemPath)
         {
-            Item = item; Channel = channel; ParentItemPath = parentItemPath;
+            Item = item; ParentItemPath = parentItemPath;
         }
 
         public Camera(FQID fqid)
         {
             var camera = Configuration.Instance.Host.Camera(fqid);
-            Item = camera.Item; Channel = camera.Channel; ParentItemPath = camera.ParentItemPath;
+            Item = camera.Item; ParentItemPath = camera.ParentItemPath;
         }
 
         internal Item Item { get; }
         public string Name => Item.Name;
         public string Id => Item.FQID.ObjectId.ToString();
-        public int Channel { get; }
         public string ParentItemPath { get; }
     }
 

@@ -65,7 +65,6 @@ namespace VideoOS.Platform
     internal class HostConfiguration
     {
         public string ManagementServer = "";
-        public string Folder = ".";
         public string MetadataFolder = "metadata";
         public string PropertiesFolder = "properties";
         public readonly List<Item> Folders = new List<Item>();
@@ -81,7 +80,6 @@ namespace VideoOS.Platform
             var c = new HostConfiguration
             {
                 ManagementServer = (string)json["ManagementServer"] ?? "localhost",
-                Folder = folder,
                 MetadataFolder = System.IO.Path.Combine(folder, (string)json["MetadataFolder"] ?? "metadata"),
                 PropertiesFolder = System.IO.Path.Combine(folder, (string)json["PropertiesFolder"] ?? "properties"),
             };
@@ -103,7 +101,7 @@ namespace VideoOS.Platform
                         cameraFolder.Children.Add(item);
                         c.Items.Add(item);
                         c._cameraAddresses[item.FQID.ObjectId] = (string)hw["Address"];
-                        cameras.Add(new ConfigurationItems.Camera(item, (int?)cam["Channel"] ?? 0, $"Hardware[{hwId}]"));
+                        cameras.Add(new ConfigurationItems.Camera(item, $"Hardware[{hwId}]"));
                     }
                     foreach (JObject md in hw["Metadata"] ?? new JArray())
                     {

@@ -68,7 +68,7 @@ namespace VideoOS.Platform.Search
         public event EventHandler Changed;
     }
 
-    public enum SearchSortOrder { Ascending, Descending, Relevance, BestMatchFirst }
+    public enum SearchSortOrder { Ascending, Relevance, BestMatchFirst }
 
     public class SearchInput
     {
@@ -81,9 +81,8 @@ namespace VideoOS.Platform.Search
 
     public abstract class SearchDefinition
     {
-        protected SearchDefinition(SearchScope searchScope) { SearchScope = searchScope; }
+        protected SearchDefinition(SearchScope searchScope) { }
 
-        public SearchScope SearchScope { get; }
         public SearchCriteria SearchCriteria { get; } = new SearchCriteria();
 
         /// <summary>Raised for each batch of results the plug-in fires (the host shows them).</summary>
@@ -108,8 +107,7 @@ namespace VideoOS.Platform.Search
 
     public class SearchResultData
     {
-        public SearchResultData(Guid id) { Id = id; }
-        public Guid Id { get; }
+        public SearchResultData(Guid id) { }
         public string Title { get; set; }
         public DateTime BeginTime { get; set; }
         public DateTime EndTime { get; set; }
@@ -221,17 +219,14 @@ namespace VideoOS.Platform.Search.Results
 {
     public class ResultProperty
     {
-        public ResultProperty(string name, string value) { Name = name; Value = value; }
-        public string Name { get; }
-        public string Value { get; }
+        public ResultProperty(string name, string value) { }
     }
 
     public abstract class BoundingShape { }
 
     public class PolygonBoundingShape : BoundingShape
     {
-        public PolygonBoundingShape(IEnumerable<System.Windows.Point> points) { Points = points.ToList(); }
-        public IList<System.Windows.Point> Points { get; }
+        public PolygonBoundingShape(IEnumerable<System.Windows.Point> points) { }
         public System.Windows.Media.Color LineColor { get; set; }
     }
 }
