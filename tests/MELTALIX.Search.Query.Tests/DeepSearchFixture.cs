@@ -16,8 +16,8 @@ namespace MELTALIX.Search.Query.Tests
     /// Databases of two cameras over two UTC days (yesterday, today), filled through ObjectMetaDBHandler
     /// with object metadata made for the tests (yesterday's file is written as today's, then renamed),
     /// and the deep-search service started on them as its README command does (in-process).
-    /// Object ids are their first time in epoch ms. Points are 0..10000 (y down).
-    /// Body features: F0 for A1, A2; F1 for B1; 0.8 F0 + 0.6 F1 for B3.
+    /// Object ids are their first time in epoch ms. Points are 0..10000 (y down); the line y=5000 is
+    /// crossed Out -> In by a trace going up. Body features: F0 for A1, A2; F1 for B1; 0.8 F0 + 0.6 F1 for B3.
     /// </summary>
     public sealed class DeepSearchFixture : IDisposable
     {

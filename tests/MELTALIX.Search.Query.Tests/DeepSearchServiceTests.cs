@@ -18,11 +18,31 @@ namespace MELTALIX.Search.Query.Tests
             _db = db;
         }
 
+        private static RuleCanvasModel Points(params int[] xy)
+        {
+            var points = new List<List<int>>();
+            for (int i = 0; i < xy.Length; i += 2)
+                points.Add(new List<int> { xy[i], xy[i + 1] });
+            return new RuleCanvasModel { PointsCount = points.Count, ScaledPoints = points };
+        }
+
         public static IEnumerable<object[]> Searches()
         {
             var attribute = new SearchCriteriaModel { Object = SearchCriteriaData.ObjectType.PeopleWithAttribute, PeopleGender = "Male" };
+            var region = new SearchCriteriaModel
+            {
+                Object = SearchCriteriaData.ObjectType.People, IsRuleTypeSelected = true, RuleType = SearchCriteriaData.RuleType.Intrusion,
+                RulePoints = Points(0, 0, 3000, 0, 3000, 3000, 0, 3000)
+            };
+            var line = new SearchCriteriaModel
+            {
+                Object = SearchCriteriaData.ObjectType.People, IsRuleTypeSelected = true, RuleType = SearchCriteriaData.RuleType.LineCrossing,
+                Direction = SearchCriteriaData.Direction.OutIn, RulePoints = Points(1000, 5000, 5000, 5000, 9000, 5000)
+            };
             var reid = new SearchCriteriaModel { Object = SearchCriteriaData.ObjectType.People, IsReidSearch = true };
             yield return new object[] { "attribute", attribute };
+            yield return new object[] { "region", region };
+            yield return new object[] { "line", line };
             yield return new object[] { "reid", reid };
         }
 
@@ -34,6 +54,8 @@ namespace MELTALIX.Search.Query.Tests
             var expected = new Dictionary<string, string[]>
             {
                 { "attribute", new[] { a1, a3, b1 } },
+                { "region", new[] { a3, b1 } },
+                { "line", new[] { a1, b3 } },
                 { "reid", new[] { a1, a2, b3 } },
             }[kind];
             model.SelectDevices = new List<string> { "cam-a", "cam-b" };
