@@ -109,6 +109,26 @@ namespace MELTALIX.Enhancer.Native.Tests
         }
 
         [Fact]
+        public void WithoutTheOverlayTheVCASettersRefuseAndTheFrameStillDraws()
+        {
+            using (var form = new Form())
+            using (var input = new Picture(201, 101, true))
+            using (var output = new Picture(201, 101))
+            {
+                Assert.Throws<ArgumentNullException>(() => new Renderer(null, true));
+                var lines = new List<LineDetection> { new LineDetection { Points = Points(0.1f, 0.2f, 0.5f, 0.2f, 0.9f, 0.6f) } };
+
+                using (var plain = Open(form, false, input, output))
+                {
+                    Assert.False(plain.SetVCALineDetection(ShapesConverter.ConvertLineDetection(lines)));
+                    Assert.False(plain.SetVCAOption(Renderer.GetVCADefaultOption()));
+                    plain.OneFrame("Hi");
+                    Assert.Equal(input.At(60, 20), output.At(60, 20));
+                }
+            }
+        }
+
+        [Fact]
         public void FisheyeViewFollowsPanTiltZoomMouseWheelAndJoystick()
         {
             using (var form = new Form())
