@@ -4,7 +4,7 @@ using MELTALIX.Search.WPF.Commands;
 
 namespace MELTALIX.Search.WPF.ViewModels
 {
-    public partial class LicensePlateBetaButtonViewModel : ViewModelBase
+    public class LicensePlateBetaButtonViewModel : ViewModelBase
     {
         private bool _isPopupOpen;
 

@@ -1,6 +1,0 @@
-namespace MELTALIX.Search.WPF.ViewModels
-{
-public partial class LicensePlateBetaButtonViewModel : ViewModelBase
-{
-}
-}
