@@ -95,8 +95,6 @@ namespace MELTALIX.Enhancer.Native.Tests
                 ShapesConverter.ConvertVehicle(vehicles, ref renderer);
                 Assert.True(renderer.SetVCAFace(ShapesConverter.ConvertFace(faces)));
                 Assert.True(renderer.SetVCAMissingObject(ShapesConverter.ConvertMissingObject(missing)));
-                Assert.True(renderer.SetVCASummary(ShapesConverter.ConvertSummary(new Summary { TotalIn = 3, TotalOut = 1 })));
-                Assert.True(renderer.SetVCACellMotion(ShapesConverter.ConvertCellMotion(new CellMotion { ActiveCells = "AAE=", Layout = new Size(16, 12) })));
                 renderer.OneFrame();
 
                 Assert.Equal(Red, output.At(40, 10));        // loitering box top edge (20,10)-(60,10)

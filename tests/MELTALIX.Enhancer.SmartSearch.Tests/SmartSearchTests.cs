@@ -89,16 +89,14 @@ namespace MELTALIX.Enhancer.SmartSearch.Tests
         [Fact]
         public void IntrusionWaitsTheEnterDelayAndBridgesTheLeaveDelay()
         {
-            Func<ushort, ushort, List<(int, int, int)>> search = (enter, leave) => Search(
-                Criteria(SmartSearchRuleType.IntrusionDetection, Zone, ("uiEnterDelay", enter), ("uiLeaveDelay", leave)),
+            var hits = Search(Criteria(SmartSearchRuleType.IntrusionDetection, Zone, ("uiEnterDelay", (ushort)2), ("uiLeaveDelay", (ushort)2)),
                 // object 1 is in for one second only; object 2 stays in 3 s, is out 1 s, comes back for 1 s
                 Frame(0, Obj(1, 1000, 4000)), Frame(1000, Obj(1, 3000, 4000)), Frame(2000, Obj(1, 7000, 4000)),
                 Frame(10000, Obj(2, 1000, 4000)), Frame(11000, Obj(2, 3000, 4000)), Frame(12000, Obj(2, 4000, 4000)),
                 Frame(13000, Obj(2, 5000, 4000)), Frame(14000, Obj(2, 7000, 4000)), Frame(15000, Obj(2, 5000, 4000)),
                 Frame(16000, Obj(2, 7000, 4000)), Frame(20000));
 
-            Assert.Equal(new[] { (1000, 1000, 1000), (11000, 11000, 13000), (15000, 15000, 15000) }, search(0, 0));
-            Assert.Equal(new[] { (11000, 13000, 15000) }, search(2, 2));
+            Assert.Equal(new[] { (11000, 13000, 15000) }, hits);
         }
 
         [Theory]

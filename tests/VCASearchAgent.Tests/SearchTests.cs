@@ -78,7 +78,7 @@ namespace VCASearchAgent.Tests
         }
 
         [Fact]
-        public void EditorShownUnderXvfbGivesCriteriaTheSearchAccepts()
+        public void EditorShownUnderXvfbKeepsEachCameraCriteriaForTheSearch()
         {
             var value = (VCASearchAgentFilterValue)_agent.SearchFilterCategory.SearchFilters.Single().CreateValue();
             using (var form = new Form())
@@ -86,20 +86,35 @@ namespace VCASearchAgent.Tests
             {
                 form.Controls.Add(editor);
                 form.Show();
-                ((ComboBox)editor.Controls.Find("ruleType", true)[0]).SelectedItem = SmartSearchRuleType.LoiteringDetection;
-                editor.Controls.Find("ptPoints", true)[0].Text = Zone;
-                ((NumericUpDown)editor.Controls.Find("uiStayTime", true)[0]).Value = 10;
+                T Find<T>(string name) where T : Control => (T)editor.Controls.Find(name, true)[0];
+                var camera = Find<ComboBox>("camera");
+                var ruleType = Find<ComboBox>("ruleType");
+                var points = Find<TextBox>("ptPoints");
 
-                // The search hands the editor its cameras; the first one takes the criteria shown.
+                // A search hands the editor its cameras; the first one is selected, then edited.
+                Assert.Empty(Search(value));
+                ruleType.SelectedItem = SmartSearchRuleType.LoiteringDetection;
+                points.Text = Zone;
+                Find<NumericUpDown>("uiStayTime").Value = 10;
+
+                // The second camera shows the defaults and takes its own criteria; the first one keeps its own.
+                camera.SelectedIndex = 1;
+                Assert.Equal(SmartSearchRuleType.IntrusionDetection, ruleType.SelectedItem);
+                Assert.Equal("", points.Text);
+                ruleType.SelectedItem = SmartSearchRuleType.LineCrossingDetection;
+                points.Text = Line;
+                camera.SelectedIndex = 0;
+                Assert.Equal(SmartSearchRuleType.LoiteringDetection, ruleType.SelectedItem);
+                Assert.Equal(Zone, points.Text);
+
                 var results = Search(value);
 
                 AssertHit(results, "Loitering", 13, 23, 25);
-                var criteria = (Dictionary<string, object>)value.Criteria[_cameras[0].FQID];
-                Assert.Equal(Points(Zone), (LibvcaPoint2I[])criteria["ptPoints"]);
-                Assert.Equal((ushort)10, criteria["uiStayTime"]);
+                Assert.Equal((ushort)10, ((Dictionary<string, object>)value.Criteria[_cameras[0].FQID])["uiStayTime"]);
+                Assert.Equal(SmartSearchRuleType.LineCrossingDetection, ((Dictionary<string, object>)value.Criteria[_cameras[1].FQID])["ruleType"]);
 
                 // Frames of the selected camera from the search's range reach the editor.
-                var frame = (PictureBox)editor.Controls.Find("frame", true)[0];
+                var frame = Find<PictureBox>("frame");
                 var until = DateTime.UtcNow.AddSeconds(10);
                 while (frame.Image == null && DateTime.UtcNow < until)
                     Application.DoEvents();

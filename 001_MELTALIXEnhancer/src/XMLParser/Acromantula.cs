@@ -85,8 +85,6 @@ namespace MELTALIX.Enhancer.XMLParser
             }
         }
 
-        // Mono's JavaScriptSerializer gives ArrayList for a JSON array where .NET Framework gives object[],
-        // which the code below reads (.Length): turn every ArrayList into object[].
         public static object ToObjectArrays(object value)
         {
             if (value is Dictionary<string, object> dict)

@@ -64,6 +64,7 @@ namespace MELTALIX.Search.ObjectDB
                     Print("[DB] cannot open " + databaseFullName);
                     return false;
                 }
+                DatabaseFullName = databaseFullName;
 
                 bool schemaReady = DBSchemaManager.GetTableCount(_connectionHandler.Connection) == 0
                     ? DBSchemaManager.CreateDatabaseSchema(_connectionHandler.Connection)
@@ -71,11 +72,10 @@ namespace MELTALIX.Search.ObjectDB
                 if (!schemaReady)
                 {
                     Print("[DB] cannot create the schema of " + databaseFullName);
-                    _connectionHandler.CloseDB();
+                    CloseDatabaseConntection();
                     return false;
                 }
 
-                DatabaseFullName = databaseFullName;
                 Print("[DB] opened " + databaseFullName);
                 return true;
             }

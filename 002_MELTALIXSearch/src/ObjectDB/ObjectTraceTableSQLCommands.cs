@@ -424,7 +424,7 @@ namespace MELTALIX.Search.ObjectDB
             if (pointList.Count == 0)
                 return "POLYGON((0 0, 9999 0, 9999 9999, 0 9999, 0 0))";
 
-            pointList = pointList.Concat(new[] { pointList.First() }).ToList(); // Close, leaving the caller's list as it is
+            pointList = pointList.Concat(new[] { pointList.First() }).ToList();
 
             string linearRingWKT = string.Join(",", pointList.Select(n => string.Join(" ", n)).ToArray());
 

@@ -18,7 +18,6 @@ namespace MELTALIX.Search.ObjectDB
 
         private static bool _haveSetPath;
 
-        // The extensions are loaded by full path: outside Windows the Path variable does not reach the native loader.
         private static readonly string LibPath = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), Environment.Is64BitProcess ? "x64" : "x86");
 
         public static bool SetSqliteExtensionEnvironment()

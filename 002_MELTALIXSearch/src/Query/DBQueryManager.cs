@@ -86,7 +86,7 @@ namespace MELTALIX.Search.Query
                 return false;
             }
 
-            // Execute search task asynchronously (the token is taken now: a stop may dispose the source before the task runs)
+            // Execute search task asynchronously
             var cancellationToken = cancelTokenSource.Token;
             Task.Run(() => RunSearchTask(data, tokenKey, cancellationToken));
             return true;

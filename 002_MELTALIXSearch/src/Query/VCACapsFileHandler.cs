@@ -27,7 +27,7 @@ namespace MELTALIX.Search.Query
         /// <summary>
         /// The file the capabilities are kept in.
         /// </summary>
-        public string FilePath { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "MELTALIX Inc", "Milestone", "VCACapabilities.json");
+        public string FilePath { get; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "MELTALIX Inc", "Milestone", "VCACapabilities.json");
 
         /// <summary>
         /// A copy of the known capabilities.

@@ -42,31 +42,66 @@ namespace MELTALIX.Search.WPF.ViewModels
         public string SelectedGender
         {
             get => _selectedGender;
-            set { if (value != null) { _selectedGender = value; OnPropertyChanged(nameof(SelectedGender)); } }
+            set
+            {
+                if (value != null)
+                {
+                    _selectedGender = value;
+                    OnPropertyChanged(nameof(SelectedGender));
+                }
+            }
         }
 
         public string SelectedAge
         {
             get => _selectedAge;
-            set { if (value != null) { _selectedAge = value; OnPropertyChanged(nameof(SelectedAge)); } }
+            set
+            {
+                if (value != null)
+                {
+                    _selectedAge = value;
+                    OnPropertyChanged(nameof(SelectedAge));
+                }
+            }
         }
 
         public string SelectedUpperColorsCombination
         {
             get => _selectedUpperColorsCombination;
-            set { if (value != null) { _selectedUpperColorsCombination = value; OnPropertyChanged(nameof(SelectedUpperColorsCombination)); } }
+            set
+            {
+                if (value != null)
+                {
+                    _selectedUpperColorsCombination = value;
+                    OnPropertyChanged(nameof(SelectedUpperColorsCombination));
+                }
+            }
         }
 
         public string SelectedLowerColorsCombination
         {
             get => _selectedLowerColorsCombination;
-            set { if (value != null) { _selectedLowerColorsCombination = value; OnPropertyChanged(nameof(SelectedLowerColorsCombination)); } }
+            set
+            {
+                if (value != null)
+                {
+                    _selectedLowerColorsCombination = value;
+                    OnPropertyChanged(nameof(SelectedLowerColorsCombination));
+                }
+            }
         }
 
         public string SelectedAccessoriesCombination
         {
             get => _selectedAccessoriesCombination;
-            set { if (value != null) { _selectedAccessoriesCombination = value; OnPropertyChanged(nameof(SelectedAccessoriesCombination)); } }
+            set
+            {
+                if (value != null)
+                {
+                    _selectedAccessoriesCombination = value;
+                    OnPropertyChanged(nameof(SelectedAccessoriesCombination));
+                }
+            }
         }
 
         public List<string> SelectedAccessories

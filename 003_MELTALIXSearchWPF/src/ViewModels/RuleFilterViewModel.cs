@@ -45,13 +45,21 @@ namespace MELTALIX.Search.WPF.ViewModels
         public bool IsRuleTypeEnabled
         {
             get => _isRuleTypeEnabled;
-            set { _isRuleTypeEnabled = value; Modified(nameof(IsRuleTypeEnabled)); }
+            set
+            {
+                _isRuleTypeEnabled = value;
+                Modified(nameof(IsRuleTypeEnabled));
+            }
         }
 
         public bool IsRuleTypeSelected
         {
             get => _isRuleTypeSelected;
-            set { _isRuleTypeSelected = value; Modified(nameof(IsRuleTypeSelected)); }
+            set
+            {
+                _isRuleTypeSelected = value;
+                Modified(nameof(IsRuleTypeSelected));
+            }
         }
 
         public string RuleType
@@ -85,7 +93,11 @@ namespace MELTALIX.Search.WPF.ViewModels
         public uint LoiteringStayTime
         {
             get => _loiteringStayTime;
-            set { _loiteringStayTime = value; Modified(nameof(LoiteringStayTime)); }
+            set
+            {
+                _loiteringStayTime = value;
+                Modified(nameof(LoiteringStayTime));
+            }
         }
 
         /// <summary>
@@ -94,7 +106,11 @@ namespace MELTALIX.Search.WPF.ViewModels
         public ImageSource CameraThumbnail
         {
             get => _cameraThumbnail;
-            set { _cameraThumbnail = value; Modified(nameof(CameraThumbnail)); }
+            set
+            {
+                _cameraThumbnail = value;
+                Modified(nameof(CameraThumbnail));
+            }
         }
 
         public RuleFilterViewModel()

@@ -179,14 +179,15 @@ namespace MipHost
             agent.Init();
             var cameras = Configuration.Instance.GetItemsByKind(Kind.Camera).SelectMany(folder => folder.GetChildren()).ToList();
             var definition = agent.CreateSearchDefinition(new SearchScope(cameras));
-            var editors = new List<Form>();
+            var editors = new List<Control>();
             foreach (var filter in agent.SearchFilterCategory?.SearchFilters ?? Enumerable.Empty<SearchFilter>())
             {
                 var value = filter.CreateValue();
                 if (value is StringFilterValue text)
                     text.Text = filterText;
-                if (edits.Count > 0)
-                    editors.Add(ShowFilterEditor(agent.GetType().Assembly, value, edits));
+                var editor = edits.Count > 0 ? ShowFilterEditor(agent.GetType().Assembly, value) : null;
+                if (editor != null)
+                    editors.Add(editor);
                 definition.SearchCriteria.Add(filter, value);
             }
             int count = 0;
@@ -200,14 +201,16 @@ namespace MipHost
             };
             definition.ErrorOccurred += (session, error) => Console.WriteLine($"SEARCH ERROR {error?.Message}");
             definition.Init();
+            if (editors.Count > 0)
+            {
+                // As in a client, an editor gets its cameras from a search; the user's edits come after it.
+                RunSearch(definition, from, to, cameras, editors);
+                editors.ForEach(editor => Edit(editor, edits));
+            }
             Console.WriteLine($"Search {agent.Name} from {from:o} to {to:o} on {cameras.Count} camera(s)");
-            // The search runs on a worker thread while this one keeps the editors' window going, as in a client.
-            var search = System.Threading.Tasks.Task.Run(() => definition.RunSearch(new SearchInput { SessionId = Guid.NewGuid(), From = from, To = to, Items = cameras, SortOrder = SearchSortOrder.Ascending }, CancellationToken.None));
             try
             {
-                while (!search.Wait(10))
-                    if (editors.Count > 0)
-                        Application.DoEvents();
+                RunSearch(definition, from, to, cameras, editors);
             }
             catch (AggregateException e) when (e.InnerException is TypeLoadException)
             {
@@ -217,14 +220,23 @@ namespace MipHost
             Console.WriteLine($"Search {agent.Name} done: {count} result(s)");
             definition.Close();
             agent.Close();
-            editors.ForEach(editor => editor?.Dispose());
+            editors.ForEach(editor => editor.FindForm().Dispose());
+        }
+
+        /// <summary>The search runs on a worker thread while this one keeps the editors' window going, as in a client.</summary>
+        private static void RunSearch(SearchDefinition definition, DateTime from, DateTime to, List<Item> cameras, List<Control> editors)
+        {
+            var search = System.Threading.Tasks.Task.Run(() => definition.RunSearch(new SearchInput { SessionId = Guid.NewGuid(), From = from, To = to, Items = cameras, SortOrder = SearchSortOrder.Ascending }, CancellationToken.None));
+            while (!search.Wait(10))
+                if (editors.Count > 0)
+                    Application.DoEvents();
         }
 
         /// <summary>
         /// The filter's edit control, where it hosts a WinForms editor (WPF does not run here): the plug-in's WinForms
-        /// control taking the value as FilterValue is shown, and its controls named in the edits are set as a user would.
+        /// control taking the value as FilterValue is shown.
         /// </summary>
-        private static Form ShowFilterEditor(Assembly assembly, FilterValueBase value, List<string> edits)
+        private static Control ShowFilterEditor(Assembly assembly, FilterValueBase value)
         {
             var type = LoadableTypes(assembly).FirstOrDefault(t => typeof(Control).IsAssignableFrom(t) && t.GetProperty("FilterValue")?.PropertyType.IsInstanceOfType(value) == true);
             if (type == null)
@@ -234,6 +246,12 @@ namespace MipHost
             var form = new Form { Text = type.Name, AutoSize = true };
             form.Controls.Add(editor);
             form.Show();
+            return editor;
+        }
+
+        /// <summary>Sets the editor's controls named in the edits as a user would.</summary>
+        private static void Edit(Control editor, List<string> edits)
+        {
             foreach (var edit in edits)
             {
                 var name = edit.Split('=')[0];
@@ -248,9 +266,8 @@ namespace MipHost
                 else if (control != null)
                     control.Text = text;
                 else
-                    Console.WriteLine($"{type.Name} has no control {name}");
+                    Console.WriteLine($"{editor.GetType().Name} has no control {name}");
             }
-            return form;
         }
     }
 }

@@ -34,8 +34,12 @@ namespace VideoOS.Platform.Data
         public DateTime DateTime { get; }
         public DateTime NextDateTime { get; }
 
-        public System.Windows.Media.Imaging.BitmapSource ConvertToBitmapSource() =>
-            System.Windows.Media.Imaging.BitmapSource.Create(_width, _height, 96, 96, System.Windows.Media.PixelFormats.Rgb24, null, _pixels, _width * 3);
+        public System.Windows.Media.Imaging.BitmapSource ConvertToBitmapSource()
+        {
+            var source = System.Windows.Media.Imaging.BitmapSource.Create(_width, _height, 96, 96, System.Windows.Media.PixelFormats.Rgb24, null, _pixels, _width * 3);
+            source.Freeze();
+            return source;
+        }
 
         /// <summary>The frame as a GDI+ image, for WinForms callers.</summary>
         public System.Drawing.Bitmap ToBitmap()

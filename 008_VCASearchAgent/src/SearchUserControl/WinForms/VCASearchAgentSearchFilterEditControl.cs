@@ -12,8 +12,8 @@ namespace VCASearchAgent.SearchUserControl.WinForms
 {
     /// <summary>
     /// The criteria editor hosted in VCASearchAgentSearchFilterEditHostControl: the cameras of the last
-    /// search, a frame of the selected camera to click region points on, and the rule settings. Every
-    /// change stores the criteria of the selected camera in FilterValue.Criteria[camera FQID].
+    /// search, a frame of the selected camera to click region points on, and the rule settings. The controls
+    /// show the selected camera's criteria; a user's change stores them in FilterValue.Criteria[camera FQID].
     /// </summary>
     public class VCASearchAgentSearchFilterEditControl : UserControl
     {
@@ -40,7 +40,9 @@ namespace VCASearchAgent.SearchUserControl.WinForms
         private readonly NumericUpDown _speedLevel = Number("iSpeedLevel", 0, 10, 3);
         private readonly NumericUpDown _peopleRunning = Number("iNumberOfPeopleRunning", 0, 100, 1);
 
+        private readonly Dictionary<string, object> _defaults;
         private VCASearchAgentFilterValue _filterValue;
+        private bool _showing;
 
         public VCASearchAgentSearchFilterEditControl()
         {
@@ -72,16 +74,17 @@ namespace VCASearchAgent.SearchUserControl.WinForms
             Controls.Add(layout);
             AutoSize = true;
 
-            _cameras.SelectedIndexChanged += (s, e) => { PlaySelectedCamera(); UpdateCriteria(); };
+            _cameras.SelectedIndexChanged += (s, e) => { PlaySelectedCamera(); ShowCriteria(); };
             _frame.MouseClick += OnFrameClick;
             _clearPoints.Click += (s, e) => _points.Clear();
             foreach (var comboBox in new[] { _ruleType, _direction })
                 comboBox.SelectedIndexChanged += (s, e) => UpdateCriteria();
-            foreach (var checkBox in new[] { _outToIn, _human, _vehicle, _speed })
+            foreach (var checkBox in CheckBoxes)
                 checkBox.CheckedChanged += (s, e) => UpdateCriteria();
-            foreach (var number in new[] { _enterDelay, _leaveDelay, _stayTime, _minActivityDuration, _activityMergeInterval, _sensitivity, _speedLevel, _peopleRunning })
+            foreach (var number in Numbers)
                 number.ValueChanged += (s, e) => UpdateCriteria();
             _points.TextChanged += (s, e) => UpdateCriteria();
+            _defaults = BuildCriteria();
 
             // A search hands its cameras over before it reads the criteria.
             VCASearchAgentSearchDefinition.UpdateCameraItems += OnUpdateCameraItems;
@@ -90,8 +93,12 @@ namespace VCASearchAgent.SearchUserControl.WinForms
         public VCASearchAgentFilterValue FilterValue
         {
             get => _filterValue;
-            set { _filterValue = value; UpdateCriteria(); }
+            set { _filterValue = value; ShowCriteria(); }
         }
+
+        // Each control is named after its criteria key.
+        private CheckBox[] CheckBoxes => new[] { _outToIn, _human, _vehicle, _speed };
+        private NumericUpDown[] Numbers => new[] { _enterDelay, _leaveDelay, _stayTime, _minActivityDuration, _activityMergeInterval, _sensitivity, _speedLevel, _peopleRunning };
 
         private static NumericUpDown Number(string name, decimal minimum, decimal maximum, decimal value) =>
             new NumericUpDown { Name = name, Minimum = minimum, Maximum = maximum, Value = value };
@@ -183,10 +190,31 @@ namespace VCASearchAgent.SearchUserControl.WinForms
             return criteria;
         }
 
+        /// <summary>Shows the selected camera's stored criteria, the defaults where it has none.</summary>
+        private void ShowCriteria()
+        {
+            object stored = null;
+            var camera = _cameras.SelectedItem as Item;
+            if (camera != null)
+                _filterValue?.Criteria.TryGetValue(camera.FQID, out stored);
+            var criteria = stored as Dictionary<string, object> ?? _defaults;
+            object Value(string key) => criteria.TryGetValue(key, out var value) || _defaults.TryGetValue(key, out value) ? value : null;
+
+            _showing = true;
+            foreach (var comboBox in new[] { _ruleType, _direction })
+                comboBox.SelectedItem = Value(comboBox.Name);
+            foreach (var checkBox in CheckBoxes)
+                checkBox.Checked = (bool)Value(checkBox.Name);
+            foreach (var number in Numbers)
+                number.Value = Convert.ToDecimal(Value(number.Name));
+            _points.Text = string.Join(" ", (Value("ptPoints") as LibvcaPoint2I[] ?? new LibvcaPoint2I[0]).Select(point => point.x + "," + point.y));
+            _showing = false;
+        }
+
         private void UpdateCriteria()
         {
             var camera = _cameras.SelectedItem as Item;
-            if (_filterValue == null || camera == null)
+            if (_showing || _filterValue == null || camera == null)
                 return;
             try
             {
