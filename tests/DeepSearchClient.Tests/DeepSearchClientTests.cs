@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using DeepSearchClient.Background;
 using DeepSearchClient.SearchAgent;
@@ -43,10 +41,7 @@ namespace DeepSearchClient.Tests
             Directory.CreateDirectory(data);
             File.WriteAllText(Path.Combine(data, "Capability.json"), "{\"LicenseOrientedFeatureCap\":[\"ObjectMetaRecord\",\"EnableAttribute\"]}");
             File.WriteAllText(Path.Combine(data, "ObjectMeta.json"), "{\"Tag\":\"ObjMeta\",\"ObjectMetaInfo\":[]}");
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = FreePort.Next();
             _camera = new CameraStandIn.Camera(port, data, false);
 
             File.WriteAllText(Path.Combine(_folder, "host.json"), $@"{{

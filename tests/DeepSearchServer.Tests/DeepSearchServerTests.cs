@@ -3,8 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using MELTALIX.Search.ObjectDB;
@@ -49,15 +47,6 @@ namespace DeepSearchServer.Tests
 
         private string CameraFolder => Path.Combine(DatabaseFolder, CameraId.ToString());
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         /// <summary>
         /// A MELTALIX camera with attribute search answering object metadata: one object every 5 s from 3 minutes ago to
         /// 3 minutes ahead, humans and vehicles in turn; the host configuration with its metadata device on a storage
@@ -79,7 +68,7 @@ namespace DeepSearchServer.Tests
                     $"\"Trajectory\":{{\"2d_point\":{{\"base\":[1000,2000],\"diff\":[[500,100]]}},\"time\":{{\"base\":{time},\"diff\":[400]}}}}}}"));
             }
             File.WriteAllText(Path.Combine(data, "ObjectMeta.json"), new JObject { ["Tag"] = "ObjMeta", ["ObjectMetaInfo"] = metadata }.ToString());
-            int port = FreePort();
+            int port = FreePort.Next();
             _cameras.Add(new CameraStandIn.Camera(port, data, false));
 
             File.WriteAllText(Path.Combine(_folder, "host.json"), $@"{{
@@ -89,7 +78,7 @@ namespace DeepSearchServer.Tests
     ""Hardware"": [ {{ ""Id"": ""22222222-0000-0000-0000-0000000000d6"", ""Model"": ""MELTALIX VCA Camera"", ""Address"": ""http://127.0.0.1:{port}/"",
       ""Cameras"": [ {{ ""Id"": ""{CameraId}"", ""Name"": ""MELTALIX Camera"" }} ],
       ""Metadata"": [ {{ ""Id"": ""{MetadataId}"", ""Name"": ""MELTALIX Metadata"", ""Camera"": ""{CameraId}"", ""RecordingStorage"": ""recordings"" }} ] }},
-      {{ ""Id"": ""22222222-0000-0000-0000-0000000000d7"", ""Model"": ""MELTALIX VCA Camera"", ""Address"": ""http://127.0.0.1:{FreePort()}/"",
+      {{ ""Id"": ""22222222-0000-0000-0000-0000000000d7"", ""Model"": ""MELTALIX VCA Camera"", ""Address"": ""http://127.0.0.1:{FreePort.Next()}/"",
       ""Cameras"": [ {{ ""Id"": ""{SilentCameraId}"", ""Name"": ""Silent MELTALIX Camera"" }} ] }} ] }} ]
 }}");
             File.WriteAllText(new SettingsIniManager().IniFilePath, $"[Database]\nPath={DatabaseFolder}\nFreeSpacePercentage={keepFreeSpacePercentage}\n");

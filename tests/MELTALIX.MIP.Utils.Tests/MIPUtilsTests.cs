@@ -2,8 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using MELTALIX.MIP.Utils.Common;
 using MELTALIX.MIP.Utils.DriverCommand;
@@ -27,19 +25,10 @@ namespace MELTALIX.MIP.Utils.Tests
             Directory.Delete(_folder, true);
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         /// <summary>A camera stand-in answering VCA/Capability with the text given (null: no camera listening).</summary>
         private string Camera(string capabilityAnswer)
         {
-            int port = FreePort();
+            int port = FreePort.Next();
             if (capabilityAnswer != null)
             {
                 var data = Path.Combine(_folder, "camera" + port);

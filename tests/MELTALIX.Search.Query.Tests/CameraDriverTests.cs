@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using MELTALIX.Search.CameraDriver;
 using Xunit;
 
@@ -17,10 +15,7 @@ namespace MELTALIX.Search.Query.Tests
 
         private string Serve()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = FreePort.Next();
             _camera = new CameraStandIn.Camera(port, _data, false);
             return "http://127.0.0.1:" + port + "/";
         }

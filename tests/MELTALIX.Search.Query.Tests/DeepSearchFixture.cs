@@ -3,8 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using MELTALIX.Search.ObjectDB;
 using Newtonsoft.Json;
 using WebSocketSharp;
@@ -45,11 +43,7 @@ namespace MELTALIX.Search.Query.Tests
                 Obj(B2, "Vehicle", new { Type = "Car" }, up, null),
                 Obj(B3, "Human", new { Gender = "Female" }, up, Feature(0.8f, 0.6f)));
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            Address = "ws://127.0.0.1:" + port;
+            Address = "ws://127.0.0.1:" + FreePort.Next();
             Server = Service.Program.Start(Address, Root);
         }
 
