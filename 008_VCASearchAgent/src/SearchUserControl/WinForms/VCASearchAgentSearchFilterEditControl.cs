@@ -77,7 +77,7 @@ namespace VCASearchAgent.SearchUserControl.WinForms
             _cameras.SelectedIndexChanged += (s, e) => { PlaySelectedCamera(); ShowCriteria(); };
             _frame.MouseClick += OnFrameClick;
             _clearPoints.Click += (s, e) => _points.Clear();
-            foreach (var comboBox in new[] { _ruleType, _direction })
+            foreach (var comboBox in ComboBoxes)
                 comboBox.SelectedIndexChanged += (s, e) => UpdateCriteria();
             foreach (var checkBox in CheckBoxes)
                 checkBox.CheckedChanged += (s, e) => UpdateCriteria();
@@ -97,6 +97,7 @@ namespace VCASearchAgent.SearchUserControl.WinForms
         }
 
         // Each control is named after its criteria key.
+        private ComboBox[] ComboBoxes => new[] { _ruleType, _direction };
         private CheckBox[] CheckBoxes => new[] { _outToIn, _human, _vehicle, _speed };
         private NumericUpDown[] Numbers => new[] { _enterDelay, _leaveDelay, _stayTime, _minActivityDuration, _activityMergeInterval, _sensitivity, _speedLevel, _peopleRunning };
 
@@ -201,7 +202,7 @@ namespace VCASearchAgent.SearchUserControl.WinForms
             object Value(string key) => criteria.TryGetValue(key, out var value) || _defaults.TryGetValue(key, out value) ? value : null;
 
             _showing = true;
-            foreach (var comboBox in new[] { _ruleType, _direction })
+            foreach (var comboBox in ComboBoxes)
                 comboBox.SelectedItem = Value(comboBox.Name);
             foreach (var checkBox in CheckBoxes)
                 checkBox.Checked = (bool)Value(checkBox.Name);
