@@ -27,6 +27,21 @@ namespace MELTALIX.Search.Tests
             Assert.True(_handler.InsertObjectMetadata("cam-2", oneObject));
         }
 
+        [Fact]
+        public void OpenDB_OfAnotherDatabase_OpensAndDeletesThatOne()
+        {
+            Directory.CreateDirectory(_root);
+            string first = Path.Combine(_root, "first.db"), second = Path.Combine(_root, "second.db");
+            var connection = new SQLConnectionHandler();
+            Assert.True(connection.OpenDB(first));
+            Assert.True(connection.OpenDB(second));
+            Assert.True(File.Exists(second));
+
+            Assert.True(connection.DeleteDB());
+            Assert.False(File.Exists(second));
+            Assert.True(File.Exists(first));
+        }
+
         public void Dispose()
         {
             _handler.CloseDatabaseConntection();

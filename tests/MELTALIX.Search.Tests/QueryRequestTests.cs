@@ -78,6 +78,27 @@ namespace MELTALIX.Search.Tests
             handler.CloseDatabaseConntection(Path.Combine(_db.Root, ObjectMetaFixture.CameraId, _db.DatabaseName));
         }
 
+        [Fact]
+        public void QueryRequest_OnlyReadsDatabasesInTheFolder()
+        {
+            string outside = _db.Root + "-outside.db";
+            File.Copy(Path.Combine(_db.Root, ObjectMetaFixture.CameraId, _db.DatabaseName), outside, true);
+            try
+            {
+                Handle(Request("SELECT oid FROM ObjectTrace", "../../" + Path.GetFileName(outside)), out var message);
+                Assert.Equal(QueryResponseMessage.InvalidDatabaseName, message);
+            }
+            finally
+            {
+                File.Delete(outside);
+            }
+
+            Handle(Request("DELETE FROM ObjectTrace"), out var deleted);
+            Assert.Equal(QueryResponseMessage.QueryDatabaseFailed, deleted);
+            Handle(Request("SELECT oid FROM ObjectTrace"), out var rows);
+            Assert.Equal(QueryResponseMessage.None, rows);
+        }
+
         [Theory]
         [InlineData("not json", QueryResponseMessage.InvalidRequest)]
         [InlineData("{\"SessionId\":\"session-1\",\"CameraId\":\"cam-1\",\"Query\":\"SELECT 1\"}", QueryResponseMessage.InvalidDatabaseName)]

@@ -69,6 +69,7 @@ namespace MELTALIX.Search.CameraDriver
                 GetVCAFunctions(httpClient, baseUrl, vcaPackageData);
             }
             GetVCACameraProfile(httpClient, baseUrl, vcaPackageData);
+            httpClient.Dispose();
             vcaPackageData.Features = VCAPackage.CheckFeatures(vcaPackageData.Capability, vcaPackageData.Functions);
             return vcaPackageData;
         }
@@ -211,6 +212,10 @@ namespace MELTALIX.Search.CameraDriver
             {
                 HttpExceptionHandler(ex, string.Empty);
             }
+            finally
+            {
+                httpClient.Dispose();
+            }
             return result;
         }
 
@@ -221,9 +226,8 @@ namespace MELTALIX.Search.CameraDriver
             {
                 if (!string.IsNullOrEmpty(pairToken))
                 {
-                    LibvcaWrapper libvcaWrapper = new LibvcaWrapper();
-                    accessToken = libvcaWrapper.GenAccessToken(pairToken, 0L);
-                    libvcaWrapper.Dispose();
+                    using (LibvcaWrapper libvcaWrapper = new LibvcaWrapper())
+                        accessToken = libvcaWrapper.GenAccessToken(pairToken, 0L);
                 }
             }
             catch (Exception ex)
@@ -269,6 +273,10 @@ namespace MELTALIX.Search.CameraDriver
             catch (Exception ex)
             {
                 HttpExceptionHandler(ex, string.Empty);
+            }
+            finally
+            {
+                httpClient.Dispose();
             }
             return result;
         }

@@ -89,7 +89,7 @@ namespace MELTALIX.Search.CameraSimulator
 
         public String GetNextCameraSimulatorPath()
         {
-            if (m_cameraSimulatorDatas == null)
+            if (!m_bInit)
             {
                 return String.Empty;
             }

@@ -32,7 +32,7 @@ namespace MELTALIX.Search.ObjectDB
 
         /// <summary>
         /// Creates the connection object once and reuses it, closing and reopening it if it is
-        /// already open; the connection string keeps the path given when the object was created.
+        /// already open; each open points it at the database given.
         /// </summary>
         public bool OpenDB(string databaseName)
         {
@@ -40,10 +40,7 @@ namespace MELTALIX.Search.ObjectDB
             {
                 if (Connection == null)
                 {
-                    Connection = new SQLiteConnection
-                    {
-                        ConnectionString = "Data Source=" + databaseName + ";Version=3;New=False;Compress=True;"
-                    };
+                    Connection = new SQLiteConnection();
                 }
 
                 if (Connection.State == ConnectionState.Open)
@@ -51,6 +48,7 @@ namespace MELTALIX.Search.ObjectDB
                     Connection.Close();
                 }
 
+                Connection.ConnectionString = "Data Source=" + databaseName + ";Version=3;New=False;Compress=True;";
                 Connection.Open();
 
                 if (Connection.State != ConnectionState.Open)
@@ -170,13 +168,12 @@ namespace MELTALIX.Search.ObjectDB
         public DataTable GetDataTable(string sqlQuery)
         {
             // Fills a DataSet and returns its first table; errors from the query reach the caller.
-            SQLiteDataAdapter ad;
             DataTable dt = new DataTable();
 
             DataSet ds = new DataSet();
             ds.Clear();
-            ad = new SQLiteDataAdapter(sqlQuery, Connection);
-            ad.Fill(ds);
+            using (SQLiteDataAdapter ad = new SQLiteDataAdapter(sqlQuery, Connection))
+                ad.Fill(ds);
             return ds.Tables[0];
         }
     }

@@ -251,10 +251,9 @@ namespace MELTALIX.Search.Query
         /// <param name="tokenKey">The specified token key</param>
         protected void DeletedToken(string tokenKey)
         {
-            if (_tokens.ContainsKey(tokenKey))
+            if (_tokens.TryRemove(tokenKey, out CancellationTokenSource cts))
             {
                 Trace.WriteLine(string.Format("[Thread {0}] Try to remove token : {1}", Thread.CurrentThread.ManagedThreadId, tokenKey));
-                _tokens.TryRemove(tokenKey, out CancellationTokenSource cts);
                 cts.Cancel();
                 cts.Dispose();
                 cts = null;
@@ -390,11 +389,15 @@ namespace MELTALIX.Search.Query
                 status = DBQueryStatus.Failure;
             }
 
-            // Remove token
+            // Remove token, unless a new search of the same key has replaced it
             if (!cancellationToken.IsCancellationRequested)
             {
                 Trace.WriteLine(string.Format("[Thread {0}] Search task is finished: {1}", Thread.CurrentThread.ManagedThreadId, tokenKey));
-                DeletedToken(tokenKey);
+                if (_tokens.TryGetValue(tokenKey, out CancellationTokenSource cts) && cts.Token == cancellationToken
+                    && ((ICollection<KeyValuePair<string, CancellationTokenSource>>)_tokens).Remove(new KeyValuePair<string, CancellationTokenSource>(tokenKey, cts)))
+                {
+                    cts.Dispose();
+                }
             }
             else
             {

@@ -130,6 +130,11 @@ namespace MELTALIX.Search.Query
             {
                 databaseFullName = Path.Combine(DatabaseFolder, cameraId, databaseName);
             }
+            if (!Path.GetFullPath(databaseFullName).StartsWith(Path.GetFullPath(DatabaseFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar))
+            {
+                Trace.WriteLine("The specified database is outside the database folder.");
+                return QueryResponseMessage.InvalidDatabaseName;
+            }
             if (!File.Exists(databaseFullName))
             {
                 Trace.WriteLine("The specified database file doesn't exist.");
@@ -141,11 +146,14 @@ namespace MELTALIX.Search.Query
             {
                 try
                 {
-                    var connection = new SQLiteConnection("Data Source=" + databaseFullName + ";Version=3;New=False;Compress=True;");
+                    var connection = new SQLiteConnection("Data Source=" + databaseFullName + ";Version=3;New=False;Compress=True;Read Only=True;");
                     connection.Open();
                     connection.EnableExtensions(true);
                     if (!ObjectDB.SqliteExtensionLoader.Load(connection))
+                    {
+                        connection.Close();
                         throw new InvalidOperationException("Cannot load the SQLite extensions");
+                    }
                     _databaseConnections.TryAdd(databaseFullName, connection);
                 }
                 catch (Exception ex)
@@ -172,7 +180,7 @@ namespace MELTALIX.Search.Query
                         return QueryResponseMessage.QueryDatabaseFailed;
                     }
                 }
-                sqlColumns = sqlData.Tables[0];
+                sqlColumns = sqlData.Tables.Count > 0 ? sqlData.Tables[0] : sqlColumns;
             }
             else
             {
@@ -205,7 +213,7 @@ namespace MELTALIX.Search.Query
             // Rename obj_trace columns
             foreach (DataColumn column in sqlColumns.Columns)
             {
-                if (column.ColumnName.Contains("obj_trace") && !string.Equals(column.ColumnName, "obj_trace"))
+                if (column.ColumnName.Contains("obj_trace") && !sqlColumns.Columns.Contains("obj_trace"))
                 {
                     column.ColumnName = "obj_trace";
                     break;
@@ -235,7 +243,7 @@ namespace MELTALIX.Search.Query
         async private Task<DataTable> GetDataAsync(string query, SQLiteConnection connection, CancellationToken cancellationToken)
         {
             var table = new DataTable();
-            var command = new SQLiteCommand(query, connection);
+            using (var command = new SQLiteCommand(query, connection))
             try
             {
                 using (DbDataReader reader = await command.ExecuteReaderAsync(cancellationToken))

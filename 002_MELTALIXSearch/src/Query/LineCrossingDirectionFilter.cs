@@ -4,6 +4,7 @@ using System.Windows;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
 using MELTALIX.Search.WPF.Models;
+using Point = System.Windows.Point;
 
 namespace MELTALIX.Search.Query
 {
