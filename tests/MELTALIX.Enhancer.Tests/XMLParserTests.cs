@@ -138,9 +138,9 @@ namespace MELTALIX.Enhancer.Tests
         {
             var project = Assert.IsType<Project>(Assert.Single(new Hagrid(Frame(J(
                 "{'Tag':'Project','CamHeight':300,'IsFishEye':1,'ModuleName':'CamA','ORGWidth':1920,'ORGHeight':1080," +
-                "'TiltAngle':30,'RollAngle':2,'ZoomPos':4,'M1':[[1,0,960],[0,1,540],[0,0,1]],'D1':[[0.5],[0.25]]}"))).Events));
+                "'TiltAngle':30.5,'RollAngle':2.25,'ZoomPos':4.5,'M1':[[1,0,960],[0,1,540],[0,0,1]],'D1':[[0.5],[0.25]]}"))).Events));
             Assert.Equal((300, true, "CamA", 1920, 1080), (project.CamHeight, project.IsFishEye, project.ModuleName, project.ORGWidth, project.ORGHeight));
-            Assert.Equal((30.0, 2.0, 4.0), (project.TiltAngle, project.RollAngle, project.ZoomPos));
+            Assert.Equal((30.5, 2.25, 4.5), (project.TiltAngle, project.RollAngle, project.ZoomPos));
             Assert.Equal(540.0, project.M1[1, 2]);
             Assert.Equal(new[] { 0.5, 0.25 }, project.D1);
             Assert.Contains("\"ModuleName\":\"CamA\"", project.JSON);

@@ -254,7 +254,7 @@ namespace MELTALIX.Enhancer.DllLoader
                 // exists always had its main context created.
                 if (iret != 0)
                 {
-                    throw new ArgumentNullException("Fail to initiate renderer library.");
+                    throw new InvalidOperationException("Fail to initiate renderer library.");
                 }
 
                 // Requires m_libCtx to be set, which is why it follows the initialisation call;

@@ -131,11 +131,11 @@ public class BoundingBox2DBuilder : ObjectBoxBuilder
     aShortLine = Math.Min(8, (int)topLength/2);
     bShortLine = Math.Min(8, (int)sideLength/2);
 
-    var topVectorX = (corners[1].X - corners[0].X) / topLength * aShortLine;
-    var topVectorY = (corners[1].Y - corners[0].Y) / topLength * aShortLine;
+    var topVectorX = (corners[1].X - corners[0].X) / Math.Max(topLength, 1) * aShortLine;
+    var topVectorY = (corners[1].Y - corners[0].Y) / Math.Max(topLength, 1) * aShortLine;
     var tv = new Point((topVectorX), (topVectorY));
-    var sideVectorX = (corners[2].X - corners[1].X) / sideLength * bShortLine;
-    var sideVectorY = (corners[2].Y - corners[1].Y) / sideLength * bShortLine;
+    var sideVectorX = (corners[2].X - corners[1].X) / Math.Max(sideLength, 1) * bShortLine;
+    var sideVectorY = (corners[2].Y - corners[1].Y) / Math.Max(sideLength, 1) * bShortLine;
     var sv = new Point((sideVectorX), (sideVectorY));
     var tp1 = new Point[3] { new Point(corners[0].X + sv.X, corners[0].Y + sv.Y), corners[0], new Point(corners[0].X + tv.X, corners[0].Y + tv.Y)};
     var tp2 = new Point[3] { new Point(corners[1].X - tv.X, corners[1].Y - tv.Y), corners[1], new Point(corners[1].X + sv.X, corners[1].Y + sv.Y)};

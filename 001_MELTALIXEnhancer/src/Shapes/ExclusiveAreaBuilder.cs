@@ -23,6 +23,7 @@ namespace MELTALIX.Enhancer.Shapes
 			{
 				Func<Point, System.Drawing.PointF> GetPointByViplivePoint = (point) => new System.Drawing.PointF((float)(point.X / 10000), (float)(point.Y / 10000));
 
+				_field = value;
 				if (value != null)
 				{
 					System.Drawing.PointF[] points = new System.Drawing.PointF[value.Count];
@@ -44,7 +45,7 @@ namespace MELTALIX.Enhancer.Shapes
 			return _points.Count != 0;
 		}
 
-		private void BuildShapes()
+		public void BuildShapes()
 		{
 			Func<List<System.Drawing.PointF>, Path> CreatePath = (points) =>
 			{

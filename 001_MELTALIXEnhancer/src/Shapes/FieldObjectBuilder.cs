@@ -18,6 +18,7 @@ namespace MELTALIX.Enhancer.Shapes
                     return new PointF((float)(point.X / 10000.0), (float)(point.Y / 10000.0));
                 };
 
+                _field = value;
                 if (value != null)
                 {
                     _points = new List<PointF>(value.Select(toPoint).ToArray());

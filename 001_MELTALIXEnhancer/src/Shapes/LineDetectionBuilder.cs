@@ -26,6 +26,7 @@ namespace MELTALIX.Enhancer.Shapes
                     return new PointF((float)(point.X / 10000.0), (float)(point.Y / 10000.0));
                 };
 
+                _line = value;
                 if (value != null)
                 {
                     _points = new List<PointF>(value.Select(toPoint).ToArray());
@@ -126,7 +127,8 @@ namespace MELTALIX.Enhancer.Shapes
                     _shapes.Add(generateLine(_points[i], _points[i + 1]));
                 }
 
-                _shapes.AddRange(generateTendencySign(_points[0], _points[1], _points[2]));
+                if (_points.Count > 2)
+                    _shapes.AddRange(generateTendencySign(_points[0], _points[1], _points[2]));
             }
         }
 

@@ -510,7 +510,11 @@ namespace MELTALIX.Enhancer.Shapes
                     }
                     if (rule1_field.Fields == null)
                     {
-                        return false;
+                        if (rule2_field.Fields != null)
+                        {
+                            return true;
+                        }
+                        continue;
                     }
                     if (rule2_field.Fields == null)
                     {
@@ -535,7 +539,7 @@ namespace MELTALIX.Enhancer.Shapes
 
         private bool ComparesRubeusEvents_Project(XMLParser.Hagrid rubeus1, XMLParser.Hagrid rubeus2)
         {
-            if (rubeus1.Events.Count != 1 && rubeus2.Events.Count != 1)
+            if (rubeus1.Events.Count != 1 || rubeus2.Events.Count != 1)
             {
                 return true;
             }
@@ -585,7 +589,7 @@ namespace MELTALIX.Enhancer.Shapes
 
         private bool ComparesRubeusEvents_Status(XMLParser.Hagrid rubeus1, XMLParser.Hagrid rubeus2)
         {
-            if (rubeus1.Events.Count != 1 && rubeus2.Events.Count != 1)
+            if (rubeus1.Events.Count != 1 || rubeus2.Events.Count != 1)
             {
                 return true;
             }
@@ -818,7 +822,7 @@ namespace MELTALIX.Enhancer.Shapes
 
             var builder2D = new BoundingBox2DBuilder
             {
-                Rectangle = new Rect(metadataobj.Pos2Ds[0], metadataobj.Pos2Ds[2]),
+                Rectangle = metadataobj.Pos2Ds.Count > 2 ? new Rect(metadataobj.Pos2Ds[0], metadataobj.Pos2Ds[2]) : new Rect(),
                 Attributes = metadataobj.RuleAttributes,
                 Pos2Ds = metadataobj.Pos2Ds,
                 BasePoint = metadataobj.BasePoint,

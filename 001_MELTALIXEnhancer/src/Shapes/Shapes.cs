@@ -84,7 +84,7 @@ namespace MELTALIX.Enhancer.Shapes
 
       private void OnTimeout(Object source, ElapsedEventArgs e)
       {
-        m_triggered = !m_triggered;
+        m_triggered = false;
         HandleRepaintEvent(EventArgs.Empty);
       }
 
@@ -224,6 +224,7 @@ namespace MELTALIX.Enhancer.Shapes
       {
         m_objectPoints = objectList;
         HandleRepaintEvent(EventArgs.Empty);
+        m_objectTimer.Stop();
         m_objectTimer.Enabled = true;
         m_objectTimer.Start();
       }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Runtime.InteropServices;
 using static MELTALIX.Enhancer.Shapes.Shapes;
 using MELTALIX.Enhancer.DllLoader;
 
@@ -196,22 +197,18 @@ namespace MELTALIX.Enhancer.Shapes
                 exclusiveAreas.Add(shape.Points.ToArray());
             }
             List<RendererVCAExclusiveArea> rendererVCAExclusiveAreas = new List<RendererVCAExclusiveArea>();
-            foreach (var points in exclusiveAreas)
+            List<GCHandle> pins = exclusiveAreas.Select(points => GCHandle.Alloc(points, GCHandleType.Pinned)).ToList();
+            foreach (var pin in pins)
             {
-                unsafe
+                RendererVCAExclusiveArea exclusiveArea = new RendererVCAExclusiveArea()
                 {
-                    fixed (PointF* ptsPtr = points)
-                    {
-                        RendererVCAExclusiveArea exclusiveArea = new RendererVCAExclusiveArea()
-                        {
-                            Points = (IntPtr)ptsPtr,
-                            Count = points.Length
-                        };
-                        rendererVCAExclusiveAreas.Add(exclusiveArea);
-                    }
-                }
+                    Points = pin.AddrOfPinnedObject(),
+                    Count = ((PointF[])pin.Target).Length
+                };
+                rendererVCAExclusiveAreas.Add(exclusiveArea);
             }
             renderer.SetVCAExclusiveArea(rendererVCAExclusiveAreas);
+            pins.ForEach(pin => pin.Free());
         }
 
         public static RendererVCASummary ConvertSummary(Summary shapes)
@@ -281,11 +278,10 @@ namespace MELTALIX.Enhancer.Shapes
                     fixed (int* ptsPtr = pts)
                     {
                         humanAttribute.Durations = (IntPtr)ptsPtr;
+                        humanAttribute.DurationCount = pts.Length;
+                        renderer.SetVCAHumanAttribute((uint)id, humanAttribute);
                     }
                 }
-
-                humanAttribute.DurationCount = pts.Length;
-                renderer.SetVCAHumanAttribute((uint)id, humanAttribute);
             }
         }
 
@@ -337,11 +333,10 @@ namespace MELTALIX.Enhancer.Shapes
                     fixed (int* ptsPtr = pts)
                     {
                         objectAttribute.Durations = (IntPtr)ptsPtr;
+                        objectAttribute.DurationCount = pts.Length;
+                        renderer.SetVCAVehicleAttribute((uint)id, objectAttribute);
                     }
                 }
-
-                objectAttribute.DurationCount = pts.Length;
-                renderer.SetVCAVehicleAttribute((uint)id, objectAttribute);
             }
         }
 

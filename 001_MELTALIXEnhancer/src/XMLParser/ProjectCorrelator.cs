@@ -51,19 +51,19 @@ namespace MELTALIX.Enhancer.XMLParser
             dynamic rollAngle;
             if (contentDict.TryGetValue("RollAngle", out rollAngle))
             {
-                result.RollAngle = (int)int.Parse(rollAngle.ToString());
+                result.RollAngle = (double)double.Parse(rollAngle.ToString());
             }
 
             dynamic tiltAngle;
             if (contentDict.TryGetValue("TiltAngle", out tiltAngle))
             {
-                result.TiltAngle = (int)int.Parse(tiltAngle.ToString());
+                result.TiltAngle = (double)double.Parse(tiltAngle.ToString());
             }
 
             dynamic zoomPos;
             if (contentDict.TryGetValue("ZoomPos", out zoomPos))
             {
-                result.ZoomPos = (int)int.Parse(zoomPos.ToString());
+                result.ZoomPos = (double)double.Parse(zoomPos.ToString());
             }
 
             {
