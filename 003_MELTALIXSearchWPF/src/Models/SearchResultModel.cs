@@ -120,14 +120,14 @@ namespace MELTALIX.Search.WPF.Models
         }
 
         /// <summary>
-        /// XORs the hash of each property, with a null property contributing 0.
+        /// XORs the hash of each property that Equals compares, with a null property contributing 0.
         /// </summary>
         public override int GetHashCode()
         {
             int hash = 0;
             foreach (object element in new object[] {
                 CameraID, CameraName, ObjectID, BeginTime, EndTime, SupportReid,
-                CameraThumbnail, FullContentThumbnail, KeyDetailThumbnail, ObjectTrace, ObjectType, ObjectAttribute, ReidBodyScore, ReidFaceScore, LicensePlateNumber
+                FullContentThumbnail, KeyDetailThumbnail, ObjectTrace, ObjectType, ObjectAttribute, ReidBodyScore, ReidFaceScore, LicensePlateNumber
             })
             {
                 hash ^= element != null ? element.GetHashCode() : 0;

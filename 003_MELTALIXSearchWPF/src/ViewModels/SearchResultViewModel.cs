@@ -152,7 +152,7 @@ namespace MELTALIX.Search.WPF.ViewModels
             set 
             { 
                 _fullContentThumbnail = value;
-                Thumbnail = _keyDetailThumbnail == null ? _fullContentThumbnail : _keyDetailThumbnail;
+                Thumbnail = _keyDetailThumbnail == null || _thumbnailChoice == ThumbnailType.FullContent ? _fullContentThumbnail : _keyDetailThumbnail;
             }
         }
 
@@ -162,7 +162,7 @@ namespace MELTALIX.Search.WPF.ViewModels
             set 
             { 
                 _keyDetailThumbnail = value;
-                Thumbnail = _keyDetailThumbnail == null ? _fullContentThumbnail : _keyDetailThumbnail;
+                Thumbnail = _keyDetailThumbnail == null || _thumbnailChoice == ThumbnailType.FullContent ? _fullContentThumbnail : _keyDetailThumbnail;
                 SupportKeyDetailThumbnail = _keyDetailThumbnail != null;
             }
         }

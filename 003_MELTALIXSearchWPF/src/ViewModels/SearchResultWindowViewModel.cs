@@ -296,10 +296,10 @@ namespace MELTALIX.Search.WPF.ViewModels
             {
                 // The page slice: page 3 with a size of 24 skips 48 items and takes up to 24,
                 // which gives items 49 to 72.
-                var items = CurrentResultViewModels
+                var items = await Application.Current.Dispatcher.InvokeAsync(() => CurrentResultViewModels
                     .Skip((_currentPage - 1) * PageSize)
                     .Take(PageSize)
-                    .ToList();
+                    .ToList());
 
                 // Each change to the UI collection is queued separately at Background priority, so
                 // input and rendering can run between additions. The token is checked inside every
@@ -643,9 +643,9 @@ namespace MELTALIX.Search.WPF.ViewModels
 
         private void UpdateResultMessage()
         {
-            // Counts the list currently shown, not the master list. For example, 200 gives "200+
-            // results", 1 gives "1 result" and 0 gives "0 results".
-            ResultMessage = $"{CurrentResultViewModels.Count}{(CurrentResultViewModels.Count >= MaximumResult ? "+" : "")} result{(CurrentResultViewModels.Count == 1 ? "" : "s")}";
+            // Counts the list currently shown; the plus tells that the master list is full. For
+            // example, 200 gives "200+ results", 1 gives "1 result" and 0 gives "0 results".
+            ResultMessage = $"{CurrentResultViewModels.Count}{(ResultViewModels.Count >= MaximumResult ? "+" : "")} result{(CurrentResultViewModels.Count == 1 ? "" : "s")}";
         }
 
         /// <summary>

@@ -49,7 +49,8 @@ namespace MELTALIX.Search.WPF.Views
 
             var pen = new Pen(new SolidColorBrush(ViewModel.LineColor), ViewModel.LineWidth)
             {
-                DashCap = PenLineCap.Round
+                StartLineCap = PenLineCap.Round,
+                EndLineCap = PenLineCap.Round
             };
 
             var startAngle = ViewModel.StartAngle;
