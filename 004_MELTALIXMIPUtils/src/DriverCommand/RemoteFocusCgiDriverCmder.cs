@@ -356,7 +356,7 @@ namespace MELTALIX.MIP.Utils.DriverCommand
 
             switch (remoteFocusType)
             {
-                case " Zoom in":
+                case "Zoom in":
                     // Example: start 0, end 1000, current 500, ZoomSpeed 4: 1000*(4/7.0)=571.43,
                     // /10=57.14, truncated to 57, target 557; "Zoom out" gives 443.
                     position = _remoteFocusZoomStatus.ZoomMotor + (int)((zoomRange * (ZoomSpeed / 7.0)) / timeSeconds);

@@ -50,16 +50,20 @@ namespace MELTALIX.MIP.Utils.DriverCommand
         {
             if (cameraItems.Count == 0) return;
 
+            var tasks = new List<Task>();
             foreach (var cameraItem in cameraItems)
             {
-                if (!_cameraData.ContainsKey(cameraItem.FQID))
+                lock (_lock)
                 {
-                    _cameraData.Add(cameraItem.FQID, new VCADriverCameraData
+                    if (!_cameraData.ContainsKey(cameraItem.FQID))
                     {
-                        Camera = new Camera(cameraItem.FQID),
-                        PackageData = new VCAPackageData(),
-                        PairToken = ""
-                    });
+                        _cameraData.Add(cameraItem.FQID, new VCADriverCameraData
+                        {
+                            Camera = new Camera(cameraItem.FQID),
+                            PackageData = new VCAPackageData(),
+                            PairToken = ""
+                        });
+                    }
                 }
 
                 string capabilityTask = cameraItem.FQID.ObjectId.ToString() + "-" + VCADriverCommand.GetVCACapabilityCommand;
@@ -67,10 +71,10 @@ namespace MELTALIX.MIP.Utils.DriverCommand
                 string tokenTask = cameraItem.FQID.ObjectId.ToString() + "-" + VCADriverCommand.GetVCASecureTokenCommand;
                 string cameraProfileTask = cameraItem.FQID.ObjectId.ToString() + "-" + VCADriverCommand.GetVCACameraProfileCommand;
 
-                _tcsCameraDataDict[capabilityTask] = new TaskCompletionSource<bool>();
-                _tcsCameraDataDict[functionsTask] = new TaskCompletionSource<bool>();
-                _tcsCameraDataDict[tokenTask] = new TaskCompletionSource<bool>();
-                _tcsCameraDataDict[cameraProfileTask] = new TaskCompletionSource<bool>();
+                tasks.Add(Pending(capabilityTask));
+                tasks.Add(Pending(functionsTask));
+                tasks.Add(Pending(tokenTask));
+                tasks.Add(Pending(cameraProfileTask));
 
                 PostMessageToCamera(cameraItem, VCADriverCommand.GetVCACapabilityCommand, VCADriverCommand.GetVCACapabilityParameter);
                 PostMessageToCamera(cameraItem, VCADriverCommand.GetVCAFunctionsCommand, VCADriverCommand.GetVCAFunctionsParameter);
@@ -78,9 +82,7 @@ namespace MELTALIX.MIP.Utils.DriverCommand
                 PostMessageToCamera(cameraItem, VCADriverCommand.GetVCACameraProfileCommand, VCADriverCommand.GetVCACameraProfileParameter);
             }
 
-            await Task.WhenAll(_tcsCameraDataDict.Values.Select(tcs => tcs.Task));
-
-            _tcsCameraDataDict.Clear();
+            await Task.WhenAll(tasks);
 
             foreach (var cameraItem in _cameraData)
             {
@@ -100,31 +102,33 @@ namespace MELTALIX.MIP.Utils.DriverCommand
 
             if (cameraItems.Count == 0) return cameraFeatures;
 
+            var tasks = new List<Task>();
             foreach (var cameraItem in cameraItems)
             {
-                if (!_cameraData.ContainsKey(cameraItem.FQID))
+                lock (_lock)
                 {
-                    _cameraData.Add(cameraItem.FQID, new VCADriverCameraData
+                    if (!_cameraData.ContainsKey(cameraItem.FQID))
                     {
-                        Camera = new Camera(cameraItem.FQID),
-                        PackageData = new VCAPackageData(),
-                        PairToken = ""
-                    });
+                        _cameraData.Add(cameraItem.FQID, new VCADriverCameraData
+                        {
+                            Camera = new Camera(cameraItem.FQID),
+                            PackageData = new VCAPackageData(),
+                            PairToken = ""
+                        });
+                    }
                 }
 
                 string capabilityTask = cameraItem.FQID.ObjectId.ToString() + "-" + VCADriverCommand.GetVCACapabilityCommand;
                 string functionsTask = cameraItem.FQID.ObjectId.ToString() + "-" + VCADriverCommand.GetVCAFunctionsCommand;
 
-                _tcsCameraDataDict[capabilityTask] = new TaskCompletionSource<bool>();
-                _tcsCameraDataDict[functionsTask] = new TaskCompletionSource<bool>();
+                tasks.Add(Pending(capabilityTask));
+                tasks.Add(Pending(functionsTask));
 
                 PostMessageToCamera(cameraItem, VCADriverCommand.GetVCACapabilityCommand, VCADriverCommand.GetVCACapabilityParameter);
                 PostMessageToCamera(cameraItem, VCADriverCommand.GetVCAFunctionsCommand, VCADriverCommand.GetVCAFunctionsParameter);
             }
 
-            await Task.WhenAll(_tcsCameraDataDict.Values.Select(tcs => tcs.Task));
-
-            _tcsCameraDataDict.Clear();
+            await Task.WhenAll(tasks);
 
             foreach (var cameraItem in cameraItems)
             {
@@ -165,9 +169,8 @@ namespace MELTALIX.MIP.Utils.DriverCommand
 
                 if (!string.IsNullOrEmpty(pairToken))
                 {
-                    LibvcaWrapper vcaWrapper = new LibvcaWrapper();
-                    token = vcaWrapper.GenAccessToken(pairToken, 0);
-                    vcaWrapper.Dispose();
+                    using (LibvcaWrapper vcaWrapper = new LibvcaWrapper())
+                        token = vcaWrapper.GenAccessToken(pairToken, 0);
                 }
             }
             catch (Exception ex)
@@ -190,6 +193,19 @@ namespace MELTALIX.MIP.Utils.DriverCommand
                 PostMessageToCamera(cameraItem,
                     VCADriverCommand.GetVCAProtectedCommandByChannel(channel),
                     VCADriverCommand.GetVCAObjectMetaProtectedParameter(token, startTime.ToUnixTimeSeconds(), endTime.ToUnixTimeSeconds()));
+            }
+        }
+
+        /// <summary>
+        /// The task of a request waiting for its driver response; a request already waiting shares it.
+        /// </summary>
+        private Task Pending(string taskID)
+        {
+            lock (_lock)
+            {
+                if (!_tcsCameraDataDict.TryGetValue(taskID, out TaskCompletionSource<bool> tcs))
+                    _tcsCameraDataDict[taskID] = tcs = new TaskCompletionSource<bool>();
+                return tcs.Task;
             }
         }
 
@@ -286,7 +302,13 @@ namespace MELTALIX.MIP.Utils.DriverCommand
                 {
                     string taskID = vcaSyncObject.Item.FQID.ObjectId.ToString() + "-" + vcaSyncObject.Command;
 
-                    if (_tcsCameraDataDict.TryGetValue(taskID, out TaskCompletionSource<bool> tcs))
+                    TaskCompletionSource<bool> tcs;
+                    lock (_lock)
+                    {
+                        if (_tcsCameraDataDict.TryGetValue(taskID, out tcs))
+                            _tcsCameraDataDict.Remove(taskID);
+                    }
+                    if (tcs != null)
                     {
                         try { tcs.SetResult(true); } catch (Exception) { }
                     }
