@@ -128,16 +128,17 @@ namespace DeepSearchClient.SearchUserControl
                     else
                     {
                         _searchCriteriaViewModel.RuleFilter.CameraThumbnail = new BitmapImage(new Uri("pack://application:,,,/ElmeTix;component/Images/ConnectingToServer.png", UriKind.RelativeOrAbsolute));
+                        var cameraItem = _selectedCameraItem;
                         Task.Run(() =>
                         {
-                            Trace.WriteLine("SearchFilterEditControl Start getting snapshot " + _selectedCameraItem.Name);
-                            var bvs = new BitmapVideoSource(_selectedCameraItem);
+                            Trace.WriteLine("SearchFilterEditControl Start getting snapshot " + cameraItem.Name);
+                            var bvs = new BitmapVideoSource(cameraItem);
                             bvs.Init(400, 300, BitmapFormat.RGB888);
                             var data = bvs.GetEnd();
                             if (data != null)
                             {
                                 var image = data.ConvertToBitmapSource();
-                                _snapshotDict.TryAdd(_selectedCameraItem.FQID, image);
+                                _snapshotDict.TryAdd(cameraItem.FQID, image);
                                 Dispatcher.Invoke(() =>
                                 {
                                     _searchCriteriaViewModel.RuleFilter.CameraThumbnail = image;
@@ -151,7 +152,7 @@ namespace DeepSearchClient.SearchUserControl
                                 });
                             }
                             bvs.Close();
-                            Trace.WriteLine("SearchFilterEditControl Got snapshot " + _selectedCameraItem.Name);
+                            Trace.WriteLine("SearchFilterEditControl Got snapshot " + cameraItem.Name);
                         }).ConfigureAwait(false);
                     }
                 }

@@ -21,7 +21,7 @@ namespace DeepSearchClient.Background.Core
 
         }
 
-        public bool IsConnected { get => _messageCommunication.IsConnected; }
+        public bool IsConnected { get => _messageCommunication != null && _messageCommunication.IsConnected; }
 
         public bool Connect()
         {
@@ -39,6 +39,7 @@ namespace DeepSearchClient.Background.Core
             }
             catch (Exception)
             {
+                return false;
             }
 
             return true;
