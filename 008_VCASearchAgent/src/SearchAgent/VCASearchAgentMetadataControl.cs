@@ -302,7 +302,14 @@ namespace VCASearchAgent.SearchAgent
 
         private async Task SearchInterval(VCASearchAgentMetadataPlaybackControl metadataCtrl)
         {
-            await metadataCtrl.OpenMetadata();
+            try
+            {
+                await metadataCtrl.OpenMetadata();
+            }
+            catch (Exception)
+            {
+                metadataCtrl.CloseMetadata();
+            }
         }
 
         VideoOS.Platform.Item FindRelatedMetadata(VideoOS.Platform.Item camera)

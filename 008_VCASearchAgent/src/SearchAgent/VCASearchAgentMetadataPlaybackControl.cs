@@ -88,7 +88,7 @@ namespace VCASearchAgent.SearchAgent
 
                     foreach (Task<List<VCASearchAgentMetadataPlaybackControlResult>> task in _tasks)
                     {
-                        task.Wait();
+                        try { task.Wait(); } catch (AggregateException) { }
                     }
                     _tasks.Clear();
 
@@ -201,9 +201,8 @@ namespace VCASearchAgent.SearchAgent
                         Time = data.DateTime,
                     };
                 }
-                else if (string.IsNullOrEmpty(_project) && jsonString.Contains("\"Tag\":\"Project\""))
+                else if (jsonString.Contains("\"Tag\":\"Project\"") && Interlocked.CompareExchange(ref _project, jsonString, string.Empty) == string.Empty)
                 {
-                    _project = jsonString;
                     result = new VCASearchAgentMetadataPlaybackControlResult()
                     {
                         Finished = false,

@@ -63,6 +63,7 @@ namespace VCASearchAgent.SearchAgent
             waitEvent.Signal();
             // Blocks the search thread until every camera's replay reports that it is finished.
             waitEvent.Wait();
+            waitEvent.Dispose();
             sw.Stop();
             Trace.WriteLine("Test elapsed: " + sw.ElapsedMilliseconds + " ms");
         }

@@ -18,19 +18,19 @@ namespace VCASearchAgent.SearchUserControl.WinForms
 
         public VCASearchAgentSearchFilterEditHostControl()
         {
-            _guids.Add(guid);
+            lock (_guids) _guids.Add(guid);
             InitializeComponent();
             MELTALIX.Enhancer.Config.OverlayConfig.SmartSearchFilterSelected = false;
         }
 
         public static bool IsExist(Guid guid)
         {
-            return _guids.Contains(guid);
+            lock (_guids) return _guids.Contains(guid);
         }
 
         ~VCASearchAgentSearchFilterEditHostControl()
         {
-            _guids.Remove(guid);
+            lock (_guids) _guids.Remove(guid);
         }
 
         public override void Init()
@@ -47,7 +47,7 @@ namespace VCASearchAgent.SearchUserControl.WinForms
             MELTALIX.Enhancer.Config.OverlayConfig.SmartSearchFilterSelected = false;
             // Removed here as well as in the finalizer, so a closed editor stops counting as
             // existing before garbage collection runs.
-            _guids.Remove(guid);
+            lock (_guids) _guids.Remove(guid);
             base.Close();
         }
 
