@@ -164,7 +164,7 @@ namespace DeepSearchServer.Background
 
             EnvironmentManager.Instance.Log(false, DeepSearchServerDefinition.LOGTAG, @"CameraStatus thread: Now stopped.");
 
-            _thread = null;
+            _checkCameraStatusThread = null;
         }
     }
 }

@@ -140,9 +140,9 @@ namespace DeepSearchServer.Background.Core
         {
             lock (_lock2)
             {
-                if (_cameraRelatedMetadatas[arg1.FQID].VCACapability != arg2)
+                if (_cameraRelatedMetadatas.TryGetValue(arg1.FQID, out var related) && related.VCACapability != arg2)
                 {
-                    _cameraRelatedMetadatas[arg1.FQID].VCACapability = arg2;
+                    related.VCACapability = arg2;
 
                     _vcaCapsFileHandler.SetCapability(arg1.FQID.ObjectId.ToString(), arg2);
                 }
