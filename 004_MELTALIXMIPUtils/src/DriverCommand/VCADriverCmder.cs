@@ -83,14 +83,14 @@ namespace MELTALIX.MIP.Utils.DriverCommand
 
             await Task.WhenAll(tasks);
 
-            foreach (var cameraItem in _cameraData)
+            foreach (var cameraEntry in _cameraData)
             {
-                cameraItem.Value.PackageData.Features = VCAPackage.CheckFeatures(
-                    cameraItem.Value.PackageData.Capability,
-                    cameraItem.Value.PackageData.Functions);
+                cameraEntry.Value.PackageData.Features = VCAPackage.CheckFeatures(
+                    cameraEntry.Value.PackageData.Capability,
+                    cameraEntry.Value.PackageData.Functions);
 
-                Item item = Configuration.Instance.GetItem(cameraItem.Key);
-                string cameraFeaturesString = VCAPackage.FeaturesToString(cameraItem.Value.PackageData.Features);
+                Item item = Configuration.Instance.GetItem(cameraEntry.Key);
+                string cameraFeaturesString = VCAPackage.FeaturesToString(cameraEntry.Value.PackageData.Features);
                 OnVCAPackageFeaturesResponse?.Invoke(item, cameraFeaturesString);
             }
         }
