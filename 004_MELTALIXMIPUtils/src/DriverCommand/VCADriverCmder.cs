@@ -65,15 +65,15 @@ namespace MELTALIX.MIP.Utils.DriverCommand
                     }
                 }
 
-                string capabilityTask = cameraItem.FQID.ObjectId.ToString() + "-" + VCADriverCommand.GetVCACapabilityCommand;
-                string functionsTask = cameraItem.FQID.ObjectId.ToString() + "-" + VCADriverCommand.GetVCAFunctionsCommand;
-                string tokenTask = cameraItem.FQID.ObjectId.ToString() + "-" + VCADriverCommand.GetVCASecureTokenCommand;
-                string cameraProfileTask = cameraItem.FQID.ObjectId.ToString() + "-" + VCADriverCommand.GetVCACameraProfileCommand;
+                string capabilityTaskId = cameraItem.FQID.ObjectId.ToString() + "-" + VCADriverCommand.GetVCACapabilityCommand;
+                string functionsTaskId = cameraItem.FQID.ObjectId.ToString() + "-" + VCADriverCommand.GetVCAFunctionsCommand;
+                string tokenTaskId = cameraItem.FQID.ObjectId.ToString() + "-" + VCADriverCommand.GetVCASecureTokenCommand;
+                string cameraProfileTaskId = cameraItem.FQID.ObjectId.ToString() + "-" + VCADriverCommand.GetVCACameraProfileCommand;
 
-                tasks.Add(Pending(capabilityTask));
-                tasks.Add(Pending(functionsTask));
-                tasks.Add(Pending(tokenTask));
-                tasks.Add(Pending(cameraProfileTask));
+                tasks.Add(Pending(capabilityTaskId));
+                tasks.Add(Pending(functionsTaskId));
+                tasks.Add(Pending(tokenTaskId));
+                tasks.Add(Pending(cameraProfileTaskId));
 
                 PostMessageToCamera(cameraItem, VCADriverCommand.GetVCACapabilityCommand, VCADriverCommand.GetVCACapabilityParameter);
                 PostMessageToCamera(cameraItem, VCADriverCommand.GetVCAFunctionsCommand, VCADriverCommand.GetVCAFunctionsParameter);
@@ -117,11 +117,11 @@ namespace MELTALIX.MIP.Utils.DriverCommand
                     }
                 }
 
-                string capabilityTask = cameraItem.FQID.ObjectId.ToString() + "-" + VCADriverCommand.GetVCACapabilityCommand;
-                string functionsTask = cameraItem.FQID.ObjectId.ToString() + "-" + VCADriverCommand.GetVCAFunctionsCommand;
+                string capabilityTaskId = cameraItem.FQID.ObjectId.ToString() + "-" + VCADriverCommand.GetVCACapabilityCommand;
+                string functionsTaskId = cameraItem.FQID.ObjectId.ToString() + "-" + VCADriverCommand.GetVCAFunctionsCommand;
 
-                tasks.Add(Pending(capabilityTask));
-                tasks.Add(Pending(functionsTask));
+                tasks.Add(Pending(capabilityTaskId));
+                tasks.Add(Pending(functionsTaskId));
 
                 PostMessageToCamera(cameraItem, VCADriverCommand.GetVCACapabilityCommand, VCADriverCommand.GetVCACapabilityParameter);
                 PostMessageToCamera(cameraItem, VCADriverCommand.GetVCAFunctionsCommand, VCADriverCommand.GetVCAFunctionsParameter);
