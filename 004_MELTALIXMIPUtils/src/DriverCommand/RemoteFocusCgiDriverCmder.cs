@@ -149,10 +149,10 @@ namespace MELTALIX.MIP.Utils.DriverCommand
             _statusTimer.Stop();
 
             _cameraItem = cameraItem;
-            Camera c = new Camera(_cameraItem.FQID);
+            Camera camera = new Camera(_cameraItem.FQID);
             // The channel read from the camera configuration becomes the "channel=" value in every
             // remotefocus.cgi request.
-            _channelNumber = c.Channel;
+            _channelNumber = camera.Channel;
             _isUIUpdated = false;
             _isSupportRemoteFocus = false;
             _hasRemoteFocusSettings = false;
