@@ -28,7 +28,7 @@ namespace VCASearchAgent.SearchUserControl
         /// <summary>
         /// Caches one host control with its guid, so repeated requests reuse the same editor.
         /// </summary>
-        private KeyValuePair<Guid, VCASearchAgentSearchFilterEditHostControl> _hostContrtol;
+        private KeyValuePair<Guid, VCASearchAgentSearchFilterEditHostControl> _hostControl;
         public override SearchResultUserControl CreateSearchResultUserControl(Guid searchResultUserControlType)
         {
             return base.CreateSearchResultUserControl(searchResultUserControlType);
@@ -41,18 +41,18 @@ namespace VCASearchAgent.SearchUserControl
                 VCASearchAgentSearchFilterEditHostControl host = null;
                 // Build a new host when none is cached yet or when the cached one is no longer
                 // registered under its guid.
-                if (_hostContrtol.Equals(default(KeyValuePair<Guid, VCASearchAgentSearchFilterEditHostControl>)) || !VCASearchAgentSearchFilterEditHostControl.IsExist(_hostContrtol.Key))
+                if (_hostControl.Equals(default(KeyValuePair<Guid, VCASearchAgentSearchFilterEditHostControl>)) || !VCASearchAgentSearchFilterEditHostControl.IsExist(_hostControl.Key))
                 {
                     host = new VCASearchAgentSearchFilterEditHostControl();
                     // Remember the new host under its own guid so later calls can check it still
                     // exists.
-                    _hostContrtol = new KeyValuePair<Guid, VCASearchAgentSearchFilterEditHostControl>(host.guid, host);
+                    _hostControl = new KeyValuePair<Guid, VCASearchAgentSearchFilterEditHostControl>(host.guid, host);
                 }
                 else
                 {
                     // Reuse the cached host, so every request for this configuration gets the same
                     // control instance.
-                    host = _hostContrtol.Value;
+                    host = _hostControl.Value;
                 }
 
                 return host;
