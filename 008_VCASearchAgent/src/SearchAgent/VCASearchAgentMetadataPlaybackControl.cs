@@ -264,12 +264,12 @@ namespace VCASearchAgent.SearchAgent
                     return;
                 }
 
-                var finshedPd = new List<VCASearchAgentMetadataPlaybackControlResult>();
+                var orderedResults = new List<VCASearchAgentMetadataPlaybackControlResult>();
                 foreach (var pair in results.OrderBy((k) => { return k.Key; }))
                 {
-                    finshedPd.Add(pair.Value);
+                    orderedResults.Add(pair.Value);
                 }
-                FireEventCallback(SessionId, finshedPd);
+                FireEventCallback(SessionId, orderedResults);
             };
 
             Stopwatch stopwatch = new Stopwatch();
