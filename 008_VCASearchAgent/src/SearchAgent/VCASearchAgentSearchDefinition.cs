@@ -33,8 +33,7 @@ namespace VCASearchAgent.SearchAgent
 
         ~VCASearchAgentSearchDefinition()
         {
-            PlaybackSource playbackSource = PlaybackSrc;
-            playbackSource?.ClosePlayback();
+            PlaybackSrc?.ClosePlayback();
         }
 
         protected override void Search(Guid sessionId, DateTime from, DateTime to, IEnumerable<Item> items,
