@@ -53,12 +53,12 @@ namespace VCASearchAgent.SearchAgent
                 return;
             }
 
-            // Starts at 1 as a guard count. Each camera adds one more, and the Signal after Test
+            // Starts at 1 as a guard count. Each camera adds one more, and the Signal after StartMetadataSearch
             // drops the guard, so Wait returns only after every started camera has finished.
             var waitEvent = new CountdownEvent(1);
             var sw = new Stopwatch();
             sw.Start();
-            Test(sessionId, from, to, items, waitEvent, criteria, cancellationToken);
+            StartMetadataSearch(sessionId, from, to, items, waitEvent, criteria, cancellationToken);
             waitEvent.Signal();
             // Blocks the search thread until every camera's replay reports that it is finished.
             waitEvent.Wait();
@@ -67,7 +67,7 @@ namespace VCASearchAgent.SearchAgent
             Trace.WriteLine("Test elapsed: " + sw.ElapsedMilliseconds + " ms");
         }
 
-        private void Test(Guid sessionId, DateTime from, DateTime to, IEnumerable<Item> items, CountdownEvent waitEvent, Dictionary<FQID, object> criteria, CancellationToken cancellationToken)
+        private void StartMetadataSearch(Guid sessionId, DateTime from, DateTime to, IEnumerable<Item> items, CountdownEvent waitEvent, Dictionary<FQID, object> criteria, CancellationToken cancellationToken)
         {
             var metadataControl = new VCASearchAgentMetadataControl {
                 StartTime = from,
