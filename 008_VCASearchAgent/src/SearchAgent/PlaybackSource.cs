@@ -57,7 +57,7 @@ namespace VCASearchAgent.SearchAgent
                 // Small default delay, used when no frame came back, so an empty range does not
                 // spin the CPU.
                 int msec = 3;
-                var sw = new System.Diagnostics.Stopwatch();
+                var sw = new Stopwatch();
                 sw.Start();
                 try
                 {

@@ -112,7 +112,7 @@ namespace VCASearchAgent.SearchAgent
                 if (!_criteria[fQID].SetCriteria(proj, libVCA))
                     return false;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return false;
             }
@@ -312,7 +312,7 @@ namespace VCASearchAgent.SearchAgent
             }
         }
 
-        VideoOS.Platform.Item FindRelatedMetadata(VideoOS.Platform.Item camera)
+        Item FindRelatedMetadata(Item camera)
         {
             Item relatedMetadata = null;
             // Uses the first related item of kind Metadata; any later ones are ignored.
