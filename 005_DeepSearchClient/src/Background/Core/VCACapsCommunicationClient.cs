@@ -10,7 +10,7 @@ namespace DeepSearchClient.Background.Core
     internal class VCACapsCommunicationClient
     {
         private MessageCommunication _messageCommunication;
-        private object _obj1;
+        private object _filterRegistration;
         private readonly CommunicationIdFilter _communicationIdFilter = new CommunicationIdFilter(QueryMessageId.VCACapabilityResponse);
         private bool _isMessageCommunicationRegistered = false;
 
@@ -34,7 +34,7 @@ namespace DeepSearchClient.Background.Core
                     _messageCommunication = MessageCommunicationManager.Get(VideoOS.Platform.EnvironmentManager.Instance.MasterSite.ServerId);
                     _messageCommunication.ConnectionStateChangedEvent += new EventHandler(MessageCommunication_ConnectionStateChangedEvent);
 
-                    _obj1 = _messageCommunication.RegisterCommunicationFilter(OnResponseMessage, _communicationIdFilter);
+                    _filterRegistration = _messageCommunication.RegisterCommunicationFilter(OnResponseMessage, _communicationIdFilter);
                 }
             }
             catch (Exception)
@@ -50,9 +50,9 @@ namespace DeepSearchClient.Background.Core
             if (_messageCommunication != null)
             {
                 _messageCommunication.ConnectionStateChangedEvent -= MessageCommunication_ConnectionStateChangedEvent;
-                _messageCommunication.UnRegisterCommunicationFilter(_obj1);
+                _messageCommunication.UnRegisterCommunicationFilter(_filterRegistration);
                 _messageCommunication = null;
-                _obj1 = null;
+                _filterRegistration = null;
 
                 _isMessageCommunicationRegistered = false;
             }

@@ -30,7 +30,7 @@ namespace DeepSearchClient.SearchAgent.Core
         private readonly CommunicationIdFilter _communicationIdFilter = new CommunicationIdFilter(QueryMessageId.QueryResponse);
         private readonly ConcurrentDictionary<string, BlockingCollection<QueryResponseData>> _pendingRequests = new ConcurrentDictionary<string, BlockingCollection<QueryResponseData>>();
         private MessageCommunication _messageCommunication;
-        private object _obj1;
+        private object _filterRegistration;
 
         public Action<Guid, List<SearchResultData>> FireEventCallback { get; set; }
         public Action<Guid, SearchError> FireErrorOccurredEventCallback { get; set; }
@@ -43,7 +43,7 @@ namespace DeepSearchClient.SearchAgent.Core
                 {
                     MessageCommunicationManager.Start(EnvironmentManager.Instance.MasterSite.ServerId);
                     _messageCommunication = MessageCommunicationManager.Get(EnvironmentManager.Instance.MasterSite.ServerId);
-                    _obj1 = _messageCommunication.RegisterCommunicationFilter(OnQueryResponse, _communicationIdFilter);
+                    _filterRegistration = _messageCommunication.RegisterCommunicationFilter(OnQueryResponse, _communicationIdFilter);
                 }
             }
             catch (Exception e)
@@ -56,9 +56,9 @@ namespace DeepSearchClient.SearchAgent.Core
         {
             if (_messageCommunication != null)
             {
-                _messageCommunication.UnRegisterCommunicationFilter(_obj1);
+                _messageCommunication.UnRegisterCommunicationFilter(_filterRegistration);
                 _messageCommunication = null;
-                _obj1 = null;
+                _filterRegistration = null;
             }
         }
 
