@@ -67,7 +67,7 @@ namespace DeepSearchClient.Background.Core
 
             try
             {
-                var timeoutValue = new TimeSpan(5 * (long)Math.Pow(10, 7));
+                var timeoutValue = new TimeSpan(5 * TimeSpan.TicksPerSecond);
                 _messageCommunication.WaitForCommunicationFilterRegistration(_communicationIdFilter, timeoutValue);
                 _isMessageCommunicationRegistered = true;
             }
