@@ -44,7 +44,7 @@ namespace MELTALIX.Search.WPF.Constants
             Folder
         }
 
-        public static class ExportGeomatry
+        public static class ExportGeometry
         {
             public const string Checkmark = "M 0,5 L 2,7 L 5,2";
             public const string Cross = "M 0,0 L 5,5 M 0,5 L 5,0";

@@ -52,13 +52,13 @@ namespace MELTALIX.Search.WPF.Converters
                 switch (status)
                 {
                     case Constants.Constants.ExportStatus.Checkmark:
-                        return Geometry.Parse(Constants.Constants.ExportGeomatry.Checkmark);
+                        return Geometry.Parse(Constants.Constants.ExportGeometry.Checkmark);
 
                     case Constants.Constants.ExportStatus.Cross:
-                        return Geometry.Parse(Constants.Constants.ExportGeomatry.Cross);
+                        return Geometry.Parse(Constants.Constants.ExportGeometry.Cross);
 
                     case Constants.Constants.ExportStatus.Folder:
-                        return Geometry.Parse(isPressed ? Constants.Constants.ExportGeomatry.FolderPressed : Constants.Constants.ExportGeomatry.Folder);
+                        return Geometry.Parse(isPressed ? Constants.Constants.ExportGeometry.FolderPressed : Constants.Constants.ExportGeometry.Folder);
                 }
             }
 

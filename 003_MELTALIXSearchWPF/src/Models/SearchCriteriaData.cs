@@ -88,7 +88,7 @@ namespace MELTALIX.Search.WPF.Models
         /// <summary>
         /// Enumerates accessories list in search tool.
         /// </summary>
-        public static IList<string> Accssories = new List<string>
+        public static IList<string> Accessories = new List<string>
         {
             "Bag",
             "Hat"

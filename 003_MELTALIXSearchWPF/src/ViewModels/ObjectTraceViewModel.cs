@@ -74,7 +74,7 @@ namespace MELTALIX.Search.WPF.ViewModels
                 ClearTrace();
                 return;
             }
-            UpdataVertex(objectTrace);
+            UpdateVertex(objectTrace);
             CanvasVisible = true;
         }
 
@@ -113,7 +113,7 @@ namespace MELTALIX.Search.WPF.ViewModels
             }
         }
 
-        public void UpdataVertex(string wkt)
+        public void UpdateVertex(string wkt)
         {
             Vertices.Clear();
             Arrow.Clear();

@@ -121,7 +121,7 @@ namespace MELTALIX.Search.WPF.ViewModels
             LowerColors = new ColorSelectionViewModel(SearchCriteriaData.Colors, new List<string>());
             LowerColors.PropertyChanged += (s, e) => OnPropertyChanged(nameof(LowerColors));
 
-            foreach (var name in SearchCriteriaData.Accssories)
+            foreach (var name in SearchCriteriaData.Accessories)
             {
                 var accessory = new AttributeItemViewModel { Name = name, ToolTip = name };
                 accessory.PropertyChanged += (s, e) => OnPropertyChanged(nameof(SelectedAccessories));

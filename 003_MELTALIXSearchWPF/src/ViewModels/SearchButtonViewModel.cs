@@ -35,11 +35,11 @@ namespace MELTALIX.Search.WPF.ViewModels
 
         public SearchButtonViewModel()
         {
-            SearchButton_ClickCommand = new RelayCommand(new Action<object>(SearchButtonClickd));
+            SearchButton_ClickCommand = new RelayCommand(new Action<object>(SearchButtonClicked));
             CancelButton_ClickCommand = new RelayCommand(new Action<object>(CancelQueryClicked));
         }
 
-        private void SearchButtonClickd(object obj)
+        private void SearchButtonClicked(object obj)
         {
             ToggleButtonVisibility(false);
             SearchStarted?.Invoke(this, EventArgs.Empty);

@@ -60,7 +60,7 @@ namespace MELTALIX.Search.WPF.ViewModels
             set {
                 _selectedObjectIndex = value;
                 this.ResetAttributeViewModel();
-                this.UpdataCameraSelectionVCACapability();
+                this.UpdateCameraSelectionVCACapability();
                 OnPropertyChanged("SelectedObjectIndex");
             }
         }
@@ -152,7 +152,7 @@ namespace MELTALIX.Search.WPF.ViewModels
             };
 
             this.PropertyChanged += SearchCriteriaViewModel_PropertyChanged;
-            this.UpdataCameraSelectionVCACapability();
+            this.UpdateCameraSelectionVCACapability();
             this.ApplyCriteriaCommand = new RelayCommand(ExecuteApplyCriteria);
         }
 
@@ -228,7 +228,7 @@ namespace MELTALIX.Search.WPF.ViewModels
         /// <summary>
         /// When selected object changed, update the VCACapability of cameraSelectionVM.
         /// </summary>
-        private void UpdataCameraSelectionVCACapability()
+        private void UpdateCameraSelectionVCACapability()
         {
             // Capabilities is indexed in parallel with Objects, and the entry is cast to int
             // before it is handed to the camera selection.

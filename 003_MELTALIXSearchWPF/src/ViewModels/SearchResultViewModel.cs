@@ -78,7 +78,7 @@ namespace MELTALIX.Search.WPF.ViewModels
             set 
             { 
                 _wktTrace = value;
-                UpdataVertex(_wktTrace);
+                UpdateVertex(_wktTrace);
                 OnPropertyChanged("WKTTrace");
             }
         }
@@ -218,7 +218,7 @@ namespace MELTALIX.Search.WPF.ViewModels
             ThumbnailChoice = ThumbnailType.FullContent;
         }
 
-        public void UpdataVertex(string wkt)
+        public void UpdateVertex(string wkt)
         {
             Vertices.Clear();
             Arrow.Clear();

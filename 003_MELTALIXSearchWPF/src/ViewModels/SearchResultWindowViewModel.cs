@@ -49,7 +49,7 @@ namespace MELTALIX.Search.WPF.ViewModels
 
         public event EventHandler<SearchResultViewModel> ReSearchButtonClickEvent;
 
-        private double _verticallOffset;
+        private double _verticalOffset;
         private bool _pageInfoVisible;
         private bool _isExportButtonEnabled;
         private bool _isResearch;
@@ -129,10 +129,10 @@ namespace MELTALIX.Search.WPF.ViewModels
 
         public double VerticalOffset
         {
-            get => _verticallOffset;
+            get => _verticalOffset;
             set
             {
-                _verticallOffset = value;
+                _verticalOffset = value;
                 OnPropertyChanged(nameof(VerticalOffset));
             }
         }
