@@ -80,11 +80,11 @@ namespace MELTALIX.Search.WPF.ViewModels
         /// <summary>
         /// Rotation by theta radians; with theta = -π/2 a vector (x, y) becomes (y, -x).
         /// </summary>
-        private Vector rotate(Vector vec, double theta)
+        private Vector Rotate(Vector vec, double theta)
         {
-            var sns = Math.Cos(theta);
-            var cos = Math.Sin(theta);
-            return new Vector(vec.X * sns - vec.Y * cos, vec.X * cos + vec.Y * sns);
+            var cos = Math.Cos(theta);
+            var sin = Math.Sin(theta);
+            return new Vector(vec.X * cos - vec.Y * sin, vec.X * sin + vec.Y * cos);
         }
 
         private void UpdateInOutRects()
@@ -108,17 +108,17 @@ namespace MELTALIX.Search.WPF.ViewModels
             // the middle vertex. For (150,50), (100,100), (150,150), the sum (-0.707,0.707) +
             // (0.707,0.707) = (0,1.414) turns to (1.414,0) and normalizes to (1,0). Opposite
             // segments sum to zero and put both markers on one spot.
-            var DisplaceVector = rotate(vertex01 + vertex12, -(Math.PI / 2));
-            if (DisplaceVector.Length > 0)
-                DisplaceVector.Normalize();
+            var displaceVector = Rotate(vertex01 + vertex12, -(Math.PI / 2));
+            if (displaceVector.Length > 0)
+                displaceVector.Normalize();
 
-            DisplaceVector = DisplaceVector * 27;
+            displaceVector = displaceVector * 27;
 
             // The in marker is offset 27 along the normal, less 19 on each axis, then truncated to
             // int; the example gives (108, 81).
             this.CircleInVertex = new VertexViewModel
             {
-                Point = new Point((int)(vertex1.X + (float)DisplaceVector.X - 19), (int)(vertex1.Y + (float)DisplaceVector.Y - 19))
+                Point = new Point((int)(vertex1.X + (float)displaceVector.X - 19), (int)(vertex1.Y + (float)displaceVector.Y - 19))
             };
 
             OnPropertyChanged("CircleInVertex");
@@ -126,7 +126,7 @@ namespace MELTALIX.Search.WPF.ViewModels
             // Mirrored on the other side of the middle vertex, the example gives (54, 81).
             this.CircleOutVertex = new VertexViewModel
             {
-                Point = new Point((int)(vertex1.X - (float)DisplaceVector.X - 19), (int)(vertex1.Y - (float)DisplaceVector.Y - 19))
+                Point = new Point((int)(vertex1.X - (float)displaceVector.X - 19), (int)(vertex1.Y - (float)displaceVector.Y - 19))
             };
 
             OnPropertyChanged("CircleOutVertex");
