@@ -11,19 +11,19 @@ namespace MELTALIX.Search.WPF.Converters
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value is string objTypeSnapshotStr)
+            if (value is string objectType)
             {
-                if (objTypeSnapshotStr == "People" || objTypeSnapshotStr == "People with attribute")
+                if (objectType == "People" || objectType == "People with attribute")
                 {
                     return Invert ? Visibility.Collapsed : Visibility.Visible;
                 }
 
-                if (objTypeSnapshotStr == "Vehicle")
+                if (objectType == "Vehicle")
                 {
                     return Visibility.Collapsed;
                 }
 
-                if (objTypeSnapshotStr == "Vehicle with attribute")
+                if (objectType == "Vehicle with attribute")
                 {
                     return Invert ? Visibility.Visible : Visibility.Collapsed;
                 }

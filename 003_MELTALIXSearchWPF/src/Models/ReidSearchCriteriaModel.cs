@@ -12,13 +12,13 @@ namespace MELTALIX.Search.WPF.Models
 
         public override bool Equals(object obj)
         {
-            var domain = obj as ReidSearchCriteriaModel;
+            var other = obj as ReidSearchCriteriaModel;
 
-            return domain != null &&
-                   this.CameraID == domain.CameraID &&
-                   this.ObjectID == domain.ObjectID &&
-                   this.ObjectThumbnail == domain.ObjectThumbnail &&
-                   this.FaceThumbnail == domain.FaceThumbnail;
+            return other != null &&
+                   this.CameraID == other.CameraID &&
+                   this.ObjectID == other.ObjectID &&
+                   this.ObjectThumbnail == other.ObjectThumbnail &&
+                   this.FaceThumbnail == other.FaceThumbnail;
         }
 
         public override int GetHashCode()

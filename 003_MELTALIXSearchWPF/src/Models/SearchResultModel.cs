@@ -44,14 +44,14 @@ namespace MELTALIX.Search.WPF.Models
 
             if (!string.IsNullOrEmpty(ObjectAttribute))
             {
-                List<string> showed_attibute_Keys = new List<string>() { "Age", "Gender", "Accessories", "UpperColor", "LowerColor", "Type", "Color" };
+                List<string> shownAttributeKeys = new List<string>() { "Age", "Gender", "Accessories", "UpperColor", "LowerColor", "Type", "Color" };
                 // Newtonsoft maps JSON strings to string, arrays to enumerable tokens, and numbers
                 // or booleans to boxed values. A number or boolean therefore fails both checks
                 // below and is skipped, while an array such as ["hat","bag"] becomes "hat, bag".
                 var parsedAttribute = JsonConvert.DeserializeObject<Dictionary<string,Object>>(ObjectAttribute);
                 foreach (KeyValuePair<string, Object> attribute in parsedAttribute)
                 {
-                    if (!showed_attibute_Keys.Contains(attribute.Key)) continue;
+                    if (!shownAttributeKeys.Contains(attribute.Key)) continue;
 
                     string stringValue = attribute.Value as string;
                     if (stringValue != null)

@@ -652,11 +652,11 @@ namespace MELTALIX.Search.WPF.ViewModels
         /// An empty path means the export failed. On success the button shows a checkmark for one
         /// second, then a folder. On failure it shows a cross for five seconds, then nothing.
         /// </summary>
-        public async void UpdateExportPathAndStatus(string export_file_path)
+        public async void UpdateExportPathAndStatus(string exportFilePath)
         {
-            ExportStatusButtonViewModel.ExportPath = export_file_path;
+            ExportStatusButtonViewModel.ExportPath = exportFilePath;
 
-            if (export_file_path != string.Empty)
+            if (exportFilePath != string.Empty)
             {
                 ExportStatusButtonViewModel.ExportStatus = Constants.Constants.ExportStatus.Checkmark;
                 await Task.Delay(1000);
