@@ -5,7 +5,7 @@ namespace MELTALIX.Search.WPF.ViewModels
 {
 public class LicensePlateTextBoxViewModel : ViewModelBase
 {
-    private const string AllowedPattern = @"[^a-zA-Z0-9]";
+    private const string DisallowedCharactersPattern = @"[^a-zA-Z0-9]";
     private string _inputText = "";
     private bool _isTextBoxFocused;
 
@@ -19,7 +19,7 @@ public class LicensePlateTextBoxViewModel : ViewModelBase
         get => _inputText;
         set
         {
-            var processedValue = Regex.Replace(value ?? "", AllowedPattern, "");
+            var processedValue = Regex.Replace(value ?? "", DisallowedCharactersPattern, "");
             processedValue = processedValue.ToUpper();
 
             if (_inputText != processedValue)

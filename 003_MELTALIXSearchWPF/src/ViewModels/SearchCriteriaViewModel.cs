@@ -92,18 +92,18 @@ namespace MELTALIX.Search.WPF.ViewModels
             }
         }
 
-        private bool _IsSearchBtnEnabled = true;
+        private bool _isSearchBtnEnabled = true;
         public bool IsSearchBtnEnabled
         {
             get {
-                return this._IsSearchBtnEnabled;
+                return this._isSearchBtnEnabled;
             }
             set {
                 // The guard matters: setting true from the PropertyChanged handler raises
                 // "IsSearchBtnEnabled", which that handler ignores, so no loop occurs.
-                if (_IsSearchBtnEnabled != value)
+                if (_isSearchBtnEnabled != value)
                 {
-                    _IsSearchBtnEnabled = value;
+                    _isSearchBtnEnabled = value;
                     OnPropertyChanged("IsSearchBtnEnabled");
                 }
             }
