@@ -20,7 +20,7 @@ namespace MELTALIX.Search.WPF.Converters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             string styleName = "ReSearchModeButtonStyle";
-            if (value is bool && (bool)value == true)
+            if (value is bool isLight && isLight)
             {
                 styleName += "Light";
             }

@@ -35,8 +35,8 @@ namespace MELTALIX.Search.WPF.ViewModels
 
         public SearchButtonViewModel()
         {
-            SearchButton_ClickCommand = new RelayCommand(new Action<object>(SearchButtonClicked));
-            CancelButton_ClickCommand = new RelayCommand(new Action<object>(CancelQueryClicked));
+            SearchButton_ClickCommand = new RelayCommand(SearchButtonClicked);
+            CancelButton_ClickCommand = new RelayCommand(CancelQueryClicked);
         }
 
         private void SearchButtonClicked(object obj)

@@ -195,9 +195,9 @@ namespace MELTALIX.Search.WPF.ViewModels
 
         public SearchResultViewModel()
         {
-            ReidSearchCommand = new RelayCommand(new Action<object>(ExecuteReidSearchCommand));
-            ShowKeyDetailThumbnailCommand = new RelayCommand(new Action<object>(ExecuteShowKeyDetailThumbnailCommand));
-            ShowFullContentThumbnailCommand = new RelayCommand(new Action<object>(ExecuteShowFullContentThumbnailCommand));
+            ReidSearchCommand = new RelayCommand(ExecuteReidSearchCommand);
+            ShowKeyDetailThumbnailCommand = new RelayCommand(ExecuteShowKeyDetailThumbnailCommand);
+            ShowFullContentThumbnailCommand = new RelayCommand(ExecuteShowFullContentThumbnailCommand);
         }
 
 

@@ -560,7 +560,7 @@ namespace MELTALIX.Search.WPF.ViewModels
             TotalPages = (int)Math.Ceiling(CurrentResultViewModels.Count / (double)PageSize);
             PageInfoVisible = TotalPages > 0;
             CanGoPrevious = _currentPage > 1;
-            CanGoNext = (_currentPage) * PageSize < CurrentResultViewModels.Count;
+            CanGoNext = _currentPage * PageSize < CurrentResultViewModels.Count;
             PageInfo = $"Page {CurrentPage} / {TotalPages}";
         }
 
