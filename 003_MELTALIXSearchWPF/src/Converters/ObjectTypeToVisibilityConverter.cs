@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
+using MELTALIX.Search.WPF.Models;
 
 namespace MELTALIX.Search.WPF.Converters
 {
@@ -13,17 +14,17 @@ namespace MELTALIX.Search.WPF.Converters
         {
             if (value is string objectType)
             {
-                if (objectType == "People" || objectType == "People with attribute")
+                if (objectType == SearchCriteriaData.ObjectType.People || objectType == SearchCriteriaData.ObjectType.PeopleWithAttribute)
                 {
                     return Invert ? Visibility.Collapsed : Visibility.Visible;
                 }
 
-                if (objectType == "Vehicle")
+                if (objectType == SearchCriteriaData.ObjectType.Vehicle)
                 {
                     return Visibility.Collapsed;
                 }
 
-                if (objectType == "Vehicle with attribute")
+                if (objectType == SearchCriteriaData.ObjectType.VehicleWithAttribute)
                 {
                     return Invert ? Visibility.Visible : Visibility.Collapsed;
                 }

@@ -3,6 +3,7 @@ using System.Windows.Input;
 using MELTALIX.Search.WPF.Commands;
 using System.Windows.Media;
 using System.Runtime.CompilerServices;
+using MELTALIX.Search.WPF.Models;
 
 
 
@@ -121,17 +122,17 @@ namespace MELTALIX.Search.WPF.ViewModels
         }
         private void ExecuteAllResultCommand(object obj)
         {
-            this.ButtonReSearchMode = "All";
+            this.ButtonReSearchMode = SearchCriteriaData.ReSearchModeOption.All;
             this.FilterResultButtonClickEvent?.Invoke(this.ButtonReSearchMode);
         }
         private void ExecuteFaceResultCommand(object obj)
         {
-            this.ButtonReSearchMode = "Face";
+            this.ButtonReSearchMode = SearchCriteriaData.ReSearchModeOption.Face;
             this.FilterResultButtonClickEvent?.Invoke(this.ButtonReSearchMode);
         }
         private void ExecuteBodyResultCommand(object obj)
         {
-            this.ButtonReSearchMode = "Body";
+            this.ButtonReSearchMode = SearchCriteriaData.ReSearchModeOption.Body;
             this.FilterResultButtonClickEvent?.Invoke(this.ButtonReSearchMode);
         }
     }

@@ -4,6 +4,7 @@
  * attribute rows for that object type, and adds a rule row when a rule is selected.
  */
 using System.Collections.ObjectModel;
+using MELTALIX.Search.WPF.Models;
 
 namespace MELTALIX.Search.WPF.ViewModels
 {
@@ -44,9 +45,9 @@ namespace MELTALIX.Search.WPF.ViewModels
 
             _items.Add(new SummaryItemViewModel { Title = "Object", Value = model.Object });
 
-            // Object is matched against exact literal strings; any other object type yields just
+            // Object is matched against exact object type names; any other object type yields just
             // the Object row.
-            if (model.Object == "People with attribute")
+            if (model.Object == SearchCriteriaData.ObjectType.PeopleWithAttribute)
             {
                 _items.Add(new SummaryItemViewModel { Title = "Gender", Value = model.PeopleGender });
                 _items.Add(new SummaryItemViewModel { Title = "Age", Value = model.PeopleAge });
@@ -54,7 +55,7 @@ namespace MELTALIX.Search.WPF.ViewModels
                 _items.Add(new SummaryItemViewModel { Title = "Lower color", Value = model.PeopleLowerColors.ToSummaryString() });
                 _items.Add(new SummaryItemViewModel { Title = "Accessories", Value = model.PeopleAccessories.ToSummaryString() });
             }
-            else if (model.Object == "Vehicle with attribute")
+            else if (model.Object == SearchCriteriaData.ObjectType.VehicleWithAttribute)
             {
                 _items.Add(new SummaryItemViewModel { Title = "Type", Value = model.VehicleType });
                 _items.Add(new SummaryItemViewModel { Title = "Color", Value = model.VehicleColors.ToSummaryString() });

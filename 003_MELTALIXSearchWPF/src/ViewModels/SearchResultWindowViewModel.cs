@@ -574,7 +574,7 @@ namespace MELTALIX.Search.WPF.ViewModels
             {
                 SearchModePanelViewModel.ObjectType = objectType;
                 ClearPreviousResult();
-                if (SearchModePanelViewModel.ObjectType == "Vehicle")
+                if (SearchModePanelViewModel.ObjectType == SearchCriteriaData.ObjectType.Vehicle)
                 {
                     UpdateCurrentResultViewModels("All");
                 }

@@ -8,7 +8,7 @@ namespace MELTALIX.Search.WPF.ViewModels
 {
     public class VehicleAttributeViewModel: ViewModelBase
     {
-        string _selectedVehicleType = "Any";
+        string _selectedVehicleType = SearchCriteriaData.Vehicle.Any;
         public string SelectedVehicleType
         {
             get
