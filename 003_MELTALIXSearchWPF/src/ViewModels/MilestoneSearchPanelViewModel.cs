@@ -2,11 +2,7 @@ using System;
 using System.Windows.Input;
 using MELTALIX.Search.WPF.Commands;
 using System.Windows.Media;
-using System.Runtime.CompilerServices;
 using MELTALIX.Search.WPF.Models;
-
-
-
 
 namespace MELTALIX.Search.WPF.ViewModels
 {

@@ -1,6 +1,4 @@
-using System.Diagnostics.Eventing.Reader;
 using MELTALIX.Search.WPF.Commands;
-
 
 namespace MELTALIX.Search.WPF.ViewModels
 {
