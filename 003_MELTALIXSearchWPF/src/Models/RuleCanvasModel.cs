@@ -7,7 +7,7 @@ namespace MELTALIX.Search.WPF.Models
         //The number of points drawn on canvas
         public int PointsCount { get; set; }
 
-        //All scaled points (0 to 1000) of each drawn rule line.
+        //All scaled points (0 to 10000) of each drawn rule line.
         public List<List<int>> ScaledPoints { get; set; }
     }
 }
