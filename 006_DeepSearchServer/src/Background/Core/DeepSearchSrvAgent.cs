@@ -24,7 +24,7 @@ namespace DeepSearchServer.Background.Core
             public int VCACapability;
         }
         private readonly ConcurrentDictionary<FQID, ObjectMetaDBHandler> _dbHandlers = new ConcurrentDictionary<FQID, ObjectMetaDBHandler>();
-        private object _lock2 = new object();
+        private object _lock = new object();
         private Dictionary<FQID, CameraItemInfo> _cameraRelatedMetadatas = new Dictionary<FQID, CameraItemInfo>();
         private List<object> _messageReceivers = new List<object>();
         private readonly DeepSearchMessageCommunication _messageCommunication = new DeepSearchMessageCommunication();
@@ -83,7 +83,7 @@ namespace DeepSearchServer.Background.Core
                 IList<Item> relatedMetadata = config.FindRelatedMetadata(camera);
                 bool isResponding = _currentStateResponseHandler.GetRespondingState(camera.FQID.ObjectId.ToString());
 
-                lock (_lock2)
+                lock (_lock)
                 {
                     if (_cameraRelatedMetadatas.ContainsKey(camera.FQID))
                     {
@@ -97,7 +97,7 @@ namespace DeepSearchServer.Background.Core
                 }
             });
 
-            lock (_lock2)
+            lock (_lock)
             {
                 //Delete not existing cameras from cache and file
                 _vcaCapsFileHandler.VCACapabilities.Where(vcaCap => !cameraIds.Exists(x => x.Equals(vcaCap.CameraId, System.StringComparison.CurrentCultureIgnoreCase)))
@@ -123,7 +123,7 @@ namespace DeepSearchServer.Background.Core
 
         public void GetCameraVCACapabilityFromCamera()
         {
-            lock (_lock2)
+            lock (_lock)
             {
                 foreach (var pair in _cameraRelatedMetadatas)
                 {
@@ -136,22 +136,22 @@ namespace DeepSearchServer.Background.Core
             }
         }
 
-        private void DriverCommander_OnVCACapabilityEvent(Item arg1, int arg2)
+        private void DriverCommander_OnVCACapabilityEvent(Item camera, int vcaCapability)
         {
-            lock (_lock2)
+            lock (_lock)
             {
-                if (_cameraRelatedMetadatas.TryGetValue(arg1.FQID, out var related) && related.VCACapability != arg2)
+                if (_cameraRelatedMetadatas.TryGetValue(camera.FQID, out var related) && related.VCACapability != vcaCapability)
                 {
-                    related.VCACapability = arg2;
+                    related.VCACapability = vcaCapability;
 
-                    _vcaCapsFileHandler.SetCapability(arg1.FQID.ObjectId.ToString(), arg2);
+                    _vcaCapsFileHandler.SetCapability(camera.FQID.ObjectId.ToString(), vcaCapability);
                 }
             }
         }
 
         private int GetCachedVCACapabilityByCameraId(string cameraId)
         {
-            lock (_lock2)
+            lock (_lock)
             {
                 var cameraInfo = _cameraRelatedMetadatas.Where(pair => string.Equals(pair.Key.ObjectId.ToString(), cameraId)).FirstOrDefault().Value;
 
@@ -165,7 +165,7 @@ namespace DeepSearchServer.Background.Core
         /// </summary>
         public void GetObjectMetaFromCamera(DateTimeOffset startTime, DateTimeOffset endTime)
         {
-            lock (_lock2)
+            lock (_lock)
             {
                 foreach (var pair in _cameraRelatedMetadatas)
                 {
@@ -186,7 +186,7 @@ namespace DeepSearchServer.Background.Core
             string databasePath = DeepSearchSrvGlobals.GetDatabaseFolder();
             EnvironmentManager.Instance.Log(false, DeepSearchServerDefinition.LOGTAG, "[DB] Database path: " + databasePath, null);
             var cameraItems = new List<Item>();
-            lock (_lock2)
+            lock (_lock)
             {
                 foreach (var pair in _cameraRelatedMetadatas)
                 {
@@ -214,7 +214,7 @@ namespace DeepSearchServer.Background.Core
             EnvironmentManager.Instance.Log(false, DeepSearchServerDefinition.LOGTAG, string.Format(("Config: Available free space: {0} ({1} %)"), availableFreeSpace, availableFreeSpacePercentage), null);
             List<string> cameraIds = config.FindMELTALIXCamerasInRecordingServer();
             var cameraItems = new List<Item>();
-            lock (_lock2)
+            lock (_lock)
             {
                 foreach (var pair in _cameraRelatedMetadatas)
                 {
@@ -258,12 +258,12 @@ namespace DeepSearchServer.Background.Core
             if (string.IsNullOrEmpty(data.Response))
                 return null;
 
-            Item apple = data.SyncObject as Item;
+            Item camera = data.SyncObject as Item;
 
-            if (apple == null)
+            if (camera == null)
                 return null;
 
-            InsertObjectMetadataByCamera(apple, data.Response);
+            InsertObjectMetadataByCamera(camera, data.Response);
             return null;
         }
 
@@ -275,11 +275,11 @@ namespace DeepSearchServer.Background.Core
         private void SetSpatialiteEnvironment()
         {
             string currentAssemblyDirectoryName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            string nativeAssemblyDirecotry = Path.Combine(currentAssemblyDirectoryName, Environment.Is64BitProcess ? "x64" : "x86", "spatialite");
-            string modifiedPath = Environment.GetEnvironmentVariable("Path", EnvironmentVariableTarget.Machine) + ";" + nativeAssemblyDirecotry;
+            string nativeAssemblyDirectory = Path.Combine(currentAssemblyDirectoryName, Environment.Is64BitProcess ? "x64" : "x86", "spatialite");
+            string modifiedPath = Environment.GetEnvironmentVariable("Path", EnvironmentVariableTarget.Machine) + ";" + nativeAssemblyDirectory;
 
             Environment.SetEnvironmentVariable("Path", modifiedPath, EnvironmentVariableTarget.Process);
-            var spatiaLitePath = $"{nativeAssemblyDirecotry}\\mod_spatialite.dll";
+            var spatiaLitePath = $"{nativeAssemblyDirectory}\\mod_spatialite.dll";
             EnvironmentManager.Instance.Log(false, DeepSearchServerDefinition.LOGTAG, "[DB] Spatialite path: " + spatiaLitePath, null);
         }
 
