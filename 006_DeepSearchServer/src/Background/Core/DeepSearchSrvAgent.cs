@@ -37,7 +37,7 @@ namespace DeepSearchServer.Background.Core
         {
             SetSpatialiteEnvironment();
             _vcaCapsFileHandler.Init();
-            _messageReceivers.Add(EnvironmentManager.Instance.RegisterReceiver(new MessageReceiver(this.OnObjectMetaResponse),
+            _messageReceivers.Add(EnvironmentManager.Instance.RegisterReceiver(OnObjectMetaResponse,
                     new MessageIdFilter("Control.DriverResponse")));
             _messageCommunication.Init();
             _messageCommunication.SetDBQueryRequestHandler(_dbQueryRequestHandler);
@@ -76,7 +76,7 @@ namespace DeepSearchServer.Background.Core
             List<string> cameraIds = config.FindMELTALIXCamerasInRecordingServer();
 
             List<Item> cameras = config.FindMELTALIXCameras() as List<Item>;
-            EnvironmentManager.Instance.Log(false, DeepSearchServerDefinition.LOGTAG, string.Format(("Config: find camera count: {0}, active: {1}"), cameraIds.Count, cameras.Count), null);
+            EnvironmentManager.Instance.Log(false, DeepSearchServerDefinition.LOGTAG, string.Format("Config: find camera count: {0}, active: {1}", cameraIds.Count, cameras.Count), null);
 
             cameras?.ForEach(camera =>
             {
@@ -116,7 +116,7 @@ namespace DeepSearchServer.Background.Core
                 metadataSourceCount = _cameraRelatedMetadatas.Count();
             }
 
-            EnvironmentManager.Instance.Log(false, DeepSearchServerDefinition.LOGTAG, string.Format(("Config: camera with related metadatas count: {0}"), metadataSourceCount), null);
+            EnvironmentManager.Instance.Log(false, DeepSearchServerDefinition.LOGTAG, string.Format("Config: camera with related metadatas count: {0}", metadataSourceCount), null);
 
             return metadataSourceCount;
         }
@@ -211,7 +211,7 @@ namespace DeepSearchServer.Background.Core
             DeepSearchSrvConfig config = new DeepSearchSrvConfig();
             long availableFreeSpace = config.GetAvailableFreeSpace();
             double availableFreeSpacePercentage = config.GetAvailableFreeSpacePercentage();
-            EnvironmentManager.Instance.Log(false, DeepSearchServerDefinition.LOGTAG, string.Format(("Config: Available free space: {0} ({1} %)"), availableFreeSpace, availableFreeSpacePercentage), null);
+            EnvironmentManager.Instance.Log(false, DeepSearchServerDefinition.LOGTAG, string.Format("Config: Available free space: {0} ({1} %)", availableFreeSpace, availableFreeSpacePercentage), null);
             List<string> cameraIds = config.FindMELTALIXCamerasInRecordingServer();
             var cameraItems = new List<Item>();
             lock (_lock)
@@ -295,7 +295,7 @@ namespace DeepSearchServer.Background.Core
                 {
                     DatabaseRootFolderPath = databasePath,
                     CameraInfo = new MELTALIX.Search.ObjectDB.CameraInfo() { Name = camera.Name, Id = camera.FQID.ObjectId.ToString() },
-                    PrintMessage = new Action<string>(EnvironmentManagerLogPrint),
+                    PrintMessage = EnvironmentManagerLogPrint,
                 });
             }
 

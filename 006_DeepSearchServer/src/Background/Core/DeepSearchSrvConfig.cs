@@ -39,7 +39,7 @@ namespace DeepSearchServer.Background.Core
         {
             Dictionary<string, int> storageRetainMinutes = new Dictionary<string, int>();
 
-            VideoOS.Platform.ConfigurationItems.RecordingServerFolder recordingServerFolder = new VideoOS.Platform.ConfigurationItems.RecordingServerFolder(VideoOS.Platform.EnvironmentManager.Instance.CurrentSite.ServerId, "/RecordingServerFolder");
+            RecordingServerFolder recordingServerFolder = new RecordingServerFolder(VideoOS.Platform.EnvironmentManager.Instance.CurrentSite.ServerId, "/RecordingServerFolder");
 
             RecordingServer[] recordingServers = recordingServerFolder.RecordingServers.ToArray();
 
