@@ -16,7 +16,7 @@ namespace DeepSearchServer.Background.Core
         private DBQueryRequestHandler _dbQueryRequestHandler;
         private CurrentStateResponseHandler _currentStateMessageHandler;
 
-        private readonly List<object> _objs = new List<object>();
+        private readonly List<object> _filterRegistrations = new List<object>();
 
         private readonly object _lockVCA = new object();
         private readonly object _lockDBQuery = new object();
@@ -37,10 +37,10 @@ namespace DeepSearchServer.Background.Core
                     _messageCommunication = MessageCommunicationManager.Get(EnvironmentManager.Instance.MasterSite.ServerId);
                     _messageCommunication.ConnectionStateChangedEvent += MessageCommunication_ConnectionStateChangedEvent;
 
-                    _objs.Add(_messageCommunication.RegisterCommunicationFilter(OnVCACapabilityRequest, FilterVCACapabilityRequest));
-                    _objs.Add(_messageCommunication.RegisterCommunicationFilter(OnDatabaseQueryRequest, FilterDatabaseQueryRequest));
+                    _filterRegistrations.Add(_messageCommunication.RegisterCommunicationFilter(OnVCACapabilityRequest, FilterVCACapabilityRequest));
+                    _filterRegistrations.Add(_messageCommunication.RegisterCommunicationFilter(OnDatabaseQueryRequest, FilterDatabaseQueryRequest));
 
-                    _objs.Add(_messageCommunication.RegisterCommunicationFilter(OnProvideCurrentStateResponse, FilterProvideCurrentStateResponse));
+                    _filterRegistrations.Add(_messageCommunication.RegisterCommunicationFilter(OnProvideCurrentStateResponse, FilterProvideCurrentStateResponse));
                 }
             }
             catch (Exception e)
@@ -53,11 +53,11 @@ namespace DeepSearchServer.Background.Core
         {
             if (_messageCommunication != null)
             {
-                _objs.ForEach(elem =>
+                _filterRegistrations.ForEach(registration =>
                 {
-                    _messageCommunication.UnRegisterCommunicationFilter(elem);
+                    _messageCommunication.UnRegisterCommunicationFilter(registration);
                 });
-                _objs.Clear();
+                _filterRegistrations.Clear();
 
                 _messageCommunication.ConnectionStateChangedEvent -= MessageCommunication_ConnectionStateChangedEvent;
                 _messageCommunication = null;
@@ -201,10 +201,10 @@ namespace DeepSearchServer.Background.Core
         {
             lock (_lockCurrentState)
             {
-                var messsageData = message.Data as System.Collections.ObjectModel.Collection<ItemState>;
-                if (messsageData != null && _currentStateMessageHandler != null)
+                var itemStates = message.Data as System.Collections.ObjectModel.Collection<ItemState>;
+                if (itemStates != null && _currentStateMessageHandler != null)
                 {
-                    _currentStateMessageHandler.HandleProvideCurrentStateResponse(messsageData);
+                    _currentStateMessageHandler.HandleProvideCurrentStateResponse(itemStates);
                 }
             }
 
