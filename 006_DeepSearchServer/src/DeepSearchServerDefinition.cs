@@ -20,7 +20,7 @@ namespace DeepSearchServer
 
         internal static Guid DeepSearchServerPluginId = new Guid("9b8167d2-b307-433b-aedc-c67c39ae5306");
         internal static Guid DeepSearchServerKind = new Guid("a3dd4e40-0d15-4261-96d9-eab54bd0ce46");
-        internal static Guid DeepSearchServerBackgroundPlugin = new Guid("4c9221c5-e0ab-4a44-a00f-1e115baf8267");
+        internal static Guid DeepSearchServerBackgroundPluginId = new Guid("4c9221c5-e0ab-4a44-a00f-1e115baf8267");
         internal static Guid DeepSearchServerTabPluginId = new Guid("fb5946fc-892d-4a04-8c12-f5fc97ece05f");
         internal static Guid DeepSearchServerToolsOptionDialogPluginId = new Guid("44444444-4444-4444-4444-444444444444");
 
@@ -28,7 +28,7 @@ namespace DeepSearchServer
 
         private static Image _treeNodeImage = Resources.DummyItem;
         private static Image _topTreeNodeImage = Resources.Server;
-        private UserControl _treeNodeInofUserControl = null;
+        private UserControl _treeNodeInfoUserControl = null;
 
 
         /// <summary>
@@ -136,8 +136,8 @@ namespace DeepSearchServer
         /// </summary>
         public override UserControl GenerateUserControl()
         {
-            _treeNodeInofUserControl = new Admin.HelpPage();
-            return _treeNodeInofUserControl;
+            _treeNodeInfoUserControl = new Admin.HelpPage();
+            return _treeNodeInfoUserControl;
         }
 
         /// <summary>

@@ -32,7 +32,7 @@ namespace DeepSearchServer.Background
         /// </summary>
         public override Guid Id
         {
-            get { return DeepSearchServerDefinition.DeepSearchServerBackgroundPlugin; }
+            get { return DeepSearchServerDefinition.DeepSearchServerBackgroundPluginId; }
         }
 
         /// <summary>
