@@ -274,7 +274,7 @@ namespace MELTALIX.Enhancer.DllLoader
                     // the caller.
                     RendererOption option = new RendererOption
                     {
-                        Flags = 512u,
+                        Flags = (uint)RendererOptionFlag.OPTION_VCACONTEXT,
                         VcaContext = _VcaCtx,
                     };
                     VVTKRender_SetOption(m_libCtx, ref option);
@@ -359,7 +359,7 @@ namespace MELTALIX.Enhancer.DllLoader
                 {
                     // Flags is overwritten, not combined, so the struct sent here carries this
                     // value alone in Flags, whatever SetOption stored.
-                    m_rroption.Flags = 128u;
+                    m_rroption.Flags = (uint)RendererOptionFlag.OPTION_LIVESTATUSSTRING;
                     m_rroption.LiveStatParams.Text = (IntPtr)pBytesText;
                     m_rroption.LiveStatParams.Color = color;
                     int iret = VVTKRender_SetOption(m_libCtx, ref m_rroption);
@@ -420,7 +420,7 @@ namespace MELTALIX.Enhancer.DllLoader
                 {
                     // The text option is sent inside the fixed block while the buffer is pinned;
                     // its result is ignored and the frame is drawn whatever it returns.
-                    m_rroption.Flags = 32u;
+                    m_rroption.Flags = (uint)RendererOptionFlag.OPTION_OUTDISPLAYSTRING;
                     m_rroption.OutText = (IntPtr)pBytesText;
                     VVTKRender_SetOption(m_libCtx, ref m_rroption);
                 }
