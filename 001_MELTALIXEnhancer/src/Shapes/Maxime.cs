@@ -244,7 +244,7 @@ namespace MELTALIX.Enhancer.Shapes
             }
 
             this.UpdateMetadataObjectShapes(m_project, metadata.Frame.Objects, bFlushPreviousObjectMetaData);
-            this.UpdateMetataCellMotionShapes(metadata.Frame.CellMotion, bFlushPreviousObjectMetaData);
+            this.UpdateMetadataCellMotionShapes(metadata.Frame.CellMotion, bFlushPreviousObjectMetaData);
         }
 
         private void ProcEvent(VCAContent vcaData)
@@ -904,7 +904,7 @@ namespace MELTALIX.Enhancer.Shapes
             }
         }
 
-        private void UpdateMetataCellMotionShapes(XMLParser.MetaDataCellMotion cellMotion, bool clearPreviousShapes)
+        private void UpdateMetadataCellMotionShapes(XMLParser.MetaDataCellMotion cellMotion, bool clearPreviousShapes)
         {
             if (clearPreviousShapes)
             {
@@ -931,7 +931,7 @@ namespace MELTALIX.Enhancer.Shapes
             m_bMetaDataChanged = true;
         }
 
-        private void SetBehaviroAlarmObjects(int fieldIndex, List<XMLParser.BehaviorAlarmObject> objects)
+        private void SetBehaviorAlarmObjects(int fieldIndex, List<XMLParser.BehaviorAlarmObject> objects)
         {
             if (objects != null && objects.Count > 0)
             {
@@ -972,7 +972,7 @@ namespace MELTALIX.Enhancer.Shapes
 
                     if (bhAlarmInfo.RuleType == RuleType.MissingObjectDetection || bhAlarmInfo.RuleType == RuleType.UnattendedObjectDetection)
                     {
-                        this.SetBehaviroAlarmObjects(i, bhAlarmInfo.Objects);
+                        this.SetBehaviorAlarmObjects(i, bhAlarmInfo.Objects);
                     }
                 }
             }
