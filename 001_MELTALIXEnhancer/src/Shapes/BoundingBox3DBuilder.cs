@@ -378,14 +378,14 @@ namespace MELTALIX.Enhancer.Shapes
 
 			Func<Point3D, Point3D> GetTransformedPoint = (pointWorld) =>
 			{
-				Tuple<double, double> tempRadian = SinCos(_RollAngle), tempSidian = SinCos(_TiltAngle);
-				double roll = tempRadian.Item1, cos_roll = tempRadian.Item2, tilt = tempSidian.Item1, cos_tilt = tempSidian.Item2;
+				Tuple<double, double> rollSinCos = SinCos(_RollAngle), tiltSinCos = SinCos(_TiltAngle);
+				double sin_roll = rollSinCos.Item1, cos_roll = rollSinCos.Item2, sin_tilt = tiltSinCos.Item1, cos_tilt = tiltSinCos.Item2;
 
 				double[,] mtx =
 				{
-				{cos_roll,       roll * cos_tilt,    roll * tilt},
-				{-roll,          cos_roll * cos_tilt,   cos_roll * tilt},
-				{0,              -tilt,       cos_tilt}
+				{cos_roll,       sin_roll * cos_tilt,    sin_roll * sin_tilt},
+				{-sin_roll,          cos_roll * cos_tilt,   cos_roll * sin_tilt},
+				{0,              -sin_tilt,       cos_tilt}
 			};
 
 				return new Point3D
