@@ -128,8 +128,8 @@ public class BoundingBox2DBuilder : ObjectBoxBuilder
     int sideLength = (int)Math.Sqrt((corners[1].X - corners[2].X) * (corners[1].X - corners[2].X) +
                                (corners[1].Y - corners[2].Y) * (corners[1].Y - corners[2].Y));
 
-    aShortLine = Math.Min(8, (int)topLength/2);
-    bShortLine = Math.Min(8, (int)sideLength/2);
+    aShortLine = Math.Min(8, topLength/2);
+    bShortLine = Math.Min(8, sideLength/2);
 
     var topVectorX = (corners[1].X - corners[0].X) / Math.Max(topLength, 1) * aShortLine;
     var topVectorY = (corners[1].Y - corners[0].Y) / Math.Max(topLength, 1) * aShortLine;
@@ -159,7 +159,7 @@ public class BoundingBox2DBuilder : ObjectBoxBuilder
     {
     if (points.Length < 3)
       {
-      return default(Path);
+      return null;
       }
 
     //this is our actual encapsulating geometry
