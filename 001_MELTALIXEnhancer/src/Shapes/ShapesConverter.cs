@@ -169,7 +169,7 @@ namespace MELTALIX.Enhancer.Shapes
 
         public static List<RendererVCAExclusiveArea> ConvertExclusiveArea(List<Polygon> shapes)
         {
-            List<RendererVCAExclusiveArea> rendererVCAMotionDetectionAlerts = new List<RendererVCAExclusiveArea>();
+            List<RendererVCAExclusiveArea> rendererVCAExclusiveAreas = new List<RendererVCAExclusiveArea>();
             for (int id = 0; id < shapes.Count(); id++)
             {
                 RendererVCAExclusiveArea vcaExclusiveArea = new RendererVCAExclusiveArea();
@@ -184,9 +184,9 @@ namespace MELTALIX.Enhancer.Shapes
                 }
 
                 vcaExclusiveArea.Count = pts.Length;
-                rendererVCAMotionDetectionAlerts.Add(vcaExclusiveArea);
+                rendererVCAExclusiveAreas.Add(vcaExclusiveArea);
             }
-            return rendererVCAMotionDetectionAlerts;
+            return rendererVCAExclusiveAreas;
         }
 
         public static void ConvertExclusiveArea(List<Polygon> shapes, ref Renderer renderer)
@@ -270,15 +270,15 @@ namespace MELTALIX.Enhancer.Shapes
 
             for(int id = 0; id < shapes.Count; id++)
             {
-                int[] pts = shapes[id].Durations.ToArray();
+                int[] durations = shapes[id].Durations.ToArray();
                 RendererVCAObjectAttribute humanAttribute = new RendererVCAObjectAttribute();
 
                 unsafe
                 {
-                    fixed (int* ptsPtr = pts)
+                    fixed (int* durationsPtr = durations)
                     {
-                        humanAttribute.Durations = (IntPtr)ptsPtr;
-                        humanAttribute.DurationCount = pts.Length;
+                        humanAttribute.Durations = (IntPtr)durationsPtr;
+                        humanAttribute.DurationCount = durations.Length;
                         renderer.SetVCAHumanAttribute((uint)id, humanAttribute);
                     }
                 }
@@ -325,15 +325,15 @@ namespace MELTALIX.Enhancer.Shapes
 
             for (int id = 0; id < shapes.Count; id++)
             {
-                int[] pts = shapes[id].Durations.ToArray();
+                int[] durations = shapes[id].Durations.ToArray();
                 RendererVCAObjectAttribute objectAttribute = new RendererVCAObjectAttribute();
 
                 unsafe
                 {
-                    fixed (int* ptsPtr = pts)
+                    fixed (int* durationsPtr = durations)
                     {
-                        objectAttribute.Durations = (IntPtr)ptsPtr;
-                        objectAttribute.DurationCount = pts.Length;
+                        objectAttribute.Durations = (IntPtr)durationsPtr;
+                        objectAttribute.DurationCount = durations.Length;
                         renderer.SetVCAVehicleAttribute((uint)id, objectAttribute);
                     }
                 }
