@@ -14,8 +14,8 @@ namespace MELTALIX.Enhancer.SmartSearch
             {
                 foreach (KeyValuePair<string, object> item in criteria)
                 {
-                    string key = (string)item.Key;
-                    object val = (object)item.Value;
+                    string key = item.Key;
+                    object val = item.Value;
                     if (_map.ContainsKey(key) == false) _map.Add(key, val);
                     else _map[key] = val;
                 }
