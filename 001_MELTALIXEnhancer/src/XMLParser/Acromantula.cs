@@ -292,7 +292,7 @@ namespace MELTALIX.Enhancer.XMLParser
 
         private bool DeserializeEvent(string dateTime, Dictionary<string, dynamic> dict, ref List<Dictionary<string, object>> events)
         {
-            var roi = new List<Dictionary<string, object>>();
+            var eventDicts = new List<Dictionary<string, object>>();
 
             try
             {
@@ -324,7 +324,7 @@ namespace MELTALIX.Enhancer.XMLParser
                             r["RuleName"] = ruleName;
                             r["RuleType"] = ruleType;
                             r["Tag"] = "Event";
-                            roi.Add(r);
+                            eventDicts.Add(r);
                         }
                     }
                     else if (data.ContainsKey("BehaviorAlarmInfo") && data["BehaviorAlarmInfo"].Length != 0)
@@ -337,7 +337,7 @@ namespace MELTALIX.Enhancer.XMLParser
                             alarm["EventType"] = "BehaviorAlarmInfo";
                             alarm["UtcTime"] = dateTime;
                             alarm["Tag"] = "Event";
-                            roi.Add(alarm);
+                            eventDicts.Add(alarm);
                         }
                     }
                 }
@@ -347,8 +347,8 @@ namespace MELTALIX.Enhancer.XMLParser
                 return false;
             }
 
-            events.AddRange(roi);
-            return roi.Count != 0;
+            events.AddRange(eventDicts);
+            return eventDicts.Count != 0;
         }
         private bool DeserializeStatus(string dateTime, Dictionary<string, object> dict, ref List<Dictionary<string, object>> events)
         {
