@@ -135,7 +135,7 @@ namespace MELTALIX.Enhancer.XMLParser
                     return Common.RuleType.MotionDetection;
                 case Fields.CROWD_DETECTION:
                     return Common.RuleType.CrowdDetection;
-                case Fields.INSTRUSION_DETECTION:
+                case Fields.INTRUSION_DETECTION:
                     return Common.RuleType.IntrusionDetection;
                 case Fields.LOITERING_DETECTION:
                     return Common.RuleType.LoiteringDetection;

@@ -20,7 +20,7 @@ namespace MELTALIX.Enhancer.XMLParser
         public const string IS_SCHEDULED = "IsScheduled";
         public const string EMPTY_RULE = "EmptyRule";
         public const string CROWD_DETECTION = "CrowdDetection";
-        public const string INSTRUSION_DETECTION = "IntrusionDetection";
+        public const string INTRUSION_DETECTION = "IntrusionDetection";
         public const string LOITERING_DETECTION = "LoiteringDetection";
         public const string MISSING_OBJECT_DETECTION = "MissingObjectDetection";
         public const string UNATTENDED_OBJECT_DETECTION = "UnattendedObjectDetection";
