@@ -6,7 +6,7 @@ namespace MELTALIX.Enhancer.Config
         public static int ResultLimit { get; set; } = DefaultResultLimit;
 
         public const int DefaultResultLimit = 1000;
-        public const int MinimunResultLimit = 100;
-        public const int MaximunResultLimit = 50000;
+        public const int MinimumResultLimit = 100;
+        public const int MaximumResultLimit = 50000;
     }
 }
