@@ -33,7 +33,7 @@ namespace MELTALIX.Enhancer.RemoteFocus
             get { return FarFocus; }
         }
 
-        public static string RemoteFocusTypeDualNearFocus
+        public static string RemoteFocusTypeNearFocus
         {
             get { return NearFocus; }
         }
