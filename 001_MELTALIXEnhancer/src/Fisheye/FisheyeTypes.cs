@@ -8,7 +8,7 @@ namespace MELTALIX.Enhancer.Fisheye
         public const string Wall = "Wall";
         public const string Ceiling = "Ceiling";
         public const string Floor = "Floor";
-        #endregion Conts
+        #endregion Const
     }
 
     public static class DewarpTypeStr
@@ -18,7 +18,7 @@ namespace MELTALIX.Enhancer.Fisheye
         public const string Region = "Region";
         public const string Panorama = "Panorama";
         public const string DualPanorama = "Dual-Panorama";
-        #endregion Conts
+        #endregion Const
         #region Binding String
         public static string DewarpTypeOriginal
         {
