@@ -21,7 +21,7 @@ namespace MELTALIX.Enhancer.XMLParser
             dynamic camHeight;
             if (contentDict.TryGetValue("CamHeight", out camHeight))
             {
-                result.CamHeight = (int)int.Parse(camHeight.ToString());
+                result.CamHeight = int.Parse(camHeight.ToString());
             }
 
             dynamic isFishEye;
@@ -33,37 +33,37 @@ namespace MELTALIX.Enhancer.XMLParser
             dynamic moduleName;
             if (contentDict.TryGetValue("ModuleName", out moduleName))
             {
-                result.ModuleName = (string)moduleName.ToString();
+                result.ModuleName = moduleName.ToString();
             }
 
             dynamic orgHeight;
             if (contentDict.TryGetValue("ORGHeight", out orgHeight))
             {
-                result.ORGHeight = (int)int.Parse(orgHeight.ToString());
+                result.ORGHeight = int.Parse(orgHeight.ToString());
             }
 
             dynamic orgWidth;
             if (contentDict.TryGetValue("ORGWidth", out orgWidth))
             {
-                result.ORGWidth = (int)int.Parse(orgWidth.ToString());
+                result.ORGWidth = int.Parse(orgWidth.ToString());
             }
 
             dynamic rollAngle;
             if (contentDict.TryGetValue("RollAngle", out rollAngle))
             {
-                result.RollAngle = (double)double.Parse(rollAngle.ToString());
+                result.RollAngle = double.Parse(rollAngle.ToString());
             }
 
             dynamic tiltAngle;
             if (contentDict.TryGetValue("TiltAngle", out tiltAngle))
             {
-                result.TiltAngle = (double)double.Parse(tiltAngle.ToString());
+                result.TiltAngle = double.Parse(tiltAngle.ToString());
             }
 
             dynamic zoomPos;
             if (contentDict.TryGetValue("ZoomPos", out zoomPos))
             {
-                result.ZoomPos = (double)double.Parse(zoomPos.ToString());
+                result.ZoomPos = double.Parse(zoomPos.ToString());
             }
 
             {
@@ -80,7 +80,7 @@ namespace MELTALIX.Enhancer.XMLParser
                             var tmp = dArray as IList;
                             if (tmp != null)
                             {
-                                tmpD11[index1] = (double)double.Parse(tmp[0].ToString());
+                                tmpD11[index1] = double.Parse(tmp[0].ToString());
                             }
                             index1++;
                         }
@@ -105,7 +105,7 @@ namespace MELTALIX.Enhancer.XMLParser
                             {
                                 for (int index2 = 0; index2 < tmp1.Count; index2++)
                                 {
-                                    tmpM11[index1, index2] = (double)double.Parse(tmp1[index2].ToString());
+                                    tmpM11[index1, index2] = double.Parse(tmp1[index2].ToString());
                                 }
                             }
                             index1++;
@@ -118,7 +118,7 @@ namespace MELTALIX.Enhancer.XMLParser
             dynamic isCylindStitch;
             if (contentDict.TryGetValue("IsCylindStitch", out isCylindStitch))
             {
-                result.IsCylindStitch = (bool)Convert.ToBoolean((int)int.Parse(isCylindStitch.ToString()));
+                result.IsCylindStitch = Convert.ToBoolean((int)int.Parse(isCylindStitch.ToString()));
             }
 
             dynamic cylindStitch;
@@ -148,7 +148,7 @@ namespace MELTALIX.Enhancer.XMLParser
                                         {
                                             for (int index2 = 0; index2 < tmpc.Count; index2++)
                                             {
-                                                tmpC3D[index1, index2] = (double)double.Parse(tmpc[index2].ToString());
+                                                tmpC3D[index1, index2] = double.Parse(tmpc[index2].ToString());
                                             }
                                         }
                                         index1++;
@@ -163,19 +163,19 @@ namespace MELTALIX.Enhancer.XMLParser
                     dynamic cx;
                     if (cyst.TryGetValue("Cx", out cx))
                     {
-                        result.CylindStitch.Cx = (int)int.Parse(cx.ToString());
+                        result.CylindStitch.Cx = int.Parse(cx.ToString());
                     }
 
                     dynamic cy;
                     if (cyst.TryGetValue("Cy", out cy))
                     {
-                        result.CylindStitch.Cy = (int)int.Parse(cy.ToString());
+                        result.CylindStitch.Cy = int.Parse(cy.ToString());
                     }
 
                     dynamic f;
                     if (cyst.TryGetValue("F", out f))
                     {
-                        result.CylindStitch.F = (int)int.Parse(f.ToString());
+                        result.CylindStitch.F = int.Parse(f.ToString());
                     }
 
                     {
@@ -192,7 +192,7 @@ namespace MELTALIX.Enhancer.XMLParser
                                     var tmp = ks as IList;
                                     if (tmp != null)
                                     {
-                                        tmpK1[index1] = (double)double.Parse(tmp[0].ToString());
+                                        tmpK1[index1] = double.Parse(tmp[0].ToString());
                                     }
                                     index1++;
                                 }
@@ -223,7 +223,7 @@ namespace MELTALIX.Enhancer.XMLParser
                                             {
                                                 for (int index2 = 0; index2 < tmpl.Count; index2++)
                                                 {
-                                                    tmpL2D[index1, index2] = (double)double.Parse(tmpl[index2].ToString());
+                                                    tmpL2D[index1, index2] = double.Parse(tmpl[index2].ToString());
                                                 }
                                             }
                                             index1++;
@@ -239,13 +239,13 @@ namespace MELTALIX.Enhancer.XMLParser
                     dynamic r;
                     if (cyst.TryGetValue("R", out r))
                     {
-                        result.CylindStitch.R = (double)double.Parse(r.ToString());
+                        result.CylindStitch.R = double.Parse(r.ToString());
                     }
 
                     dynamic scale;
                     if (cyst.TryGetValue("Scale", out scale))
                     {
-                        result.CylindStitch.Scale = (double)double.Parse(scale.ToString());
+                        result.CylindStitch.Scale = double.Parse(scale.ToString());
                     }
                 }
             }
