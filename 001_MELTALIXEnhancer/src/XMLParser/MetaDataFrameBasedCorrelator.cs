@@ -185,12 +185,12 @@ namespace MELTALIX.Enhancer.XMLParser
                     Object xObject;
                     if (dict.TryGetValue("x", out xObject))
                     {
-                        point.X = (double)int.Parse(xObject.ToString());
+                        point.X = int.Parse(xObject.ToString());
                     }
                     Object yObject;
                     if (dict.TryGetValue("y", out yObject))
                     {
-                        point.Y = (double)int.Parse(yObject.ToString());
+                        point.Y = int.Parse(yObject.ToString());
                     }
                 }
             }
@@ -209,17 +209,17 @@ namespace MELTALIX.Enhancer.XMLParser
                     Object xObject;
                     if (dict.TryGetValue("x", out xObject))
                     {
-                        point.X = (double)int.Parse(xObject.ToString());
+                        point.X = int.Parse(xObject.ToString());
                     }
                     Object yObject;
                     if (dict.TryGetValue("y", out yObject))
                     {
-                        point.Y = (double)int.Parse(yObject.ToString());
+                        point.Y = int.Parse(yObject.ToString());
                     }
                     Object zObject;
                     if (dict.TryGetValue("z", out zObject))
                     {
-                        point.Z = (double)int.Parse(zObject.ToString());
+                        point.Z = int.Parse(zObject.ToString());
                     }
                 }
             }
