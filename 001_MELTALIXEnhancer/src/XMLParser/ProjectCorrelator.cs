@@ -73,18 +73,18 @@ namespace MELTALIX.Enhancer.XMLParser
                     var tmpD1 = d1 as IList;
                     if (tmpD1 != null && tmpD1.Count != 0)
                     {
-                        var tmpD11 = new double[tmpD1.Count];
+                        var d1Values = new double[tmpD1.Count];
                         int index1 = 0;
                         foreach (var dArray in tmpD1)
                         {
                             var tmp = dArray as IList;
                             if (tmp != null)
                             {
-                                tmpD11[index1] = double.Parse(tmp[0].ToString());
+                                d1Values[index1] = double.Parse(tmp[0].ToString());
                             }
                             index1++;
                         }
-                        result.D1 = tmpD11;
+                        result.D1 = d1Values;
                     }
                 }
             }
@@ -96,7 +96,7 @@ namespace MELTALIX.Enhancer.XMLParser
                     var tmpM1 = m1 as IList;
                     if (tmpM1 != null && tmpM1.Count != 0)
                     {
-                        var tmpM11 = new double[3, 3];
+                        var m1Matrix = new double[3, 3];
                         int index1 = 0;
                         foreach (var m1s in tmpM1)
                         {
@@ -105,12 +105,12 @@ namespace MELTALIX.Enhancer.XMLParser
                             {
                                 for (int index2 = 0; index2 < tmp1.Count; index2++)
                                 {
-                                    tmpM11[index1, index2] = double.Parse(tmp1[index2].ToString());
+                                    m1Matrix[index1, index2] = double.Parse(tmp1[index2].ToString());
                                 }
                             }
                             index1++;
                         }
-                        result.M1 = tmpM11;
+                        result.M1 = m1Matrix;
                     }
                 }
             }
@@ -139,7 +139,7 @@ namespace MELTALIX.Enhancer.XMLParser
                                 var tmpCams = c3Ds2 as IList;
                                 if (tmpCams != null)
                                 {
-                                    var tmpC3D = new double[3, 4];
+                                    var c3DMatrix = new double[3, 4];
                                     int index1 = 0;
                                     foreach (var cam in tmpCams)
                                     {
@@ -148,12 +148,12 @@ namespace MELTALIX.Enhancer.XMLParser
                                         {
                                             for (int index2 = 0; index2 < tmpc.Count; index2++)
                                             {
-                                                tmpC3D[index1, index2] = double.Parse(tmpc[index2].ToString());
+                                                c3DMatrix[index1, index2] = double.Parse(tmpc[index2].ToString());
                                             }
                                         }
                                         index1++;
                                     }
-                                    c3DList.Add(tmpC3D);
+                                    c3DList.Add(c3DMatrix);
                                 }
                             }
                             result.CylindStitch.Cam3DToLens3D = new List<double[,]>(c3DList);
@@ -185,18 +185,18 @@ namespace MELTALIX.Enhancer.XMLParser
                             var tmpK = k as IList;
                             if (tmpK != null && tmpK.Count != 0)
                             {
-                                var tmpK1 = new double[12];
+                                var kValues = new double[12];
                                 int index1 = 0;
                                 foreach (var ks in tmpK)
                                 {
                                     var tmp = ks as IList;
                                     if (tmp != null)
                                     {
-                                        tmpK1[index1] = double.Parse(tmp[0].ToString());
+                                        kValues[index1] = double.Parse(tmp[0].ToString());
                                     }
                                     index1++;
                                 }
-                                result.CylindStitch.K = tmpK1;
+                                result.CylindStitch.K = kValues;
                             }
                         }
                     }
@@ -214,7 +214,7 @@ namespace MELTALIX.Enhancer.XMLParser
                                     var tmpLens = l2d as IList;
                                     if (tmpLens != null)
                                     {
-                                        var tmpL2D = new double[3, 3];
+                                        var l2DMatrix = new double[3, 3];
                                         int index1 = 0;
                                         foreach (var lens in tmpLens)
                                         {
@@ -223,12 +223,12 @@ namespace MELTALIX.Enhancer.XMLParser
                                             {
                                                 for (int index2 = 0; index2 < tmpl.Count; index2++)
                                                 {
-                                                    tmpL2D[index1, index2] = double.Parse(tmpl[index2].ToString());
+                                                    l2DMatrix[index1, index2] = double.Parse(tmpl[index2].ToString());
                                                 }
                                             }
                                             index1++;
                                         }
-                                        l2DList.Add(tmpL2D);
+                                        l2DList.Add(l2DMatrix);
                                     }
                                 }
                                 result.CylindStitch.Lens2DToStream = new List<double[,]>(l2DList);
