@@ -51,9 +51,9 @@ namespace MELTALIX.Enhancer.DllLoader
             }
         }
 
-        [DllImport("kernel32.dll")]
+        [DllImport(MODULE_KERNEL)]
         public static extern bool QueryPerformanceFrequency(out long lpFrequency);
-        [DllImport("kernel32.dll")]
+        [DllImport(MODULE_KERNEL)]
         public static extern bool QueryPerformanceCounter(out long lpPerformanceCount);
 
         const string MODULE_KERNEL = "kernel32.dll";
