@@ -7,9 +7,9 @@ namespace MELTALIX.Enhancer.XMLParser
 {
     internal class MetaDataObjectAttributesCorrelator
     {
-        private static MetaDataObjectAttributeColor GetColor(string type)
+        private static MetaDataObjectAttributeColor GetColor(string color)
         {
-            switch (type)
+            switch (color)
             {
                 case "Red":
                     return MetaDataObjectAttributeColor.Red;
@@ -57,9 +57,9 @@ namespace MELTALIX.Enhancer.XMLParser
             return colors;
         }
 
-        private static MetaDataObjectAttributeAge GetAge(string type)
+        private static MetaDataObjectAttributeAge GetAge(string age)
         {
-            switch(type)
+            switch(age)
             {
                 case "Adult":
                     return MetaDataObjectAttributeAge.Adult;
@@ -70,9 +70,9 @@ namespace MELTALIX.Enhancer.XMLParser
             }
         }
 
-        private static MetaDataObjectAttributeGender GetGender(string type)
+        private static MetaDataObjectAttributeGender GetGender(string gender)
         {
-            switch(type)
+            switch(gender)
             {
                 case "Male":
                     return MetaDataObjectAttributeGender.Male;
@@ -83,9 +83,9 @@ namespace MELTALIX.Enhancer.XMLParser
             }
         }
 
-        private static MetaDataObjectAttributeAccessory GetAccessory(string type)
+        private static MetaDataObjectAttributeAccessory GetAccessory(string accessory)
         {
-            switch(type)
+            switch(accessory)
             {
                 case "Bag":
                     return MetaDataObjectAttributeAccessory.Bag;
