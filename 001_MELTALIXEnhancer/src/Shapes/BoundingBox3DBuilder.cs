@@ -427,12 +427,11 @@ namespace MELTALIX.Enhancer.Shapes
 
 			Func<Point, double[,], Point> Transform2D = (point, M) =>
 			{
-				Point result = new Point
+				return new Point
 				{
 					X = M[0, 0] * point.X + M[0, 1] * point.Y + M[0, 2],
 					Y = M[1, 0] * point.X + M[1, 1] * point.Y + M[1, 2],
 				};
-				return result;
 			};
 
 			Func<Point, Point> OriginToCylind = (point) =>

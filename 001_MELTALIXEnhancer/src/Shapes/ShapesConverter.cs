@@ -213,12 +213,11 @@ namespace MELTALIX.Enhancer.Shapes
 
         public static RendererVCASummary ConvertSummary(Summary shapes)
         {
-            RendererVCASummary rendererVCASummary = new RendererVCASummary()
+            return new RendererVCASummary()
             {
                 TotalIn = shapes.TotalIn,
                 TotalOut = shapes.TotalOut
             };
-            return rendererVCASummary;
         }
 
         public static List<RendererVCABoundingBox> ConvertBoundingBox(List<BoundingBox> shapes)

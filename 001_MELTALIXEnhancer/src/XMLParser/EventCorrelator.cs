@@ -36,8 +36,7 @@ namespace MELTALIX.Enhancer.XMLParser
 
         private static EventCellMotionInfo CorrelateCellMotionInfo(Dictionary<string, object> contentDict)
         {
-            EventCellMotionInfo cmEvent =
-                new EventCellMotionInfo(
+            return new EventCellMotionInfo(
                     (dynamic)contentDict[Fields.TAG],
                     (dynamic)contentDict[Fields.UTC_TIME])
                 {
@@ -51,8 +50,6 @@ namespace MELTALIX.Enhancer.XMLParser
                     Time = Utility.GetUTCDateTime("Time", contentDict),
                     TriggerType = GetTriggerType(contentDict),
                 };
-
-            return cmEvent;
         }
 
         private static CellMotionStatus GetCellMotionStatus(Dictionary<string, object> dict)
@@ -166,7 +163,7 @@ namespace MELTALIX.Enhancer.XMLParser
 
         private static EventBehaviorAlarmInfo CorrelateBehaviorAlarmInfo(Dictionary<string, object> contentDict)
         {
-            EventBehaviorAlarmInfo baEvent = new EventBehaviorAlarmInfo(
+            return new EventBehaviorAlarmInfo(
                 (dynamic)contentDict[Fields.TAG],
                 (dynamic)contentDict[Fields.UTC_TIME])
             {
@@ -178,8 +175,6 @@ namespace MELTALIX.Enhancer.XMLParser
                 OriginUtcTime = Utility.GetUTCDateTime("OriginUtcTime", contentDict),
                 RuleType = GetRuleType(Utility.GetString(Fields.RULE_TYPE, contentDict))
             };
-
-            return baEvent;
         }
     }
 }
