@@ -10,24 +10,24 @@ namespace MELTALIX.Enhancer.XMLParser
     {
         public static PluginMetadata Parse(string xml)
         {
-            XmlDocument x = new XmlDocument();
+            XmlDocument document = new XmlDocument();
             try
             {
-                x.LoadXml(xml);
+                document.LoadXml(xml);
             }
             catch(Exception)
             {
                 return null;
             }
 
-            string xmlUTCTime = ParseXmlUTCTime(x);
+            string xmlUTCTime = ParseXmlUTCTime(document);
             if(string.IsNullOrEmpty(xmlUTCTime))
             {
                 //Not found in Frame UTC Time, this XML is invalid.
                 return null;
             }
 
-            string xmlMetadataJson = ParseXMLMetadataToJson(x);
+            string xmlMetadataJson = ParseXMLMetadataToJson(document);
 
             //If fail to parse metadata into json format, take it as thumb
             if (!string.IsNullOrEmpty(xmlMetadataJson))
@@ -51,7 +51,7 @@ namespace MELTALIX.Enhancer.XMLParser
             }
             else
             {
-				Dictionary<string, Dictionary<int, string>> thumbnails = ParseXMLThumb(x);
+				Dictionary<string, Dictionary<int, string>> thumbnails = ParseXMLThumb(document);
                 if (thumbnails.Count != 0)
 				{
                     //Handle thumbnail
@@ -75,11 +75,11 @@ namespace MELTALIX.Enhancer.XMLParser
             };
         }
 
-        public static string ParseXmlUTCTime(XmlDocument x)
+        public static string ParseXmlUTCTime(XmlDocument document)
         {
             try
             {
-                XmlNodeList frameNodeList = x.GetElementsByTagName("tt:Frame");
+                XmlNodeList frameNodeList = document.GetElementsByTagName("tt:Frame");
                 if(frameNodeList.Count==0)
                 {
                     return null;
@@ -97,12 +97,12 @@ namespace MELTALIX.Enhancer.XMLParser
             return null;
         }
 
-        public static string ParseXMLMetadataToJson(XmlDocument x)
+        public static string ParseXMLMetadataToJson(XmlDocument document)
         {
             string xmlMetadataJson = null;
             try
             {
-                XmlNodeList metadataNodeList = x.GetElementsByTagName("MetaData");
+                XmlNodeList metadataNodeList = document.GetElementsByTagName("MetaData");
                 if (metadataNodeList.Count == 0)
                 {
                     return xmlMetadataJson;
@@ -121,12 +121,12 @@ namespace MELTALIX.Enhancer.XMLParser
             return xmlMetadataJson;
         }
 
-		public static Dictionary<string, Dictionary<int, string>> ParseXMLThumb(XmlDocument x)
+		public static Dictionary<string, Dictionary<int, string>> ParseXMLThumb(XmlDocument document)
 		{
 			Dictionary<string, Dictionary<int, string>> thumbnails = new Dictionary<string, Dictionary<int, string>>();
 			try
 			{
-				XmlNodeList thumbnailNodeList = x.GetElementsByTagName("Thumb");
+				XmlNodeList thumbnailNodeList = document.GetElementsByTagName("Thumb");
 				if (thumbnailNodeList.Count == 0)
 				{
 					return thumbnails;
