@@ -11,7 +11,7 @@ namespace MELTALIX.Search.ClientQuery
             string filterData, 
             DateTime startDateTime, 
             DateTime endDateTime, 
-            int maxiumResult
+            int maximumResult
             );
 
         /// <summary>

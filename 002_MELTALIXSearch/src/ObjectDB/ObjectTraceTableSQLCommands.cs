@@ -165,7 +165,7 @@ namespace MELTALIX.Search.ObjectDB
             if (model.IsReidSearch)
                 sqliteCommand += AddContainFeatureCommands(startTimestamp, endTimestamp, items, model); 
             else
-                sqliteCommand += AddMatchAttirbuteOrRuleCommands(startTimestamp, endTimestamp, items, model);
+                sqliteCommand += AddMatchAttributeOrRuleCommands(startTimestamp, endTimestamp, items, model);
 
             if (orderByDesc)
                 sqliteCommand += " ORDER BY ot.first_time DESC";
@@ -446,14 +446,14 @@ namespace MELTALIX.Search.ObjectDB
 
         #endregion
 
-        #region Aggreate Command
+        #region Aggregate Command
         /// <summary>
         /// Builds the FROM and WHERE for attribute and rule searches under the alias ot. Without a
         /// rule, ObjectTrace joins Thumbnail directly. With a rule, the filtering runs inside a
         /// subquery that is aliased ot again, and the Thumbnail join is added outside it, so the
         /// outer SELECT's ot columns and geom come from the subquery.
         /// </summary>
-        private static string AddMatchAttirbuteOrRuleCommands(long startTimestamp, long endTimestamp,
+        private static string AddMatchAttributeOrRuleCommands(long startTimestamp, long endTimestamp,
             IEnumerable<string> items, SearchCriteriaModel model)
         {
             string sqliteCommand = "";

@@ -116,7 +116,7 @@ namespace MELTALIX.Search.Query
 
             // Remove and cancel token
             Trace.WriteLine(string.Format("[Thread {0}] Try to cancel task : {1}", Thread.CurrentThread.ManagedThreadId, tokenKey));
-            DeletedToken(tokenKey);
+            DeleteToken(tokenKey);
             return true;
         }
         #endregion
@@ -229,7 +229,7 @@ namespace MELTALIX.Search.Query
             // If key is already exist, try to delete it.
             if (_tokens.ContainsKey(tokenKey))
             {
-                DeletedToken(tokenKey);
+                DeleteToken(tokenKey);
             }
 
             // Try to create new token
@@ -249,7 +249,7 @@ namespace MELTALIX.Search.Query
         /// Delete existed token
         /// </summary>
         /// <param name="tokenKey">The specified token key</param>
-        protected void DeletedToken(string tokenKey)
+        protected void DeleteToken(string tokenKey)
         {
             if (_tokens.TryRemove(tokenKey, out CancellationTokenSource cts))
             {
@@ -367,7 +367,7 @@ namespace MELTALIX.Search.Query
                                 };
 
                                 // Query from database
-                                var result = ExcuteDBQueryRequestDelegate(queryRequestData, filters, cancellationToken);
+                                var result = ExecuteDBQueryRequestDelegate(queryRequestData, filters, cancellationToken);
                                 if (result != DBQueryStatus.Success)
                                 {
                                     Trace.WriteLine(string.Format("[Thread {0}] Execute DB query request failed : {1}", Thread.CurrentThread.ManagedThreadId, cameraId));
@@ -415,11 +415,11 @@ namespace MELTALIX.Search.Query
         /// <summary>
         /// Execute DBQueryRequestDelegate
         /// </summary>
-        /// <param name="requstData">the query request with an id and database query command.</param>
+        /// <param name="requestData">the query request with an id and database query command.</param>
         /// <param name="filters">The list of IObjectMetaFilter</param>
         /// <param name="cancellationToken">Used to cancel database query task.</param>
         /// <returns></returns>
-        private DBQueryStatus ExcuteDBQueryRequestDelegate(QueryRequestData requstData, List<IObjectMetaFilter> filters, CancellationToken cancellationToken)
+        private DBQueryStatus ExecuteDBQueryRequestDelegate(QueryRequestData requestData, List<IObjectMetaFilter> filters, CancellationToken cancellationToken)
         {
             DBQueryStatus status = DBQueryStatus.Failure;
             if (DBQueryRequestHandler == null)
@@ -442,7 +442,7 @@ namespace MELTALIX.Search.Query
 
                 // Start a DatabaseQueryRequest task
                 List<Dictionary<string, object>> results = new List<Dictionary<string, object>>();
-                QueryResponseMessage responseMessage = DBQueryRequestHandler.QueryDatabase(requstData, out results, linkedTokenSource.Token);
+                QueryResponseMessage responseMessage = DBQueryRequestHandler.QueryDatabase(requestData, out results, linkedTokenSource.Token);
                 if (responseMessage == QueryResponseMessage.None || QueryResponseMessage.EmptyQueryResult == responseMessage)
                 {
                     status = DBQueryStatus.Success;
@@ -457,17 +457,17 @@ namespace MELTALIX.Search.Query
                 }
                 else
                 {
-                    LogPrint($"[Query] Execute DB query request on camera {requstData.CameraId} failed. ({responseMessage})");
+                    LogPrint($"[Query] Execute DB query request on camera {requestData.CameraId} failed. ({responseMessage})");
                 }
 
                 // Send DatabaseQueryResponse messages
-                DBQueryRequestHandler.SendQueryResponseData(requstData, responseMessage, results);
+                DBQueryRequestHandler.SendQueryResponseData(requestData, responseMessage, results);
 
                 // Timeout
                 if (internalTokenSource.IsCancellationRequested)
                 {
                     Trace.WriteLine(string.Format("[Thread {0}] Execute DB query request timeout. ({1} sec)", Thread.CurrentThread.ManagedThreadId, timeout));
-                    LogPrint($"[Query] Execute DB query request on camera {requstData.CameraId} timeout. ({timeout} sec)");
+                    LogPrint($"[Query] Execute DB query request on camera {requestData.CameraId} timeout. ({timeout} sec)");
                     status = DBQueryStatus.Canceled;
                 }
 

@@ -58,12 +58,12 @@ namespace MELTALIX.Search.Query
         /// <summary>
         /// Handle query request message
         /// </summary>
-        /// <param name="requstJson">requstJson</param>
+        /// <param name="requestJson">requestJson</param>
         /// <returns></returns>
-        public QueryResponseMessage HandleQueryRequestMessage(string requstJson, CancellationToken cancellationToken = default)
+        public QueryResponseMessage HandleQueryRequestMessage(string requestJson, CancellationToken cancellationToken = default)
         {
             // Parse requesrt
-            QueryRequestData requestData = ParseQueryRequest(requstJson);
+            QueryRequestData requestData = ParseQueryRequest(requestJson);
 
             // Query from database
             List<Dictionary<string, object>> results = new List<Dictionary<string, object>>();
@@ -77,18 +77,18 @@ namespace MELTALIX.Search.Query
         /// <summary>
         /// Parse query request message
         /// </summary>
-        /// <param name="requstJson">requstJson</param>
+        /// <param name="requestJson">requestJson</param>
         /// <returns></returns>
-        public QueryRequestData ParseQueryRequest(string requstJson)
+        public QueryRequestData ParseQueryRequest(string requestJson)
         {
             try
             {
-                return JsonConvert.DeserializeObject<QueryRequestData>(requstJson,
+                return JsonConvert.DeserializeObject<QueryRequestData>(requestJson,
                     new JsonSerializerSettings { MissingMemberHandling = MissingMemberHandling.Ignore });
             }
             catch
             {
-                Console.WriteLine("Request is not a valid json string: {0}", requstJson);
+                Console.WriteLine("Request is not a valid json string: {0}", requestJson);
                 return null;
             }
         }

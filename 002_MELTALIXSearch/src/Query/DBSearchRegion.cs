@@ -4,7 +4,7 @@ namespace MELTALIX.Search.Query
 {
     public enum LineDirection
     {
-        Ingored = 0,
+        Ignored = 0,
         LeftToRight = 1,
         RightToLeft = 2,
     }

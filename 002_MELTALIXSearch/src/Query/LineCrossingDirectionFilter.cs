@@ -30,7 +30,7 @@ namespace MELTALIX.Search.Query
         {
             // Init setting
             _line = null;
-            _direction = LineDirection.Ingored;
+            _direction = LineDirection.Ignored;
 
             // Set setting
             if (options is SearchCriteriaModel criteria)
@@ -66,7 +66,7 @@ namespace MELTALIX.Search.Query
                 }
                 else
                 {
-                    _direction = LineDirection.Ingored;
+                    _direction = LineDirection.Ignored;
                 }
                 return true;
             }
@@ -85,7 +85,7 @@ namespace MELTALIX.Search.Query
         public bool ApplyFilter(List<Dictionary<string, object>> inputObjects, out List<Dictionary<string, object>> outputObjects)
         {
             outputObjects = new List<Dictionary<string, object>>();
-            if (_line == null || _direction == LineDirection.Ingored)
+            if (_line == null || _direction == LineDirection.Ignored)
             {
                 return false;
             }
