@@ -52,8 +52,8 @@ namespace MELTALIX.Search.Tests
             Assert.Equal("aW1hZ2Ux", columns.ObjectImage);
             Assert.Equal(ObjectMetaFixture.Feature(0).Select(f => (double)f), columns.ObjectFeature);
 
-            var features = Run(ObjectMetaDBQureyCommands.FindFeatureQueryCommand(1001));
-            Assert.True(ObjectMetaDBQureyCommands.TryGetFeatures(features[0], out var body, out var face));
+            var features = Run(ObjectMetaDBQueryCommands.FindFeatureQueryCommand(1001));
+            Assert.True(ObjectMetaDBQueryCommands.TryGetFeatures(features[0], out var body, out var face));
             Assert.Equal(ObjectMetaFixture.Feature(0), body);
             Assert.Null(face);
             Assert.Equal(1L, Run("SELECT COUNT(*) AS n FROM feature_human")[0]["n"]);

@@ -62,10 +62,10 @@ namespace MELTALIX.Search.Query
                 {
                     CameraId = criteria.ReidSearchCriteria.CameraID,
                     Database = db.Name,
-                    Query = ObjectMetaDBQureyCommands.FindFeatureQueryCommand(objectId)
+                    Query = ObjectMetaDBQueryCommands.FindFeatureQueryCommand(objectId)
                 };
                 if (_handler.QueryDatabase(request, out var rows) == QueryResponseMessage.None &&
-                    ObjectMetaDBQureyCommands.TryGetFeatures(rows[0], out _bodyFeature, out _faceFeature))
+                    ObjectMetaDBQueryCommands.TryGetFeatures(rows[0], out _bodyFeature, out _faceFeature))
                 {
                     return true;
                 }
@@ -103,7 +103,7 @@ namespace MELTALIX.Search.Query
                     {
                         CameraId = cameraObjects.Key,
                         Database = db.Name,
-                        Query = ObjectMetaDBQureyCommands.PeopleReidQueryCommand(db.StartTime, db.EndTime, _bodyFeature, _faceFeature)
+                        Query = ObjectMetaDBQueryCommands.PeopleReidQueryCommand(db.StartTime, db.EndTime, _bodyFeature, _faceFeature)
                     };
                     if (_handler.QueryDatabase(request, out var rows) == QueryResponseMessage.None)
                     {

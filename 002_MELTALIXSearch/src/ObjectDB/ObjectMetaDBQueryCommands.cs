@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace MELTALIX.Search.ObjectDB
 {
-    public class ObjectMetaDBQureyCommands
+    public class ObjectMetaDBQueryCommands
     {
         public static string FindFeatureQueryCommand(long objectID)
         {
@@ -25,7 +25,7 @@ namespace MELTALIX.Search.ObjectDB
             // Return body and face features in thumbnail field
             if (bodyFeature == null && faceFeature == null)
             {
-                ObjectMetaDBQureyCommands.TryGetFeatureFromThumbnailTable(keyValuePairs, out bodyFeature, out faceFeature);
+                ObjectMetaDBQueryCommands.TryGetFeatureFromThumbnailTable(keyValuePairs, out bodyFeature, out faceFeature);
             }
 
             return bodyFeature != null || faceFeature != null;
