@@ -31,7 +31,7 @@ class Program
         };
         if (!store.CreateTodayDatabase() || !store.InsertObjectMetadata(cameraId, objectMetadata))
             return 1;
-        store.CloseDatabaseConntection();
+        store.CloseDatabaseConnection();
 
         // People crossing the line from Out to In.
         var criteria = new SearchCriteriaModel

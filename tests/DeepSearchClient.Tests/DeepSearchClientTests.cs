@@ -78,7 +78,7 @@ namespace DeepSearchClient.Tests
             var handler = new ObjectMetaDBHandler { DatabaseRootFolderPath = databaseFolder, CameraInfo = new CameraInfo { Id = camera.ToString(), Name = "camera" } };
             Assert.True(handler.CreateTodayDatabase());
             Assert.True(handler.InsertObjectMetadata(camera.ToString(), "{\"Tag\":\"ObjMeta\",\"ObjectMetaInfo\":[" + string.Join(",", objects) + "]}"));
-            handler.CloseDatabaseConntection();
+            handler.CloseDatabaseConnection();
         }
 
         public void Dispose()

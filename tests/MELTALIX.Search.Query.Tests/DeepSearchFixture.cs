@@ -88,7 +88,7 @@ namespace MELTALIX.Search.Query.Tests
             if (!handler.CreateTodayDatabase() || !handler.InsertObjectMetadata(cameraId, json))
                 throw new InvalidOperationException(string.Join("; ", log));
             string todayFile = handler.DatabaseFullName;
-            handler.CloseDatabaseConntection();
+            handler.CloseDatabaseConnection();
             if (day != Today)
                 File.Move(todayFile, Path.Combine(Root, cameraId, DatabaseUtils.GetDatabaseName(day)));
         }

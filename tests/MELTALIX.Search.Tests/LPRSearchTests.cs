@@ -57,7 +57,7 @@ namespace MELTALIX.Search.Tests
 
         public void Dispose()
         {
-            _handler.CloseDatabaseConntection(Path.Combine(_folder, "lpr.db"));
+            _handler.CloseDatabaseConnection(Path.Combine(_folder, "lpr.db"));
             try { Directory.Delete(_folder, true); } catch (Exception) { }
         }
     }

@@ -44,7 +44,7 @@ namespace MELTALIX.Search.Tests
 
         public void Dispose()
         {
-            _handler.CloseDatabaseConntection();
+            _handler.CloseDatabaseConnection();
             try { Directory.Delete(_root, true); } catch (Exception) { }
         }
     }

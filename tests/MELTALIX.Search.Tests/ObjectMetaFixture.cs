@@ -82,7 +82,7 @@ namespace MELTALIX.Search.Tests
 
         public void Dispose()
         {
-            Handler.CloseDatabaseConntection();
+            Handler.CloseDatabaseConnection();
             try { Directory.Delete(Root, true); } catch (Exception) { }
         }
     }

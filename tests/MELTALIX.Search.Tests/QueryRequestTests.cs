@@ -27,7 +27,7 @@ namespace MELTALIX.Search.Tests
                 FireResultCallback = json => answers.Add(JsonConvert.DeserializeObject<QueryResponseData>(json))
             };
             message = handler.HandleQueryRequestMessage(requestJson);
-            handler.CloseDatabaseConntection(Path.Combine(_db.Root, ObjectMetaFixture.CameraId, _db.DatabaseName));
+            handler.CloseDatabaseConnection(Path.Combine(_db.Root, ObjectMetaFixture.CameraId, _db.DatabaseName));
             return answers;
         }
 
@@ -75,7 +75,7 @@ namespace MELTALIX.Search.Tests
                 Assert.Equal(QueryResponseMessage.QueryDatabaseCanceled, handler.QueryDatabase(request, out var rows, cancelled.Token));
                 Assert.Empty(rows);
             }
-            handler.CloseDatabaseConntection(Path.Combine(_db.Root, ObjectMetaFixture.CameraId, _db.DatabaseName));
+            handler.CloseDatabaseConnection(Path.Combine(_db.Root, ObjectMetaFixture.CameraId, _db.DatabaseName));
         }
 
         [Fact]

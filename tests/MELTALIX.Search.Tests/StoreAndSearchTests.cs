@@ -23,7 +23,7 @@ namespace MELTALIX.Search.Tests
             var handler = new DBQueryRequestHandler { DatabaseFolder = _db.Root };
             var message = handler.QueryDatabase(new QueryRequestData { SessionId = "s", CameraId = ObjectMetaFixture.CameraId, Database = _db.DatabaseName, Query = query }, out var results);
             Assert.True(message == QueryResponseMessage.None || message == QueryResponseMessage.EmptyQueryResult, message.ToString());
-            handler.CloseDatabaseConntection(System.IO.Path.Combine(_db.Root, ObjectMetaFixture.CameraId, _db.DatabaseName));
+            handler.CloseDatabaseConnection(System.IO.Path.Combine(_db.Root, ObjectMetaFixture.CameraId, _db.DatabaseName));
             return results;
         }
 

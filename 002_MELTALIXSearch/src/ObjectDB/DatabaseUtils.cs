@@ -96,7 +96,7 @@ namespace MELTALIX.Search.ObjectDB
         /// <summary>
         /// Deletes the folder's databases whose day ended before createTime.
         /// </summary>
-        public static void DeleteOldDatebases(string databaseFolder, DateTime createTime, Func<string, bool> shouldDeleteDatabase)
+        public static void DeleteOldDatabases(string databaseFolder, DateTime createTime, Func<string, bool> shouldDeleteDatabase)
         {
             if (!Directory.Exists(databaseFolder))
                 return;

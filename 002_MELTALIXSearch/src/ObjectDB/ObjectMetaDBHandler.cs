@@ -48,7 +48,7 @@ namespace MELTALIX.Search.ObjectDB
                 if (IsDatabaseConnected(databaseFullName) && File.Exists(databaseFullName))
                     return true;
 
-                CloseDatabaseConntection();
+                CloseDatabaseConnection();
                 try
                 {
                     Directory.CreateDirectory(GetDatabaseFolder());
@@ -72,7 +72,7 @@ namespace MELTALIX.Search.ObjectDB
                 if (!schemaReady)
                 {
                     Print("[DB] cannot create the schema of " + databaseFullName);
-                    CloseDatabaseConntection();
+                    CloseDatabaseConnection();
                     return false;
                 }
 
@@ -81,7 +81,7 @@ namespace MELTALIX.Search.ObjectDB
             }
         }
 
-        public void CloseDatabaseConntection()
+        public void CloseDatabaseConnection()
         {
             lock (_lock)
             {

@@ -40,7 +40,7 @@ namespace MELTALIX.Search.Query
         /// </summary>
         /// <param name="databaseFullName">The database full name that was used to open db connection</param>
         /// <returns></returns>
-        public bool CloseDatabaseConntection(string databaseFullName)
+        public bool CloseDatabaseConnection(string databaseFullName)
         {
             if (string.IsNullOrEmpty(databaseFullName))
             {

@@ -327,8 +327,8 @@ namespace DeepSearchServer.Background.Core
 
                     Func<string, bool> shouldDeleteDatabaseFunc = (databaseFullName) =>
                     {
-                        dbHandler.CloseDatabaseConntection();
-                        _dbQueryRequestHandler.CloseDatabaseConntection(databaseFullName);
+                        dbHandler.CloseDatabaseConnection();
+                        _dbQueryRequestHandler.CloseDatabaseConnection(databaseFullName);
                         EnvironmentManager.Instance.Log(false, DeepSearchServerDefinition.LOGTAG, "[DB] delete " + databaseFullName + " since camera has been removed", null);
                         return true;
                     };
@@ -395,7 +395,7 @@ namespace DeepSearchServer.Background.Core
                             return false;
                         }
 
-                        _dbQueryRequestHandler.CloseDatabaseConntection(databaseFullName);
+                        _dbQueryRequestHandler.CloseDatabaseConnection(databaseFullName);
                         EnvironmentManager.Instance.Log(false, DeepSearchServerDefinition.LOGTAG, "[DB] delete " + databaseFullName + " that exceeds the retention time.", null);
                         return true;
                     };
@@ -408,7 +408,7 @@ namespace DeepSearchServer.Background.Core
                         EnvironmentManager.Instance.Log(false, DeepSearchServerDefinition.LOGTAG, string.Format("Config: {0} ({1}) retention time: {2}", cameraItem.Name, cameraItem.FQID.ObjectId, maxRetainMinutes), null);
 
                         DateTime createTime = DateTime.UtcNow.AddMinutes(-maxRetainMinutes);
-                        DatabaseUtils.DeleteOldDatebases(databaseFolder, createTime, shouldDeleteDatabaseFunc);
+                        DatabaseUtils.DeleteOldDatabases(databaseFolder, createTime, shouldDeleteDatabaseFunc);
                     }
                 }
             }
@@ -432,7 +432,7 @@ namespace DeepSearchServer.Background.Core
                     //Do nothing, database is currently using
                 }
 
-                _dbQueryRequestHandler.CloseDatabaseConntection(databaseFullName);
+                _dbQueryRequestHandler.CloseDatabaseConnection(databaseFullName);
                 EnvironmentManager.Instance.Log(false, DeepSearchServerDefinition.LOGTAG, "[DB] delete " + databaseFullName + " to free up space.", null);
                 return true;
             };
