@@ -191,9 +191,9 @@ namespace MELTALIX.Search.CameraDriver
             httpClient.DefaultRequestHeaders.Add("Cache-Control", "no-cache");
             try
             {
-                string text = (channel == VCAPackage.ChannelType.Single) ? "" : $"/c{channelNumber}";
-                string requestUri = $"VCA{text}/Data/DB/ObjectMeta?StartTime={startTime.ToUnixTimeSeconds()}&EndTime={endTime.ToUnixTimeSeconds()}&Info=62";
-                string requestTokenUri = $"VCA{text}/Data/DB/ObjMeta?accessToken={accessToken}&StartTime={startTime.ToUnixTimeSeconds()}&EndTime={endTime.ToUnixTimeSeconds()}";
+                string channelPath = (channel == VCAPackage.ChannelType.Single) ? "" : $"/c{channelNumber}";
+                string requestUri = $"VCA{channelPath}/Data/DB/ObjectMeta?StartTime={startTime.ToUnixTimeSeconds()}&EndTime={endTime.ToUnixTimeSeconds()}&Info=62";
+                string requestTokenUri = $"VCA{channelPath}/Data/DB/ObjMeta?accessToken={accessToken}&StartTime={startTime.ToUnixTimeSeconds()}&EndTime={endTime.ToUnixTimeSeconds()}";
                 string requestUriOrToken = string.IsNullOrEmpty(accessToken) ? requestUri : requestTokenUri;
                 string loggedUri = string.IsNullOrEmpty(accessToken) ? requestUri : requestTokenUri.Replace(accessToken, "***");
                 Trace.WriteLine($"Send {baseAddress}{loggedUri}");
@@ -259,15 +259,15 @@ namespace MELTALIX.Search.CameraDriver
             {
                 string requestUri = $"VCA/Secure/Token?method=GET&resource=/Data/DB/ObjMeta&client=Milestone";
                 Trace.WriteLine($"Send {baseAddress}{requestUri}");
-                System.Net.Http.HttpResponseMessage result2 = httpClient.GetAsync(requestUri).Result;
-                if (result2.StatusCode == System.Net.HttpStatusCode.OK)
+                System.Net.Http.HttpResponseMessage response = httpClient.GetAsync(requestUri).Result;
+                if (response.StatusCode == System.Net.HttpStatusCode.OK)
                 {
-                    result = result2.Content.ReadAsStringAsync().Result;
+                    result = response.Content.ReadAsStringAsync().Result;
                     Trace.WriteLine("[DriverCommand] GET: " + baseUrl + "/VCA/Secure/Token = " + (string.IsNullOrEmpty(result) ? "(empty)" : "(token received)"));
                 }
                 else
                 {
-                    Trace.WriteLine(string.Format("HttpStatusCode: {0}, Reason: {1}", (object)result2.StatusCode, (object)result2.ReasonPhrase));
+                    Trace.WriteLine(string.Format("HttpStatusCode: {0}, Reason: {1}", (object)response.StatusCode, (object)response.ReasonPhrase));
                 }
             }
             catch (Exception ex)

@@ -68,24 +68,24 @@ namespace MELTALIX.Search.CameraDriver
                 return Capability.Invalid;
             }
 
-            Capability verifier = Capability.Basic;
+            Capability capability = Capability.Basic;
             if (response.Contains(Constants.ObjectMetaRecord))
             {
-                verifier |= Capability.ObjectMetaRecord;
+                capability |= Capability.ObjectMetaRecord;
             }
             if (response.Contains(Constants.EnableAttribute))
             {
-                verifier |= Capability.EnableAttribute;
+                capability |= Capability.EnableAttribute;
             }
             if (response.Contains(Constants.Reid))
             {
-                verifier |= Capability.Reid;
+                capability |= Capability.Reid;
             }
             if (response.Contains(Constants.ObjectMetaProtect))
             {
-                verifier |= Capability.ObjectMetaProtect;
+                capability |= Capability.ObjectMetaProtect;
             }
-            return verifier;
+            return capability;
         }
 
         public static Functions ParseVCAFunctionsResponse(string response)

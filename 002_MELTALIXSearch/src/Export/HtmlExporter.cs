@@ -47,21 +47,21 @@ namespace MELTALIX.Search.Export
                 string startTime = lantedorSearchResultDatas[i]?.BeginTime.ToString("yyyy-MM-dd HH:mm:ss");
                 string endTime = lantedorSearchResultDatas[i]?.EndTime.ToString("yyyy-MM-dd HH:mm:ss");
 
-                string thumbnailInfo1 = lantedorSearchResultDatas[i]?.FullContentThumbnail?.ToString();
-                string thumbnailInfo2 = lantedorSearchResultDatas[i]?.KeyDetailThumbnail?.ToString();
-                string thumbnailInfo = string.Join("||", thumbnailInfo2, thumbnailInfo1);
+                string fullContentThumbnail = lantedorSearchResultDatas[i]?.FullContentThumbnail?.ToString();
+                string keyDetailThumbnail = lantedorSearchResultDatas[i]?.KeyDetailThumbnail?.ToString();
+                string thumbnailInfo = string.Join("||", keyDetailThumbnail, fullContentThumbnail);
 
-                string datainfo_again_QQ = "";
+                string attributeInfo = "";
 
                 JObject attributeObj = JObject.Parse(lantedorSearchResultDatas[i].ObjectAttribute);
                 attributeObj.Remove("Height");
                 foreach (var property in attributeObj.Properties())
                 {
-                    datainfo_again_QQ += $"\"{WebUtility.HtmlEncode(property.Name)}\": {WebUtility.HtmlEncode(property.Value?.ToString())}<br>";
+                    attributeInfo += $"\"{WebUtility.HtmlEncode(property.Name)}\": {WebUtility.HtmlEncode(property.Value?.ToString())}<br>";
                 }
 
                 // 增加行到 DataTable
-                dataTable.Rows.Add(cameraName, startTime, endTime, datainfo_again_QQ, thumbnailInfo);
+                dataTable.Rows.Add(cameraName, startTime, endTime, attributeInfo, thumbnailInfo);
             }
             // 輸出 HTML 表格
             string htmlTable = ConvertDataTableToHtml(dataTable);

@@ -448,10 +448,10 @@ namespace MELTALIX.Search.Query
                     status = DBQueryStatus.Success;
                     foreach (IObjectMetaFilter filter in filters)
                     {
-                        List<Dictionary<string, object>> ignoredResults;
-                        if (filter.ApplyFilter(results, out ignoredResults))
+                        List<Dictionary<string, object>> filteredResults;
+                        if (filter.ApplyFilter(results, out filteredResults))
                         {
-                            results = ignoredResults;
+                            results = filteredResults;
                         }
                     }
                 }

@@ -164,15 +164,15 @@ namespace MELTALIX.Search.Query
             }
 
             // Execute a query
-            var sqlColumns = new DataTable();
+            var resultTable = new DataTable();
             if (cancellationToken == default(CancellationToken))
             {
-                DataSet sqlData = new DataSet();
-                using (SQLiteDataAdapter sqlda = new SQLiteDataAdapter(sqlQueryCommand, _databaseConnections[databaseFullName]))
+                DataSet dataSet = new DataSet();
+                using (SQLiteDataAdapter adapter = new SQLiteDataAdapter(sqlQueryCommand, _databaseConnections[databaseFullName]))
                 {
                     try
                     {
-                        sqlda.Fill(sqlData);
+                        adapter.Fill(dataSet);
                     }
                     catch
                     {
@@ -180,7 +180,7 @@ namespace MELTALIX.Search.Query
                         return QueryResponseMessage.QueryDatabaseFailed;
                     }
                 }
-                sqlColumns = sqlData.Tables.Count > 0 ? sqlData.Tables[0] : sqlColumns;
+                resultTable = dataSet.Tables.Count > 0 ? dataSet.Tables[0] : resultTable;
             }
             else
             {
@@ -189,7 +189,7 @@ namespace MELTALIX.Search.Query
                     // Run the asynchronous operation
                     Task<DataTable> task = GetDataAsync(sqlQueryCommand, _databaseConnections[databaseFullName], cancellationToken);
                     task.Wait();
-                    sqlColumns = task.Result;
+                    resultTable = task.Result;
                 }
                 catch (AggregateException exs)
                 {
@@ -211,9 +211,9 @@ namespace MELTALIX.Search.Query
             }
 
             // Rename obj_trace columns
-            foreach (DataColumn column in sqlColumns.Columns)
+            foreach (DataColumn column in resultTable.Columns)
             {
-                if (column.ColumnName.Contains("obj_trace") && !sqlColumns.Columns.Contains("obj_trace"))
+                if (column.ColumnName.Contains("obj_trace") && !resultTable.Columns.Contains("obj_trace"))
                 {
                     column.ColumnName = "obj_trace";
                     break;
@@ -221,14 +221,14 @@ namespace MELTALIX.Search.Query
             }
 
             // Convert result to dictory format
-            if (sqlColumns.Rows.Count == 0)
+            if (resultTable.Rows.Count == 0)
             {
                 return QueryResponseMessage.EmptyQueryResult;
             }
 
             // Convert result
-            results = sqlColumns.AsEnumerable().Select(row =>
-                sqlColumns.Columns.Cast<DataColumn>().ToDictionary(col => col.ColumnName, col => row[col])).ToList();
+            results = resultTable.AsEnumerable().Select(row =>
+                resultTable.Columns.Cast<DataColumn>().ToDictionary(col => col.ColumnName, col => row[col])).ToList();
             return QueryResponseMessage.None;
         }
         #endregion

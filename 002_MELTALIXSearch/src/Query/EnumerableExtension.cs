@@ -4,31 +4,31 @@ using System.Linq;
 namespace MELTALIX.Search.Query
 {
     /// <summary>
-    /// Batch process for the enum value
+    /// Splits a sequence into batches of the given size
     /// </summary>
     internal static class EnumerableExtension
     {
-        public static IEnumerable<IEnumerable<T>> Batch<T>(this IEnumerable<T> enumerator, int size)
+        public static IEnumerable<IEnumerable<T>> Batch<T>(this IEnumerable<T> source, int size)
         {
-            T[] s = null;
-            int i = 0;
-            foreach (T current in enumerator)
+            T[] batch = null;
+            int count = 0;
+            foreach (T current in source)
             {
-                if (s == null)
+                if (batch == null)
                 {
-                    s = new T[size];
+                    batch = new T[size];
                 }
-                s[i++] = current;
-                if (i == size)
+                batch[count++] = current;
+                if (count == size)
                 {
-                    yield return s;
-                    s = null;
-                    i = 0;
+                    yield return batch;
+                    batch = null;
+                    count = 0;
                 }
             }
-            if (s != null && i > 0)
+            if (batch != null && count > 0)
             {
-                yield return s.Take(i).ToArray();
+                yield return batch.Take(count).ToArray();
             }
         }
     }
