@@ -92,7 +92,7 @@ namespace MELTALIX.Search.CameraDriver
                 }
                 else
                 {
-                    Trace.WriteLine(string.Format("[DriverCommand] GET: {0}/VCA/Capability HttpStatusCode: {1}, Reason: {2}", (object)baseUrl, (object)result.StatusCode, (object)result.ReasonPhrase));
+                    Trace.WriteLine(string.Format("[DriverCommand] GET: {0}/VCA/Capability HttpStatusCode: {1}, Reason: {2}", baseUrl, result.StatusCode, result.ReasonPhrase));
                 }
             }
             catch (Exception ex)
@@ -120,7 +120,7 @@ namespace MELTALIX.Search.CameraDriver
                 }
                 else
                 {
-                    Trace.WriteLine(string.Format("[DriverCommand] GET: {0}/VCA/Functions HttpStatusCode: {1}, Reason: {2}", (object)baseUrl, (object)result.StatusCode, (object)result.ReasonPhrase));
+                    Trace.WriteLine(string.Format("[DriverCommand] GET: {0}/VCA/Functions HttpStatusCode: {1}, Reason: {2}", baseUrl, result.StatusCode, result.ReasonPhrase));
                 }
             }
             catch (Exception ex)
@@ -148,7 +148,7 @@ namespace MELTALIX.Search.CameraDriver
                 }
                 else
                 {
-                    Trace.WriteLine(string.Format("[DriverCommand] GET: {0}/VCA/Camera/Profile HttpStatusCode: {1}, Reason: {2}", (object)baseUrl, (object)result.StatusCode, (object)result.ReasonPhrase));
+                    Trace.WriteLine(string.Format("[DriverCommand] GET: {0}/VCA/Camera/Profile HttpStatusCode: {1}, Reason: {2}", baseUrl, result.StatusCode, result.ReasonPhrase));
                 }
             }
             catch (Exception ex)
@@ -205,7 +205,7 @@ namespace MELTALIX.Search.CameraDriver
                 }
                 else
                 {
-                    Trace.WriteLine(string.Format("HttpStatusCode: {0}, Reason: {1}", (object)response.StatusCode, (object)response.ReasonPhrase));
+                    Trace.WriteLine(string.Format("HttpStatusCode: {0}, Reason: {1}", response.StatusCode, response.ReasonPhrase));
                 }
             }
             catch (Exception ex)
@@ -232,7 +232,7 @@ namespace MELTALIX.Search.CameraDriver
             }
             catch (Exception ex)
             {
-                Trace.WriteLine(string.Format("GenAccessToken Exception: {0}", (object)ex.Message));
+                Trace.WriteLine(string.Format("GenAccessToken Exception: {0}", ex.Message));
             }
             return GetVCAObjectMetaWithAccessToken(baseUrl, username, password, startTime, endTime, accessToken, channel, channelIndex);
         }
@@ -267,7 +267,7 @@ namespace MELTALIX.Search.CameraDriver
                 }
                 else
                 {
-                    Trace.WriteLine(string.Format("HttpStatusCode: {0}, Reason: {1}", (object)response.StatusCode, (object)response.ReasonPhrase));
+                    Trace.WriteLine(string.Format("HttpStatusCode: {0}, Reason: {1}", response.StatusCode, response.ReasonPhrase));
                 }
             }
             catch (Exception ex)

@@ -27,8 +27,7 @@ namespace MELTALIX.Search.CameraSimulator
         /// </summary>
         public String GetNextCameraSimulatorPath()
         {
-           String path = MetadataSource[currentIndex++ % MetadataSource.Count].MetadataPath;
-            return path;
+            return MetadataSource[currentIndex++ % MetadataSource.Count].MetadataPath;
         }
     }
 
@@ -60,7 +59,7 @@ namespace MELTALIX.Search.CameraSimulator
                 m_bInit = false;
                 m_cameraSimulatorDatas = null;
 
-                string fileName = string.Format("{0}", ConfigFileName);
+                string fileName = ConfigFileName;
                 string rootDetectPath = Path.GetDirectoryName(
                     System.Reflection.Assembly.GetExecutingAssembly().Location);
                 if (!(rootDetectPath is null)) {
@@ -84,7 +83,7 @@ namespace MELTALIX.Search.CameraSimulator
             {
             }
 
-            return false; ;
+            return false;
         }
 
         public String GetNextCameraSimulatorPath()

@@ -9,12 +9,11 @@ namespace MELTALIX.Search.ObjectDB
     {
         public static string FindFeatureQueryCommand(long objectID)
         {
-            var query = "SELECT ot.oid, Thumbnail.thumbnail, feature_human.embedding AS body_feature, feature_face.embedding AS face_feature FROM ObjectTrace AS ot" +
+            return "SELECT ot.oid, Thumbnail.thumbnail, feature_human.embedding AS body_feature, feature_face.embedding AS face_feature FROM ObjectTrace AS ot" +
                 " LEFT JOIN Thumbnail ON Thumbnail.oid = ot.oid AND Thumbnail.thumbnail LIKE '%feature%'" +
                 " LEFT JOIN feature_human ON feature_human.rowid = ot.oid" +
                 " LEFT JOIN feature_face ON feature_face.rowid = ot.oid" +
                 $" WHERE ot.oid = {objectID};";
-            return query;
         }
 
         public static bool TryGetFeatures(Dictionary<string, object> keyValuePairs, out List<float> bodyFeature, out List<float> faceFeature)
@@ -87,7 +86,7 @@ namespace MELTALIX.Search.ObjectDB
             query += " FROM " + from_table;
 
             // only search oids with feature in thumbnail
-            query += string.Format(" LEFT JOIN (SELECT Thumbnail.oid AS oid, Thumbnail.thumbnail FROM Thumbnail WHERE Thumbnail.thumbnail LIKE '%feature%') table_thumb ON table_thumb.oid=ot.oid");
+            query += " LEFT JOIN (SELECT Thumbnail.oid AS oid, Thumbnail.thumbnail FROM Thumbnail WHERE Thumbnail.thumbnail LIKE '%feature%') table_thumb ON table_thumb.oid=ot.oid";
 
             string timeCondition = withCTE ? $"rowid IN (SELECT oid FROM filtered)" : $"last_time>={fromMsec} AND first_time<={toMsec}";
 

@@ -168,13 +168,10 @@ namespace MELTALIX.Search.ObjectDB
         public DataTable GetDataTable(string sqlQuery)
         {
             // Fills a DataSet and returns its first table; errors from the query reach the caller.
-            DataTable dt = new DataTable();
-
-            DataSet ds = new DataSet();
-            ds.Clear();
-            using (SQLiteDataAdapter ad = new SQLiteDataAdapter(sqlQuery, Connection))
-                ad.Fill(ds);
-            return ds.Tables[0];
+            DataSet dataSet = new DataSet();
+            using (SQLiteDataAdapter adapter = new SQLiteDataAdapter(sqlQuery, Connection))
+                adapter.Fill(dataSet);
+            return dataSet.Tables[0];
         }
     }
 }

@@ -155,7 +155,7 @@ namespace MELTALIX.Search.Query
                 // Try to validate search critirea json string
                 try
                 {
-                    var model = JsonConvert.DeserializeObject<SearchCriteriaModel>(data.Filter);
+                    JsonConvert.DeserializeObject<SearchCriteriaModel>(data.Filter);
                 }
                 catch (Exception)
                 {
@@ -256,7 +256,6 @@ namespace MELTALIX.Search.Query
                 Trace.WriteLine(string.Format("[Thread {0}] Try to remove token : {1}", Thread.CurrentThread.ManagedThreadId, tokenKey));
                 cts.Cancel();
                 cts.Dispose();
-                cts = null;
             }
         }
 
@@ -441,15 +440,14 @@ namespace MELTALIX.Search.Query
                 CancellationTokenSource linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, internalTokenSource.Token);
 
                 // Start a DatabaseQueryRequest task
-                List<Dictionary<string, object>> results = new List<Dictionary<string, object>>();
+                List<Dictionary<string, object>> results;
                 QueryResponseMessage responseMessage = DBQueryRequestHandler.QueryDatabase(requestData, out results, linkedTokenSource.Token);
                 if (responseMessage == QueryResponseMessage.None || QueryResponseMessage.EmptyQueryResult == responseMessage)
                 {
                     status = DBQueryStatus.Success;
                     foreach (IObjectMetaFilter filter in filters)
                     {
-                        List<Dictionary<string, object>> filteredResults;
-                        if (filter.ApplyFilter(results, out filteredResults))
+                        if (filter.ApplyFilter(results, out List<Dictionary<string, object>> filteredResults))
                         {
                             results = filteredResults;
                         }

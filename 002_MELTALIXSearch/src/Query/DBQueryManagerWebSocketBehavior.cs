@@ -78,7 +78,7 @@ namespace MELTALIX.Search.Query
 
                         // Setup DBQueryRequestHandler to the query manager.
                         _queryManager.DBQueryRequestHandler = _dbQueryRequestHandler;
-                        _queryManager.SearchCompleted = new Action<string>(SearchCompleted);
+                        _queryManager.SearchCompleted = SearchCompleted;
 
                         // Process the specified command
                         if (data.Command == "Start")

@@ -66,8 +66,7 @@ namespace MELTALIX.Search.Query
             QueryRequestData requestData = ParseQueryRequest(requestJson);
 
             // Query from database
-            List<Dictionary<string, object>> results = new List<Dictionary<string, object>>();
-            QueryResponseMessage result = QueryDatabase(requestData, out results, cancellationToken);
+            QueryResponseMessage result = QueryDatabase(requestData, out List<Dictionary<string, object>> results, cancellationToken);
 
             // Send query response data back
             SendQueryResponseData(requestData, result, results);
