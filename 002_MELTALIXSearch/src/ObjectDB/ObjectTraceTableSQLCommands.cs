@@ -98,7 +98,7 @@ namespace MELTALIX.Search.ObjectDB
         /// </summary>
         public static string QueryDataCommand(DateTime from, DateTime to, IEnumerable<string> items, SearchCriteriaModel model, int resultLimit = 0)
         {
-            // Command1 : Search by Camera ID, Object Type
+            // Search by Camera ID, Object Type
             long startTimestamp = TransDateTimeToTimestamp(from);
             long endTimestamp = TransDateTimeToTimestamp(to);
 

@@ -322,7 +322,7 @@ namespace MELTALIX.Search.Query
                         break;
                     }
 
-                    // Divide year range into time ranges.
+                    // Divide the day's time window into 10-minute ranges.
                     List<Tuple<DateTime, DateTime>> ranges = DatabaseUtils.DivideTimeRange(db.StartTime, db.EndTime, new TimeSpan(0, 0, 10, 0));
                     if (!data.IsAscendingOrder)
                     {
