@@ -5,6 +5,6 @@ namespace MELTALIX.Enhancer.Config
         public static bool SmartSearchFilterSelected { get; set; }
         public static bool DeepSearchFilterSelected { get; set; }
 
-        public static bool ShowBuildInMetadataOverlay { get; set; }
+        public static bool ShowBuiltInMetadataOverlay { get; set; }
     }
 }

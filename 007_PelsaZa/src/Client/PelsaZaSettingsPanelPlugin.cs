@@ -46,11 +46,11 @@ namespace PelsaZa.Client
             if (properties != null)
             {
                 _metadataOverlay = int.Parse(properties);
-                OverlayConfig.ShowBuildInMetadataOverlay = _metadataOverlay == 1;
+                OverlayConfig.ShowBuiltInMetadataOverlay = _metadataOverlay == 1;
             }
             else
             {
-                _metadataOverlay = OverlayConfig.ShowBuildInMetadataOverlay ? 1 : 0;
+                _metadataOverlay = OverlayConfig.ShowBuiltInMetadataOverlay ? 1 : 0;
             }
         }
 
@@ -63,7 +63,7 @@ namespace PelsaZa.Client
 
             ClearProperties();
 
-            OverlayConfig.ShowBuildInMetadataOverlay = _metadataOverlay == 1;
+            OverlayConfig.ShowBuiltInMetadataOverlay = _metadataOverlay == 1;
 
             SetProperty("MetadataOverlay", _metadataOverlay.ToString());
 
