@@ -59,12 +59,13 @@ namespace MELTALIX.Search.ObjectDB
                     return false;
                 }
 
+                DatabaseFullName = databaseFullName;
                 if (!_connectionHandler.OpenDB(databaseFullName))
                 {
                     Print("[DB] cannot open " + databaseFullName);
+                    DatabaseFullName = string.Empty;
                     return false;
                 }
-                DatabaseFullName = databaseFullName;
 
                 bool schemaReady = DBSchemaManager.GetTableCount(_connectionHandler.Connection) == 0
                     ? DBSchemaManager.CreateDatabaseSchema(_connectionHandler.Connection)
